@@ -1,0 +1,8 @@
+namespace ISHDiagnosticTool.App
+{
+    using System.Windows;
+
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using PelteRex.CommonResources;
+using System;
+using System.Runtime.Serialization;
+
+namespace SensorViewer.Common
+{
+    [Serializable]
+    public class SensorInitializationException : Exception
+    {
+        public GeneralSensor GeneralSensor { get; private set; }
+
+        public SensorInitializationException(GeneralSensor generalSensor, string message, Exception inner)
+            : base(!string.IsNullOrEmpty(message) ? message : string.Format("Sensor initialization failed. with error:{0}", inner.Message), inner)  
+        {
+            GeneralSensor = generalSensor;
+        }
+
+        /// <summary>
+        /// Needed so the exception can be rebuilt when serialized; GeneralSensor is not restored
+        /// here.
+        /// </summary>
+        protected SensorInitializationException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace SensorViewer.Common.Utils
+{
+    public class LogPathBuilder
+    {
+        /// <summary>
+        /// Returns rootDir\recordName_suffix\ with a trailing backslash, and creates the folder
+        /// unless createDirectory is false.
+        /// </summary>
+        public static string BuildPath(string rootDir, string recordName, bool useTimestamp, bool createDirectory = true)
+        {
+            //get file name
+            var absPath = "_";
+            if (useTimestamp)
+            {
+                // Resolution is one second, so two calls within the same second return the same
+                // folder.
+                absPath += DateTime.Now.ToString("dd_MM_yy_HH_mm_ss");
+            }
+            else
+            {
+                //find last-folder number           
+                var match = Directory.GetDirectories(rootDir)
+                    .Select(subdir => Regex.Match((new DirectoryInfo(subdir)).Name, "^" + Regex.Escape(recordName) + @"_(\d+)$"))
+                    .Where(m => m.Success)
+                    .Select(m => (int?)int.Parse(m.Groups[1].Value))
+                    .Max();
+
+                // Only subfolders named exactly recordName_N count. With run_0 and run_3 present
+                // the next folder is run_4; with none it is run_0.
+                var lastFolder = match ?? -1;
+
+                absPath += (lastFolder + 1).ToString(); 
+            }
+
+            //get full path join absPath
+            var fullPath = rootDir + "\\" + recordName + absPath + "\\";
+            
+            //create folder is not exist
+            if (createDirectory && !Directory.Exists(fullPath))
+            {
+                Directory.CreateDirectory(fullPath);
+            }
+
+            return fullPath;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace PelteRex.CommonResources
+{
+    /// <summary>
+    /// Setters are protected, so only derived sensor classes fill these values.
+    /// </summary>
+    public abstract class AbstractSensor
+    {
+        public string Name { get; protected set; }
+        public List<string> Registers { get; protected set; }
+        public SensorDataType DataType { get; protected set; }
+        public int RegisterLength { get; protected set; }
+        public SensorType SensorType { get; protected set; }
+    }
+}
