@@ -458,7 +458,10 @@ namespace PelteRex.CommonResources
         percentage,
         milliUVI,
         UVI,
-        binary
+        binary,
+        steps,
+        bpm,
+        bpm2
     }
 
     /// <summary>

@@ -1,68 +1,72 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-
 namespace PelteRex.CommonResources.CSVDataFiles
 {
+    #region using directives
+
+    using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+
+    #endregion
+
     /// <summary>
-    /// Represents abstract CSV like file, with header and named columns
+    /// Disposable, so owners must dispose it to release the underlying file.
     /// </summary>
     public interface ICSVFile : IDisposable
     {
-        /// <summary>
-        /// Gets the number of columns.
-        /// </summary>
-        /// <value>
-        /// The number of columns.
-        /// </value>
-        int NumberOfColumns { get; }
-        /// <summary>
-        /// Gets the number of lines.
-        /// </summary>
-        /// <value>
-        /// The number of lines.
-        /// </value>
-        int NumberOfLines { get; }
-        /// <summary>
-        /// Gets the header.
-        /// </summary>
-        /// <value>
-        /// The header.
-        /// </value>
-        IEnumerable<string> Header { get; }
-        /// <summary>
-        /// Gets all data.
-        /// </summary>
-        /// <value>
-        /// All data.
-        /// </value>
-        IEnumerable<ICSVColumn> AllData { get; }
+        #region Properties
 
         /// <summary>
-        /// Reads columns
+        /// NumberOfLines has no stated rule here on whether the header row counts.
         /// </summary>
-        /// <param name="headersToRead">String header names of columns which will be read</param>
-        /// <returns>Returns loaded columns data as dictionary with header as key and data as value</returns>
-        /// <exception cref="System.ArgumentNullException"></exception>
-        /// <exception cref="System.ArgumentException">Wrong columns header in collection</exception>
+        int NumberOfColumns { get; }
+        int NumberOfLines { get; }
+
+        /// <summary>
+        /// A collection of all the header names
+        /// </summary>
+        IEnumerable<string> Header { get; }
+
+        /// <summary>
+        /// Gets a collection of ICSVColumns, where each column consists of a header name
+        /// and a collection of all the data associated with it.
+        /// </summary>
+        IEnumerable<ICSVColumn> AllData { get; }
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Writes out any buffered data.
+        /// </summary>
+        void Flush();
+
+        /// <summary>
+        /// Returns each requested header mapped to a read-only view of its column values.
+        /// </summary>
         Dictionary<string, ReadOnlyCollection<string>> ReadColumns(IEnumerable<string> headersToRead);
 
         /// <summary>
-        /// Appends new record
+        /// Keys are header names; the bool reports whether the record was appended.
         /// </summary>
-        /// <param name="data">Key value pairs containing headers and its corresponding data as new record</param>
-        /// <exception cref="System.ArgumentNullException"></exception>
-        /// <returns>Returns true if any new column be added</returns>
-        /// <remarks>Even if none new column will be added this method can be utilized to add new record</remarks>
         bool AppendRecord(Dictionary<string, string> data);
 
         /// <summary>
-        /// Writes the columns.
+        /// Used to write Data to the StreamWriter from this CSVFile.
         /// </summary>
-        /// <param name="newData">The new data.</param>
-        /// <exception cref="System.ArgumentNullException"></exception>
-        /// <remarks>All columns passed in this method will be written to CSV file. If a column doesn't exists, it will be added. If column already exists, it will be modified.
-        /// Even if none new column will be added this method can be utilized to modify already existsing columns</remarks>
+        /// <param name="newData">The keys correspond to the headers in the CSVFile.
+        /// Values are the list of strings in the order they are expected to be written to the CSVFile.</param>
         void WriteColumns(Dictionary<string, List<string>> newData);
+
+        #endregion
+
+        #region Events
+
+        /// <summary>
+        /// Listeners receive new data as it is added to the file.
+        /// </summary>
+        event EventHandler<CsvDataEventArgs> NewCsvFileData;
+
+        #endregion
     }
 }

@@ -124,11 +124,11 @@ namespace PelteRex.CommonResources.CSVDataFiles
                         UnitsEnum csvUnit;
                         UnitsEnum defaultUnit;
 
-                        // A failed parse leaves the value 0, which is checked below as UNDEFINED.
+                        // A failed parse leaves the value 0, which is checked below as None.
                         Enum.TryParse(x.MapTo, true, out csvUnit);
                         Enum.TryParse(ifWindowsDefault ? unit.BaseWindowsUnit : unit.BaseUnit, out defaultUnit);
 
-                        if (csvUnit == UnitsEnum.UNDEFINED || defaultUnit == UnitsEnum.UNDEFINED)
+                        if (csvUnit == UnitsEnum.None || defaultUnit == UnitsEnum.None)
                         {
                             throw new ArgumentException("Units for " + record.Metadata[0].DataFields[i] + " are not valid or not found in file.");
                         }

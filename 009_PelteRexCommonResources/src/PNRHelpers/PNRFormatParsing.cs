@@ -245,7 +245,7 @@ namespace PelteRex.CommonResources.PNRHelpers
             float result = 0;
             try
             {
-                if (sensorField.Signedness == ElementSigned.Signed)
+                if (sensorField.Signedness == DataFieldSignedness.Signed)
                 {
                     switch (sensorField.Length)
                     {
@@ -447,7 +447,7 @@ namespace PelteRex.CommonResources.PNRHelpers
         private static float TransformValuesFromBinary(PhysicalSensor physicalSensor, byte[] rawSensorDataAxis)
         {
 
-            if (physicalSensor.Signedness == ElementSigned.Signed)
+            if (physicalSensor.Signedness == AxesSignedness.Signed)
             {
                 return BitConverter.ToInt32(rawSensorDataAxis, 0) * (float)Math.Pow(10, physicalSensor.Exponent);
             }
@@ -678,7 +678,7 @@ namespace PelteRex.CommonResources.PNRHelpers
         /// </summary>
         internal static IEnumerable<byte> TransformValuesToBinary(double value, PhysicalSensor sensorInfo)
         {
-            if (sensorInfo.Signedness == ElementSigned.Signed)
+            if (sensorInfo.Signedness == AxesSignedness.Signed)
             {
                 return BitConverter.GetBytes(Convert.ToInt32(value / (float)Math.Pow(10, sensorInfo.Exponent)));
             }
