@@ -197,7 +197,7 @@ namespace MergeXml
           // models.
           if (models1.Count == 0)
           {
-            models1.AddRange(models2);
+            sensorType1.Add(models2);
           }
           else
           {
