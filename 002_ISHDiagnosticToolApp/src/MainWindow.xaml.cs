@@ -56,6 +56,9 @@ namespace ISHDiagnosticTool.App
             InitializeComponent();
 
             this.DataContext = this.mainViewModel;
+
+            // The trace reader loops for as long as its connection lasts, so it runs off the UI thread.
+            System.Threading.Tasks.Task.Run(() => this.mainViewModel.InitializeTrace());
         }
     }
 }

@@ -9,8 +9,8 @@ namespace SensorViewer.Common
     {
         public GeneralSensor GeneralSensor { get; private set; }
 
-        public SensorInitializationException(GeneralSensor generalSensor, string message, Exception inner)
-            : base(!string.IsNullOrEmpty(message) ? message : string.Format("Sensor initialization failed. with error:{0}", inner.Message), inner)  
+        public SensorInitializationException(GeneralSensor generalSensor = null, string message = null, Exception innerException = null)
+            : base(!string.IsNullOrEmpty(message) ? message : string.Format("Sensor initialization failed. with error:{0}", innerException.Message), innerException)  
         {
             GeneralSensor = generalSensor;
         }

@@ -347,7 +347,8 @@ namespace PelteRex.CommonResources
         /// <summary>
         /// Unknown.
         /// </summary>
-        Unknown = 30
+        Unknown = 30,
+        EnvironmentalSensor = 31
     }
 
     /// <summary>

@@ -147,10 +147,11 @@ namespace CalibrationAnalysisTool
             {
                 xmldata.sensors = xmldata.sensor;
             }
-            // The first accepted file sets the expected sensor count, because Paths is empty until
-            // then. Any later file with a different total of physical and calibrated sensors is
-            // dropped whole, before anything from it is recorded.
-            if (this.Paths.Count > 0 && this.physicalSensors.Count + this.calibratedSensors.Count != xmldata.sensors.Count)
+            // The first accepted file sets the expected sensor count; ALS sensors come from other
+            // files and are not counted. Any later file with a different total of physical and
+            // calibrated sensors is dropped whole, before anything from it is recorded.
+            int knownSensors = this.physicalSensors.Count(x => x.Type != SensorType.AmbientLightSensor) + this.calibratedSensors.Count;
+            if (knownSensors > 0 && knownSensors != xmldata.sensors.Count)
             {
                 Logger.Instance.OnLogAdd(new AddLogEventArguments(LogType.Warning, "Number of sensors in the calibration log xml file " + fileName + " is different than other provided files"));
                 return;
@@ -199,7 +200,7 @@ namespace CalibrationAnalysisTool
                         Logger.Instance.OnLogAdd(new AddLogEventArguments("Adding physical sensor type: " + sensor.Type + ", LUID is:" + sensor.LUID));
                     }
 
-                    Vector offset = Vector.Zeros(3);
+                    Vector offset = new Vector(sensor.Offset);
                     if (this.physicalSensors[current].unit != sensor.SamplingUnit)
                     {
                         for (int i = 0; i < offset.Length;i++)
@@ -254,7 +255,6 @@ namespace CalibrationAnalysisTool
 
         internal void Add(ALSLog alsXmlData, string fileName)
         {
-            Vector v = Vector.Zeros(3);
             this.Paths.Add(fileName);
             foreach (var sensor in alsXmlData.sensors)
             {
@@ -280,6 +280,7 @@ namespace CalibrationAnalysisTool
 
                     Vector offset = Vector.Zeros(3);
                     this.physicalSensors[current].total_points++;
+                    Vector v = Vector.Zeros(3);
                     v.x = sensor.averageMultiplier.val;
                     this.physicalSensors[current].scaling_factor.data.Add(v);
 
@@ -527,7 +528,7 @@ namespace CalibrationAnalysisTool
                 sensor.norm_std.RemoveAllOutliers(outliers);
                 sensor.raw_data.RemoveAllOutliers(outliers);
                 sensor.raw_Cal_data.RemoveAllOutliers(outliers);
-                foreach (int index in outliers)
+                foreach (int index in outliers.OrderByDescending(x => x))
                 {
                     if (index < sensor.devices.Count)
                     {
@@ -550,7 +551,7 @@ namespace CalibrationAnalysisTool
 
             // The fusion lists are indexed by device, like the sensor lists, so the same outlier
             // indices apply to them.
-            foreach (int index in outliers)
+            foreach (int index in outliers.OrderByDescending(x => x))
             {
                 if (this.DipAngle.data.Count > index)
                     this.DipAngle.data.RemoveAt(index);
@@ -763,7 +764,7 @@ namespace CalibrationAnalysisTool
             { 
                 return;
             }
-            foreach (int index in outliers)
+            foreach (int index in outliers.OrderByDescending(x => x))
             {
                 // Indices beyond this list are ignored, because a list can hold fewer entries than
                 // there are devices.

@@ -193,10 +193,10 @@ namespace CalibrationAnalysisTool
             try
             {
                 var log = new XmlSerializer(typeof(StaticCalibration), new XmlRootAttribute("ISS"));
-                // The writer is not disposed or flushed in the shown code, so buffered output
-                // depends on later finalization.
-                var sw = new StreamWriter(path);
-                log.Serialize(sw, data);
+                using (var sw = new StreamWriter(path))
+                {
+                    log.Serialize(sw, data);
+                }
             }
             catch(Exception e)
             {

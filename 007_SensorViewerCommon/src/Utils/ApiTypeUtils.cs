@@ -9,11 +9,11 @@ namespace SensorViewer.Common.Utils
     public static class ApiTypeUtils
     {
         /// <summary>
-        /// Every ApiType except Undefined, each paired with whether this OS can use it.
+        /// Every ApiType except None, each paired with whether this OS can use it.
         /// </summary>
         public static List<KeyValuePair<ApiType, bool>> GetListOfApi()
         {
-            return Enum.GetValues(typeof(ApiType)).Cast<ApiType>().Where(api => api != ApiType.Undefined).Select(api => new KeyValuePair<ApiType, bool>(api, CheckApiAvaibility(api))).ToList();
+            return Enum.GetValues(typeof(ApiType)).Cast<ApiType>().Where(api => api != ApiType.None).Select(api => new KeyValuePair<ApiType, bool>(api, CheckApiAvaibility(api))).ToList();
         }
 
 

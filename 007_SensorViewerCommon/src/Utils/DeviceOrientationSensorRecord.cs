@@ -100,7 +100,7 @@ namespace SensorViewer.Common.Utils
             
             var data = new List<double>(Data) { _quaternion.fX, _quaternion.fY, _quaternion.fZ, _quaternion.fW, _rotationMatrix.fRM11, _rotationMatrix.fRM12, _rotationMatrix.fRM13, _rotationMatrix.fRM21, _rotationMatrix.fRM22, _rotationMatrix.fRM23, _rotationMatrix.fRM31, _rotationMatrix.fRM32, _rotationMatrix.fRM33 };
 
-            var dataFieldsToAdd = new List<string>() { QuaternionAxisNames.X.ToString(), QuaternionAxisNames.Y.ToString(), QuaternionAxisNames.Z.ToString(), QuaternionAxisNames.W.ToString(), RotationMatrix.M11.ToString(), RotationMatrix.M12.ToString(), RotationMatrix.M13.ToString(), RotationMatrix.M21.ToString(), RotationMatrix.M22.ToString(), RotationMatrix.M23.ToString(), RotationMatrix.M31.ToString(), RotationMatrix.M32.ToString(), RotationMatrix.M33.ToString() };
+            var dataFieldsToAdd = new List<string>() { QuaternionAxisNames.fX.ToString(), QuaternionAxisNames.fY.ToString(), QuaternionAxisNames.fZ.ToString(), QuaternionAxisNames.fW.ToString(), RotationMatrix.fRM11.ToString(), RotationMatrix.fRM12.ToString(), RotationMatrix.fRM13.ToString(), RotationMatrix.fRM21.ToString(), RotationMatrix.fRM22.ToString(), RotationMatrix.fRM23.ToString(), RotationMatrix.fRM31.ToString(), RotationMatrix.fRM32.ToString(), RotationMatrix.fRM33.ToString() };
 
             var dataStrings = DataString == null ? (List<string>)null : new List<string>(DataString);
 
@@ -135,7 +135,7 @@ namespace SensorViewer.Common.Utils
             }
 
             // For example, 3 data values and fields [a, b, c, Quaternion, Rotation Matrix, s] give
-            // 16 values and fields [a, b, c, X, Y, Z, W, M11 … M33, s]. DataString keeps only the
+            // 16 values and fields [a, b, c, fX, fY, fZ, fW, fRM11 … fRM33, s]. DataString keeps only the
             // string for s.
             dataFieldsList.InsertRange(Data.Length, dataFieldsToAdd);
 

@@ -17,7 +17,7 @@ namespace SensorViewer.Common.Utils
         {
             switch (messageType)
             {
-                case MessageType.Info:
+                case MessageType.Normal:
                     return DefaultColor;
                 case MessageType.Warning:
                     return WarningColor;
@@ -26,7 +26,7 @@ namespace SensorViewer.Common.Utils
                 case MessageType.Success:
                     return SuccessColor;
                 // Any unlisted value, including a cast undefined number, gets the same grey as
-                // Info.
+                // Normal.
                 default:
                     return DefaultColor;
             }

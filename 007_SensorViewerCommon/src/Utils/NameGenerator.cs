@@ -38,9 +38,9 @@ namespace SensorViewer.Common.Utils
         private static string GetSensorFileName(GeneralSensor generalSensor)
         {
             string name;
-            // Only environmental and GPS_3 sensors use their friendly name. An empty name falls
+            // Only environmental and position sensors use their friendly name. An empty name falls
             // back to the type name plus " Sensor".
-            if (generalSensor.SensorType.Equals(SensorType.EnvironmentalSensor) || generalSensor.SensorType.Equals(SensorType.GPS_3))
+            if (generalSensor.SensorType.Equals(SensorType.EnvironmentalSensor) || generalSensor.SensorType.Equals(SensorType.Position))
             {
                 name = !string.IsNullOrEmpty(generalSensor.FriendlyName) ? generalSensor.FriendlyName : (generalSensor.SensorType + " Sensor");
             }

@@ -20,7 +20,7 @@ namespace SensorViewer.Common.Utils
         private readonly string _fileName;
         private readonly TimestampType _timeStampType;
         private Task _updateQueueTask;
-        private bool _isCollecting;
+        private volatile bool _isCollecting;
 
         public SensorDataLogger(string fileName, TimestampType timeStampType)
         {
@@ -36,11 +36,13 @@ namespace SensorViewer.Common.Utils
                 if (_sensorDataFile == null)
                 {
                     _sensorDataFile = new SensorDataFile(_fileName, false, false) { TimestampFormat = "{0:" + CultureInfo.DefaultThreadCurrentCulture.DateTimeFormat.FullDateTimePattern + "}" };
+                    _isCollecting = true;
                     _updateQueueTask = Task.Factory.StartNew(() =>
                                                             {
                                                                 while (_isCollecting)
                                                                 {
                                                                     ParseRecords();
+                                                                    _sensorDataFile.Flush();
                                                                     Thread.Sleep(500);
                                                                 }
                                                             });
@@ -62,7 +64,11 @@ namespace SensorViewer.Common.Utils
                     return;
                 }
                 _isCollecting = false;
-                _updateQueueTask.Wait();
+            }
+            // Waited outside the lock, which the background loop takes to write.
+            _updateQueueTask.Wait();
+            lock (_locker)
+            {
                 ParseRecords();
                 _sensorDataFile.Flush();
                 _sensorDataFile.Dispose();

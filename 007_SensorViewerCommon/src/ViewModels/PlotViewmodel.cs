@@ -43,7 +43,7 @@ namespace SensorViewer.Common.ViewModels
         private SensorRecord _sensorRecordToUpdate;
         private readonly ISet<string> _knownDisabledAxesInChart = new SortedSet<string>();
 
-        public event EventHandler<EventArgs> ResetChartEvaluation;
+        public event EventHandler<System.EventArgs> ResetChartEvaluation;
 
         public PlotViewModel()
         {
@@ -247,7 +247,7 @@ namespace SensorViewer.Common.ViewModels
         {
             var handler = ResetChartEvaluation;
             if (handler != null)
-                handler(this, EventArgs.Empty);
+                handler(this, System.EventArgs.Empty);
         }
 
         private void DisableDefalutAxis()

@@ -421,7 +421,7 @@ namespace SensorViewer.Common.ViewModels
         {
             // A missing setting converts to false, and a non-boolean string throws. The setter
             // ignores assignments.
-            get { return Convert.ToBoolean(ConfigurationManager.AppSettings["IsEnablePoll"]); }
+            get { return Convert.ToBoolean(System.Configuration.ConfigurationManager.AppSettings["IsEnablePoll"]); }
             set
             {
             }

@@ -89,7 +89,7 @@ namespace CalibrationAnalysisTool.Alg
                 msg += "Please rerun full calibration on this device and make sure the manipulation sequence during the calibration is correctly performed.";
                 // A single disagreeing run is logged as a warning and more than one as an error.
                 // Either way the result is false, even though final has still been set.
-                Logger.Instance.OnLogAdd(new AddLogEventArguments(outlierIndexes.Count > 1 ? LogType.ERROR : LogType.WARNING, msg));
+                Logger.Instance.OnLogAdd(new AddLogEventArguments(outlierIndexes.Count > 1 ? LogType.Error : LogType.Warning, msg));
                 return false;
             }
             return true;

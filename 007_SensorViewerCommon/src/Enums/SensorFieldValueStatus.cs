@@ -1,4 +1,4 @@
-namespace Win7SensorApi
+namespace SensorViewer.Common.Enums
 {
     /// <summary>
     /// Describes the possible statuses returned when querying an individual field in the

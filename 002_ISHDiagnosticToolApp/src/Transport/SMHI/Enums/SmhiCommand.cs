@@ -1,0 +1,7 @@
+namespace ISHDiagnosticTool.Transport.SMHI.Enums
+{
+    public enum SmhiCommand : byte
+    {
+        GetStatistics = 1
+    }
+}

@@ -1,0 +1,10 @@
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("SensorSuite.Tests")]
+
+namespace CalibrationAnalysisTool
+{
+    public partial class App
+    {
+    }
+}

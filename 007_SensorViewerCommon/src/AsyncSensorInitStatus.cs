@@ -1,0 +1,8 @@
+namespace SensorViewer.Common
+{
+    public enum AsyncSensorInitStatus
+    {
+        Success,
+        Error
+    }
+}

@@ -1,0 +1,10 @@
+namespace SensorViewer.Common.Enums
+{
+    public enum MessageType
+    {
+        Normal,
+        Warning,
+        Error,
+        Success
+    }
+}

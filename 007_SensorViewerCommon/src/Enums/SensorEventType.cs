@@ -1,0 +1,11 @@
+namespace SensorViewer.Common.Enums
+{
+    public enum SensorEventType
+    {
+        /// <summary>
+        /// An ordinary reading.
+        /// </summary>
+        Data,
+        SHAKE
+    }
+}

@@ -1,0 +1,8 @@
+namespace SensorViewer.Common.Enums
+{
+    public enum SensorRefreshType
+    {
+        Data,
+        DataAndReadWriteProperties
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using PelteRex.CommonResources;
+using SensorViewer.Common.Enums;
+using SensorViewer.Common.EventArgs;
+
+namespace SensorViewer.Common.Interfaces
+{
+    /// <summary>
+    /// A sensor API (Windows 7, Windows 8 or Windows 10) as the viewer uses it.
+    /// </summary>
+    public interface ISensorsApi : IDisposable
+    {
+        Task<int> GetAsyncAllSensors(Action<ISensorsApi, SensorViewModelAsyncInitResult> sensorCreated, Action initializationCompleted, CancellationToken cancellationToken);
+        IEnumerable<ISensorViewModel> GetAllSensors();
+        object GetProperty(GeneralSensor generalSensor, ReadWriteSensorProperty propertyType);
+        void SetProperty(GeneralSensor generalSensor, ReadWriteSensorProperty propertyType, object newValue);
+        void StartSensorStreaming(GeneralSensor generalSensor);
+        void StopSensorStreaming(GeneralSensor generalSensor);
+        void UpdateSensorData(GeneralSensor generalSensor);
+        SensorState? GetSensorStatus(GeneralSensor generalSensor);
+
+        event EventHandler<SensorDataEventArgs> SensorDataUpdated;
+        event EventHandler<SensorAddedEventArgs> SensorAdded;
+        event EventHandler<SensorEventArgs> SensorEventReceived;
+        event EventHandler<SensorStateChangedEventArgs> SensorStateChanged;
+        event EventHandler<SensorLeaveEventArgs> SensorLeave;
+        event EventHandler SpecialEvents;
+    }
+}
