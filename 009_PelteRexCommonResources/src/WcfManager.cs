@@ -36,7 +36,7 @@ namespace PelteRex.CommonResources
 			{
 				var serviceModelSectionGroup = ServiceModelSectionGroup.GetSectionGroup(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None));
 
-				if (serviceModelSectionGroup != null)
+				if (serviceModelSectionGroup != null && serviceModelSectionGroup.Services.Services.Count > 0)
 				{
 					serviceHost = serviceHostCreator(null);
 				}
@@ -57,7 +57,7 @@ namespace PelteRex.CommonResources
 					{
 						case BindingType.Tcp:
 							baseAddress = string.Format("{0}://{1}:{2}/{3}", GetProtocolExtension(bindingType),
-														 string.IsNullOrEmpty(serviceHostAddress) ? serviceName : 0.ToString(CultureInfo.InvariantCulture),
+														 string.IsNullOrEmpty(serviceHostAddress) ? Environment.MachineName : serviceHostAddress,
 														 port, serviceName);
 							break;
 						case BindingType.Http:
@@ -65,7 +65,7 @@ namespace PelteRex.CommonResources
 							{
 								throw new ArgumentException("Service name and service host can not be null or empty for HTTP binding");
 							}
-							baseAddress = string.Format("{0}://{1}:{2}", GetProtocolExtension(bindingType), serviceName, port);
+							baseAddress = string.Format("{0}://{1}:{2}", GetProtocolExtension(bindingType), string.IsNullOrEmpty(serviceHostAddress) ? serviceName : serviceHostAddress, port);
 							break;
 						default:
 							throw new ArgumentOutOfRangeException("bindingType");
@@ -112,7 +112,7 @@ namespace PelteRex.CommonResources
 					{
 						serviceHost.AddServiceEndpoint(typeof(IMetadataExchange),
 													   MetadataExchangeBindings.CreateMexTcpBinding(),
-													   baseAddress.Replace(port.ToString(CultureInfo.InvariantCulture), (port + 1).ToString(CultureInfo.InvariantCulture)));
+													   new UriBuilder(baseAddress) { Port = port + 1, Path = "mex" }.Uri);
 					}
 					serviceHost.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
 					serviceHost.AddServiceEndpoint(new UdpDiscoveryEndpoint());
@@ -280,7 +280,7 @@ namespace PelteRex.CommonResources
 		/// <param name="bindingType">Binding type to be used for communication</param>
 		/// <param name="address">Address representing the first part of the URI of generated endpoint address</param>
 		/// <param name="port">Port representing the second part of the URI of generated endpoint address</param>
-		public T CreateRemoteService(WcfLocalServicesManager.BindingType bindingType = WcfLocalServicesManager.BindingType.Tcp, string address = null, int port = 0, bool validateChannel = true, bool throwCreationException = false)
+		public T CreateRemoteService(WcfLocalServicesManager.BindingType bindingType = WcfLocalServicesManager.BindingType.Tcp, string address = null, int port = 0, bool validateChannel = true, bool throwCreationException = false, string serviceName = null)
 		{
 			var connection = default(T);
 			try
@@ -296,7 +296,7 @@ namespace PelteRex.CommonResources
 				if (channelFactory == null)
 				{
 					channelFactory = new ChannelFactory<T>(SetBinding(bindingType),
-															 SetEndPoint(bindingType, address, port));
+															 SetEndPoint(bindingType, address, port, serviceName));
 				}
 				_communicationObject = channelFactory;
 
@@ -384,7 +384,8 @@ namespace PelteRex.CommonResources
 					{
 						var binding = new BasicHttpBinding(BasicHttpSecurityMode.None)
 						{
-							UseDefaultWebProxy = false
+							UseDefaultWebProxy = false,
+							MessageEncoding = WSMessageEncoding.Mtom
 						};
 
 						return binding;

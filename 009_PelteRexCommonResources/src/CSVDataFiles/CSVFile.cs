@@ -298,12 +298,7 @@ namespace PelteRex.CommonResources.CSVDataFiles
         /// <summary>
         /// This occurs when new CSV file data are available
         /// </summary>
-        public event EventHandler<CsvDataEventArgs> NewCsvFileData
-        {
-            // Both accessors throw, so subscribing to this event is never possible.
-            add { throw new NotSupportedException(); }
-            remove { throw new NotSupportedException(); }
-        }
+        public event EventHandler<CsvDataEventArgs> NewCsvFileData;
 
         /// <summary>
         /// Rewrites current cache with newly parsed header

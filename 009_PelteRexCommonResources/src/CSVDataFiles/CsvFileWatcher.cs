@@ -18,7 +18,6 @@ namespace PelteRex.CommonResources.CSVDataFiles
         private const int ASCII_EOF = -1;
         private const int ASCII_EOL = 13;
         private const int ASCII_LF = 10;
-        private const double RESOLUTION_IN_MILLISECONDS = 10;
         
         private readonly object _fileLock = new object();
         private readonly StreamReader _streamReader;
@@ -26,6 +25,7 @@ namespace PelteRex.CommonResources.CSVDataFiles
         private readonly string _filePath;
         private DateTime _lastWriteTime = DateTime.MinValue;
         private string[] _headers;
+        private readonly List<char> _partialLine = new List<char>();
         private bool _isDisposed;
 
         public CsvFileWatcher(double watcherInterval, string filePath)
@@ -66,31 +66,27 @@ namespace PelteRex.CommonResources.CSVDataFiles
             ReadLines(true);
         }
         /// <summary>
-        /// Returns a line only once its CR terminator has been read; at end of file the stream
-        /// position is rewound and null is returned, so a partially written line is read again in
-        /// full on a later tick.
+        /// Returns a line only once its LF terminator has been read; at end of file the characters
+        /// read so far are kept and null is returned, so a partially written line is completed on a
+        /// later tick.
         /// </summary>
-        private static string ReadLine(StreamReader streamReader)
+        private string ReadLine(StreamReader streamReader)
         {
-            var startPosition = streamReader.BaseStream.Position;
-            var lineRead = new List<char>();
-
             int data = 0;
-            while (data != ASCII_EOF && data != ASCII_EOL)
+            while (data != ASCII_EOF && data != ASCII_LF)
             {
                 data = streamReader.Read();
-                // LF and all control characters below space are dropped, so CRLF and bare CR
-                // endings both end a line, but a bare LF never does.
+                // CR and all control characters below space are dropped, so CRLF and bare LF
+                // endings both end a line.
                 if (data != ASCII_EOF && data != ASCII_EOL && data != ASCII_LF && data >= ASCII_SPACE)
-                    lineRead.Add((char) data);
+                    _partialLine.Add((char) data);
             }
-            if (data != ASCII_EOF)
-                return new string(lineRead.ToArray());
-            
-            // Only the base stream is rewound; characters already buffered inside the StreamReader
-            // are not discarded by this.
-            streamReader.BaseStream.Position = startPosition;
-            return null;
+            if (data == ASCII_EOF)
+                return null;
+
+            var line = new string(_partialLine.ToArray());
+            _partialLine.Clear();
+            return line;
         }
 
         private void ReadLines(bool sendCompletedLinesAsRecords)
@@ -103,15 +99,14 @@ namespace PelteRex.CommonResources.CSVDataFiles
             {
                 var currentWriteTime = File.GetLastWriteTimeUtc(_filePath);
 
-                // Lines are read only when the write time has advanced by at least 10 ms since the
-                // last line read; smaller changes wait for a later write.
-                if (_lastWriteTime >= currentWriteTime ||
-                    (currentWriteTime - _lastWriteTime).TotalMilliseconds < RESOLUTION_IN_MILLISECONDS)
+                // Lines are read when the write time has advanced or the file holds bytes not read
+                // yet, so writes within one tick of the file clock are not left behind.
+                if (_lastWriteTime >= currentWriteTime && _streamReader.BaseStream.Position >= _streamReader.BaseStream.Length)
                     return;
                 string readLine;
                 while ((readLine = ReadLine(_streamReader)) != null)
                 {
-                    _lastWriteTime = File.GetLastWriteTimeUtc(_filePath);
+                    _lastWriteTime = currentWriteTime;
                     if (!sendCompletedLinesAsRecords)
                         continue;
                     var records = readLine.ToRecord();

@@ -826,10 +826,10 @@ namespace PelteRex.CommonResources.CSVDataFiles
 
             if (timestampType == TimestampType.Relative || timestampType == TimestampType.All)
             {
-                // The relative time goes to the existing timestamp header that has an empty axis,
-                // or to "Time [millisecond]" when there is none. The value is written as raw
+                // The relative time goes to the existing relative timestamp header, or to
+                // "Time [millisecond]" when there is none. The value is written as raw
                 // MilliSeconds with no unit conversion.
-                var str = timestamps.FirstOrDefault(h => h.Axis.IsNullOrEmpty()).SafeToString("Time [millisecond]");
+                var str = timestamps.FirstOrDefault(h => "Timestamp".Equals(h.Axis, StringComparison.OrdinalIgnoreCase)).SafeToString("Time [millisecond]");
                 if (!outputDictionary.ContainsKey(str))
                 {
                     outputDictionary.Add(str, "");

@@ -41,9 +41,11 @@ namespace PelteRex.CommonResources.PNRHelpers
         /// <param name="luidString">The string will be sent to firmware.</param>
         public LUID(string luidString)
         {
-            // Trim removes any of the prefix's characters from both ends, not the exact prefix
-            // text.
-            byte[] luidBuffer = luidString.Trim(LUID_CONSTANT_PROPERTY_STRING.ToCharArray()).Trim().ByteFromStringHex();
+            if (luidString.StartsWith(LUID_CONSTANT_PROPERTY_STRING))
+            {
+                luidString = luidString.Substring(LUID_CONSTANT_PROPERTY_STRING.Length);
+            }
+            byte[] luidBuffer = luidString.Trim().ByteFromStringHex();
             // The hex string holds each 16-bit field most significant byte first; swapping bytes
             // 0-5 in pairs puts them in the order SetLuidFromBytes expects.
             ReverseLuidArrayFromString(luidBuffer);

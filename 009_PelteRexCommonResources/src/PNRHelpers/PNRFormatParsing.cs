@@ -59,9 +59,7 @@ namespace PelteRex.CommonResources.PNRHelpers
             // zero length would loop forever, which is why it stops the scan.
             for (var index = 0; index < rawData.Length; index += rawData[index])
             {
-                // Unlike the byte-array overload of ConvertToPNRFrames, a length running past the
-                // end of the buffer is not caught here and goes to SubArray.
-                var subArray = rawData[index] == 0 ? null : rawData.SubArray((uint)index, rawData[index]);
+                var subArray = (rawData[index] == 0 || (rawData[index] + index) > rawData.Length) ? null : rawData.SubArray((uint)index, rawData[index]);
                 if (subArray == null)
                 {
                     message.AppendLine(string.Format("The data starts at index {0} recorded partially or corrupted. Specified length {1} shorter than remaining data length.", index, rawData[index]));
@@ -340,7 +338,7 @@ namespace PelteRex.CommonResources.PNRHelpers
             var records = new List<byte[]>();
             for (var index = 0; index < rawData.Length; index += rawData[index])
             {
-                var subArray = rawData[index] == 0 ? null : rawData.SubArray((uint)index, rawData[index]);
+                var subArray = (rawData[index] == 0 || (rawData[index] + index) > rawData.Length) ? null : rawData.SubArray((uint)index, rawData[index]);
                 if (subArray == null)
                 {
                     message.AppendLine(string.Format("The data starts at index {0} recorded partially or corrupted. Specified length {1} shorter than remaining data length.", index, rawData[index]));

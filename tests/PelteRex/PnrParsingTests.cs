@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PelteRex.CommonResources;
+using PelteRex.CommonResources.PNRHelpers;
+using Xunit;
+
+namespace SensorSuite.Tests.PelteRexCommonResources
+{
+    public class PnrParsingTests
+    {
+        private static byte[] Frame(int typeId, ulong microSeconds, params byte[][] values)
+        {
+            var luid = new LUID { SensorTypeID = (ushort)typeId, VendorID = 1, ModelID = 2, flag = LUIDFlags.Physical };
+            var frame = luid.ToByteArray().Concat(BitConverter.GetBytes(microSeconds)).Concat(values.SelectMany(v => v)).ToList();
+            frame.Insert(0, (byte)(frame.Count + 1));
+            return frame.ToArray();
+        }
+
+        [Theory]
+        [InlineData(0x73, SensorType.Accelerometer, "g0", 0.001, 500, -250, 1000)]
+        [InlineData(0x76, SensorType.Gyro, "deg__sec", 0.001, 1500, 0, -3000)]
+        [InlineData(0xC2, SensorType.Magnometer, "milliGauss", 0.1, 5000, -2500, 10)]
+        [InlineData(0x41, SensorType.AmbientLight, "lux", 0.01, 25000)]
+        [InlineData(0x31, SensorType.Pressure, "Bar", 0.00001, 101325)]
+        public void PhysicalFrameOfEachKindIsParsed(int typeId, SensorType type, string unit, double scale, params int[] raw)
+        {
+            string error;
+            var record = PNRFormatParsing.ParsePNRData(Frame(typeId, 1500000, raw.Select(BitConverter.GetBytes).ToArray()), out error).Single();
+
+            Assert.Equal(string.Empty, error);
+            Assert.Equal(type, record.Sensor.SensorType);
+            Assert.Equal(typeId, record.Sensor.LocalLUID.SensorTypeID);
+            Assert.Equal(1500, record.MilliSeconds);
+            Assert.Equal(raw.Select(r => Math.Round(r * scale, 5)), record.Data.Select(d => Math.Round(d, 5)));
+            Assert.Equal(Sensors(type).Registers, record.Metadata[0].DataFields);
+            Assert.All(record.Metadata[0].DataFieldUnits, u => Assert.Equal(unit, u));
+        }
+
+        private static AbstractSensor Sensors(SensorType type)
+        {
+            return global::PelteRex.CommonResources.Sensors.SensorFactory.Factory(type);
+        }
+
+        [Fact]
+        public void IshFramesAreParsedWithTheirDefinitionsInTimeOrder()
+        {
+            var light = Frame(0x41, 2000, BitConverter.GetBytes((ushort)300));
+            var accelerometer = Frame(0x73, 1000, BitConverter.GetBytes(500), BitConverter.GetBytes(-250), BitConverter.GetBytes(1000));
+            string error;
+            var records = PNRFormatParsing.ParsePNRDataForISHSensor(light.Concat(accelerometer).ToArray(), out error, false)
+                .Cast<CombinedSensorRecord>().SelectMany(r => r.Records).ToList();
+
+            Assert.Equal(string.Empty, error);
+            Assert.Equal(new[] { "Accelerometer", "ALS" }, records.Select(r => r.CsvSensorName));
+            Assert.Equal(new[] { 1.0, 2.0 }, records.Select(r => r.MilliSeconds));
+            Assert.Equal(new[] { 0.5, -0.25, 1, 300 }, records.SelectMany(r => r.Data).Select(d => Math.Round(d, 5)));
+            Assert.Equal(new[] { "g0", "g0", "g0", "lux" }, records.SelectMany(r => r.Metadata[0].DataFieldUnits));
+        }
+
+        [Fact]
+        public void TruncatedFrameIsReportedAndEarlierFramesKept()
+        {
+            var good = Frame(0x41, 1000, BitConverter.GetBytes(100));
+            var truncated = Frame(0x73, 2000, BitConverter.GetBytes(1), BitConverter.GetBytes(2), BitConverter.GetBytes(3)).Take(12);
+            string error;
+            var records = PNRFormatParsing.ParsePNRData(good.Concat(truncated).ToArray(), out error);
+
+            Assert.Equal(SensorType.AmbientLight, records.Single().Sensor.SensorType);
+            Assert.Contains("recorded partially or corrupted", error);
+        }
+    }
+}
