@@ -1,6 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("SensorSuite.Tests")]
 
 namespace CalibrationToolGUI
 {

@@ -292,9 +292,10 @@ namespace CalibrationToolGUI
             }
             else
             {
-                // A null or empty line after the process has exited is treated as its exit. The
-                // local process has no Exited handler, so this is how its end is noticed.
-                if (calibrationProcess.HasExited)
+                // The local process has no Exited handler: the end of its output (a null line) is
+                // its end, once it has exited (a finite wait: an endless one would also wait for
+                // this very output to end). Remote, a null or empty line after the exit counts.
+                if (remote ? calibrationProcess.HasExited : e.Data == null && calibrationProcess.WaitForExit(int.MaxValue))
                 {
                     calibrationProcess_Exited(sender, e);
                 }

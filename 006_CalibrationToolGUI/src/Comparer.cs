@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Brirelin.MathUtils;
 
 namespace CalibrationToolGUI
 {
@@ -72,13 +73,13 @@ namespace CalibrationToolGUI
             Vector[] thetaV = new Vector[lines];
             for (int row = 0; row < lines; row++)
             {
-                thetaV[row] = averages[0].getVectorRow(row);
+                thetaV[row] = new Vector(averages[0].getRow(row));
             }
             for (int i = 1; i < averages.Count; i++)
             {
                 for (int row = 0; row < lines; row++)
                 {
-                    thetaV[row] = thetaV[row] + averages[i].getVectorRow(row);
+                    thetaV[row] = thetaV[row] + new Vector(averages[i].getRow(row));
                 }
             }
             for (int row = 0; row < lines; row++)
@@ -98,7 +99,7 @@ namespace CalibrationToolGUI
                 anglesPerFile.Add(new double[lines]);
                 for (int row = 0; row < lines; row++)
                 {
-                    Vector theta2 = averages[j].getVectorRow(row);
+                    Vector theta2 = new Vector(averages[j].getRow(row));
                     // Example: rows (1,0,0) and (1,1,0) give acos(1/√2) = 45°. A ratio rounded
                     // past 1, or a zero-length vector, yields NaN, which the comparison below
                     // never records as the maximum.

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using Brirelin.MathUtils;
+using CalibrationAnalysisTool;
 
 namespace CalibrationToolGUI
 {

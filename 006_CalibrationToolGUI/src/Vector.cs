@@ -4,6 +4,7 @@ using System.Xml.Schema;
 using System.Collections.Generic;
 
 using System.Xml.Serialization;
+using Brirelin.MathUtils;
 
 namespace CalibrationToolGUI
 {

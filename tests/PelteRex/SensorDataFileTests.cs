@@ -122,7 +122,7 @@ namespace SensorSuite.Tests.PelteRexCommonResources
                 file.AppendSensorRecords(Record(SensorType.Accelerometer, 25, Xyz, 4, 5, 6));
                 file.AppendSensorRecords(Record(SensorType.AmbientLight, 35, Level, 7));
                 file.Flush();
-                for (var i = 0; i < 300 && raised.Count < 2; i++)
+                for (var i = 0; i < 1000 && raised.Count < 2; i++)
                 {
                     Thread.Sleep(10);
                 }

@@ -225,7 +225,7 @@ namespace Win7SensorApi
                     this.CreateGeneralSensor(sensorType, luidStr, description, friendlyName, devicePath, sensorUniqueId, minReportInterval);
                 }
 
-                if (!isCategory)
+                if (!isState)
                 {
                     // For the state property, the stored numeric value is replaced by the
                     // converted state. A number outside the enum, or text that does not parse, is
@@ -249,11 +249,11 @@ namespace Win7SensorApi
                         });
                 }
 
-                if (!isType)
+                if (!isConnection)
                 {
                     // The connection type is shown as an enum name when the number is a defined
                     // SensorConnectionTypes value, and left as it was otherwise.
-                    isState = this.SensorValueUpdate<object>(
+                    isConnection = this.SensorValueUpdate<object>(
                         SensorPropertyKeys.SENSOR_PROPERTY_CONNECTION_TYPE,
                         win7SensorDataField,
                         sensorValue,
@@ -271,12 +271,12 @@ namespace Win7SensorApi
                         });
                 }
 
-                if (!isState)
+                if (!isType)
                 {
                     // The type GUID string is swapped for its known name when the GUID appears in
                     // SensorValuesStorage.SensorTypes. An unparsable or unknown string is kept
                     // unchanged.
-                    isState = this.SensorValueUpdate<string>(
+                    isType = this.SensorValueUpdate<string>(
                         SensorPropertyKeys.SENSOR_PROPERTY_TYPE,
                         win7SensorDataField,
                         sensorValue,
@@ -302,11 +302,11 @@ namespace Win7SensorApi
                         });
                 }
 
-                if (!isConnection)
+                if (!isCategory)
                 {
                     // The functional category works the same way, but it is looked up in
                     // SensorValuesStorage.SensorCategories.
-                    isConnection = this.SensorValueUpdate<string>(
+                    isCategory = this.SensorValueUpdate<string>(
                         SensorPropertyKeys.WPD_FUNCTIONAL_OBJECT_CATEGORY,
                         win7SensorDataField,
                         sensorValue,
@@ -446,19 +446,19 @@ namespace Win7SensorApi
 
                 switch (type)
                 {
-                    case SensorType.Accelerometer3D:
+                    case SensorType.Accelerometer:
                         assocType = SensorTypes.SENSOR_TYPE_ACCELEROMETER_3D;
                         break;
                     case SensorType.AmbientLight:
                         assocType = SensorTypes.SENSOR_TYPE_AMBIENT_LIGHT;
                         break;
-                    case SensorType.Gyrometer3D:
+                    case SensorType.Gyro:
                         assocType = SensorTypes.SENSOR_TYPE_GYROMETER_3D;
                         break;
                     case SensorType.Humidity:
                         assocType = SensorTypes.SENSOR_TYPE_ENVIRONMENTAL_HUMIDITY;
                         break;
-                    case SensorType.Compass3D:
+                    case SensorType.Compass:
                         assocType = SensorTypes.SENSOR_TYPE_COMPASS_3D;
                         break;
                     case SensorType.Barometer:
@@ -476,7 +476,7 @@ namespace Win7SensorApi
                     case SensorType.Compass2D:
                         assocType = SensorTypes.SENSOR_TYPE_COMPASS_2D;
                         break;
-                    case SensorType.Thermometer:
+                    case SensorType.Temperature:
                         assocType = SensorTypes.SENSOR_TYPE_ENVIRONMENTAL_TEMPERATURE;
                         break;
                     case SensorType.SimpleOrientation:
@@ -500,7 +500,7 @@ namespace Win7SensorApi
                     case SensorType.GeomagneticOrientation:
                         assocType = SensorValuesStorage.SENSOR_TYPE_GEOMAGNETIC_ORIENTATION.Guid;
                         break;
-                    case SensorType.Magnetometer:
+                    case SensorType.Magnometer:
                         assocType = SensorValuesStorage.SENSOR_TYPE_MAGNETOMETER.Guid;
                         break;
                     case SensorType.Custom:
@@ -779,7 +779,7 @@ namespace Win7SensorApi
             }
             finally
             {
-                if (portableDeviceValue != null)
+                if (portableDeviceValue != null && Marshal.IsComObject(portableDeviceValue))
                 {
                     Marshal.ReleaseComObject(portableDeviceValue);
                 }
@@ -881,10 +881,9 @@ namespace Win7SensorApi
 
                 var dataFieldInfos = new[]
                 {
-                    new DataFieldInfo(SensorPropertyKeys.SENSOR_PROPERTY_CHANGE_SENSITIVITY, sensorProperties)
+                    new DataFieldInfo(propertykey, sensorProperties)
                 };
 
-                // The change-sensitivity key is always used here, whatever key was read above.
                 internalSensor.SetPropertiesAsIDictionary(dataFieldInfos);
             }
             finally
@@ -902,7 +901,7 @@ namespace Win7SensorApi
                     Marshal.FreeHGlobal(propVariantPtrInner);
                 }
 
-                if (properties != null)
+                if (properties != null && Marshal.IsComObject(properties))
                 {
                     Marshal.ReleaseComObject(properties);
                 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using PelteRex.CommonResources;
-using PelteRex.CommonResources.DataFields;
 using SensorViewer.Common;
 using SensorViewer.Common.Enums;
 using SensorViewer.Common.EventArgs;
@@ -48,7 +47,7 @@ namespace Win7SensorApi
             // Skipping the record update when nobody listens avoids mutating records no one will
             // see.
             if (SensorEventReceived == null) return;
-            SensorRecordCsvHelper.UpdateCsvSensorName(e.SensorRecord, CustomSensorOsType.Win7);
+            SensorRecordCsvHelper.UpdateCsvSensorName(e.SensorRecord, CustomSensorOsType.Windows);
             SensorEventReceived(sender, e);
         }
 
@@ -119,11 +118,10 @@ namespace Win7SensorApi
             Action<Win7AsyncSensorInitResult> win7AsyncSensorInitResult = null;
             if (sensorCreated != null)
             {
-                // On success the init data may still be null, giving a result with no view model
-                // but the error; on other statuses CreateViewModel is called directly, so null
-                // init data there would throw.
+                // A failed sensor may come without init data, giving a result with no view model
+                // but the error; a good one always carries its init data.
                 win7AsyncSensorInitResult = result => sensorCreated(this,
-                           result.InitStatus == AsyncSensorInitStatus.Success
+                           result.InitStatus == AsyncSensorInitStatus.Error
                                ? new SensorViewModelAsyncInitResult(
                                      result.SensorInitData == null ? null : CreateViewModel(result.SensorInitData), result.Error, true)
                                : new SensorViewModelAsyncInitResult(CreateViewModel(result.SensorInitData), true));
@@ -309,7 +307,7 @@ namespace Win7SensorApi
 
         private void UpdateSensorRecord(SensorRecord record)
         {
-            SensorRecordCsvHelper.UpdateCsvSensorName(record, CustomSensorOsType.Win7);
+            SensorRecordCsvHelper.UpdateCsvSensorName(record, CustomSensorOsType.Windows);
             UpdateDuplicatedAxes(record);
         }
 

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using ISH.Oxygen.SensorViewer.Common.DataModel;
 using Windows7.Sensors;
 
 namespace Win7SensorApi
