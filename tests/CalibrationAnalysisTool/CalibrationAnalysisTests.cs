@@ -34,6 +34,7 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
 
         private static double[] AccelOffset(int k) => new[] { 0.1 * k, 0.2 - 0.05 * k, 0.3 + 0.02 * k };
         private static double[] MagOffset(int k, int outlier) => new[] { 10 + k + (k == outlier ? 1000 : 0), 20.0 + k, 30.0 - k };
+        private static double AlsFactor(int k, int alsOutlier) => alsOutlier < 0 ? 2 : k == alsOutlier ? 4 : 2 + 0.1 * k;
         private static double[] Noise(int k) => new[] { 0.1 + 0.01 * k, 0.2 + 0.01 * k, 0.3 + 0.01 * k };
 
         private static string M(string name, params double[] v) =>
@@ -54,7 +55,7 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
             + $"<AverageMultiplier><Values>{factor}</Values></AverageMultiplier></Sensor>";
 
         /// <summary>Writes one motion log (and an ALS log when asked) per device; device g0Device logs its accelerometer in g0.</summary>
-        private void WriteDevices(int count, int outlier = -1, int g0Device = -1, bool als = true)
+        private void WriteDevices(int count, int outlier = -1, int g0Device = -1, bool als = true, int alsOutlier = -1)
         {
             const double g = 9.80665;
             double[] accelRows = { g, 0, 0, -g, 0, 0, 0, g, 0, 0, -g, 0, 0, 0, g, 0, 0, -g };
@@ -72,7 +73,7 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
                 if (als)
                 {
                     File.WriteAllText(Path.Combine(device, "als_logfile.xml"),
-                        $"<Log Date=\"2020-01-01\" Type=\"ALS\">{AlsSensor(AlsLuid, true, 2)}{AlsSensor(Als2Luid, false, 0.5)}</Log>");
+                        $"<Log Date=\"2020-01-01\" Type=\"ALS\">{AlsSensor(AlsLuid, true, AlsFactor(k, alsOutlier))}{AlsSensor(Als2Luid, false, 0.5)}</Log>");
                 }
             }
         }
@@ -114,6 +115,18 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
             Assert.Equal(1, magOffsetX.Outliers);
             Assert.Equal(new[] { "Accelerometer", "AmbientLightSensor", "AmbientLightSensor_2", "Magnetometer" },
                 report.GetVirtualSensors().Select(x => x.Sensor).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void AlsErrorOfTheModel_LeavesOutOnlyTheAlsOutlierDevice()
+        {
+            WriteDevices(10, alsOutlier: 9);
+
+            var report = Run(2, out bool ok).getReport();
+
+            Assert.True(ok);
+            var kept = Enumerable.Range(0, 9).Select(k => AlsFactor(k, 9)).ToList();
+            Assert.Equal(kept.Average(f => Math.Abs(kept.Average() - f) / f), report.GetVirtualSensors().Single(x => x.Sensor == "AmbientLightSensor").Average, 9);
         }
 
         [Fact]

@@ -399,17 +399,14 @@ namespace CalibrationAnalysisTool
 
         /// <summary>
         /// Per device, the mean relative error of the shared factor. Example: factor 2, measured
-        /// 50, expected 110 gives |100 - 110| / 110 ≈ 0.091. Devices listed as scaling_factor
-        /// outliers are computed but left out of the statistics. devices needs at least success
-        /// entries.
+        /// 50, expected 110 gives |100 - 110| / 110 ≈ 0.091. Outlier devices are already removed by
+        /// FindPerModel. devices needs at least success entries.
         /// </summary>
         public AlgPerf FindALSError(string sensor, string str, double scalingFactor)
         {
             AlgPerf perormance = new AlgPerf(sensor, str);
 
             double[] errorsAll = new double[success];
-            double[] errors = new double[success - scaling_factor.outliers.Count];
-            int count = 0;
             for (int dev = 0; dev < success; dev++)
             {
                 errorsAll[dev] = 0;
@@ -420,13 +417,8 @@ namespace CalibrationAnalysisTool
                         devices[dev].multipliers[i].expected) / devices[dev].multipliers[i].expected);
                 }
                 errorsAll[dev] /= devices[dev].multipliers.Count;
-                if (scaling_factor.outliers.FindIndex(x => x.index == dev) < 0)
-                {
-                    errors[count] = errorsAll[dev];
-                    count++;
-                }
             }
-            perormance.FindStatistics(errors);
+            perormance.FindStatistics(errorsAll);
             return perormance;
         }
 
