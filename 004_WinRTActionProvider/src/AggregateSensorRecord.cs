@@ -9,11 +9,12 @@ namespace WinRTActionProvider
     /// Groups several sensor records into one; the group's timestamps are copied from the first
     /// record.
     /// </summary>
-    public class AggregateSensorRecord : SensorRecord
+    public class AggregateSensorRecord : CombinedSensorRecord
     {
         private readonly IEnumerable<SensorRecord> _records;
 
         public AggregateSensorRecord(IEnumerable<SensorRecord> pollingRecords)
+            : base(pollingRecords = pollingRecords as SensorRecord[] ?? pollingRecords.ToArray())
         {
             // Reuses the caller's array when one is passed, so later changes to that array show
             // through PollingRecords. Any other sequence is copied once, which stops it being
@@ -26,7 +27,7 @@ namespace WinRTActionProvider
 
             _records = records;
 
-            // With no records, TimeStamp and SystemTimeStamp keep their default values.
+            // The base takes the sensor from the first record, and an empty list fails there.
             if (records.Length > 0)
             {
                 TimeStamp = records[0].TimeStamp;

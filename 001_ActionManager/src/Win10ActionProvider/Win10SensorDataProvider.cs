@@ -13,7 +13,6 @@ namespace Win10ActionProvider
     using global::Windows.Graphics.Display;
     using ActionManager.Win10ActionProvider.Sensors;
     using ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors;
-    using ActionManager.Win10ActionProvider.Sensors.SensorProperties;
     using PelteRex;
     using PelteRex.CommonResources;
     using PelteRex.CommonResources.PNRHelpers;
@@ -21,10 +20,6 @@ namespace Win10ActionProvider
     using WinRTActionProvider.Abstract;
     using SensorViewer.Common.PropertiesViewModels;
     using SensorViewer.Common.Enums;
-    using PelteRex.CommonResources.Win8.SensorProperties;
-    using PelteRex.CommonResources.Win8;
-    using PelteRex.CommonResources.Enums;
-    using PelteRex.CommonResources.Interfaces;
 
     /// <summary>Provides access to the Win10 sensors through the WinRT sensor API.</summary>
     /// <UsedImplicitly />
@@ -67,9 +62,10 @@ namespace Win10ActionProvider
             var installedsensors = new List<Task>() { InitWin10Sensor()};
             installedsensors.Add(InitializeSensor(new Win10SimpleOrientationSensor(), newSensorEvent));
             installedsensors.Add(InitializeSensor(new Win10Altimeter(), newSensorEvent));
-            // From build 16215 on, only the watcher, simple orientation and altimeter are started
-            // here; the other sensors are then found only through the watcher.
-            if (!((Environment.OSVersion.Version.Major == 10) && (Environment.OSVersion.Version.Build >= 16215)))
+            // Where the watcher's selector covers the well-known sensors, only the watcher, simple
+            // orientation and altimeter are started here; the other sensors are then found only
+            // through the watcher.
+            if (!WinRTApiInformation.IsMethodPresent("Windows.Devices.Sensors.Accelerometer", "GetDeviceSelector"))
             {
                 installedsensors.Add(InitializeSensor(new Win10Accelerometer(), newSensorEvent));
                 installedsensors.Add(InitializeSensor(new Win10Compass(), newSensorEvent));
@@ -82,8 +78,7 @@ namespace Win10ActionProvider
                 installedsensors.Add(InitializeSensor(new Win10Magnetometer(), newSensorEvent));
                 installedsensors.Add(InitializeSensor(new Win10Pedometer(), newSensorEvent));
 
-                // These four types are created directly only on builds 14393 up to, but not
-                // including, 16215.
+                // These four types are created directly only from build 14393 on.
                 if ((Environment.OSVersion.Version.Major == 10) && (Environment.OSVersion.Version.Build >= 14393))
                 {
                     installedsensors.Add(InitializeSensor(new Win10LinearAccelerometer(), newSensorEvent));
@@ -113,10 +108,9 @@ namespace Win10ActionProvider
                 case ReadWriteSensorProperty.SubscribedActivities:
                     return new SubscribeActivityPropertyViewModel((List<ObservableActivityProperty>)property, this, generalSensor, ex);
                 case ReadWriteSensorProperty.Unknown:
-                default:
-                    // Unhandled property types give a read-only "Unknown" entry rather than
-                    // throwing.
                     return new ReadOnlyPropertyViewModel("Unknown", "", new ArgumentOutOfRangeException("propertyType", propertyType, ""));
+                default:
+                    return base.GetCorrespondingReadWriteProperty(propertyType, property, generalSensor, ex);
             }
         }
 
@@ -326,7 +320,16 @@ namespace Win10ActionProvider
                 {
                     // A sensor that fails to initialise is not reported; the others for the same
                     // device still are.
-                    if (sensor.InitDefault(10000, sensorDevice, NewSensorDataHandler))
+                    bool initialized;
+                    try
+                    {
+                        initialized = sensor.InitDefault(10000, sensorDevice, NewSensorDataHandler);
+                    }
+                    catch (WinRTApiException)
+                    {
+                        initialized = false;
+                    }
+                    if (initialized)
                     {
                         sensor.InitSensorReadOnlyPnpProperty(sensorDevice);
                         sensor.SupportCustomProperties = SupportCustomProperties;
@@ -338,7 +341,7 @@ namespace Win10ActionProvider
 
                         sensor.SensorId = GetNewSensorId(sensor);
 
-                        if (sensor.SensorType == SensorType.UnknownActionSensor)
+                        if (sensor.SensorType == SensorType.Custom)
                         {
                             sensor.FriendlyName = sensorDevice.Name;
                         }

@@ -1,5 +1,4 @@
 using PelteRex.CommonResources;
-using PelteRex.CommonResources.SensorRequestContainers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -75,7 +74,7 @@ namespace WinRTActionProvider.Sensors
             }
             return new List<PropertyViewModel>
             {
-                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinReportInterval,
+                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval,
                     () => _sensor.MinimumReportInterval.ToString(CultureInfo.InvariantCulture)),
                 GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval,
                     () => (object) _sensor.ReportInterval,

@@ -76,12 +76,12 @@ namespace WinRTActionProvider.Sensors
         }
 
         /// <summary>
-        /// Only removes the callback. The event subscriptions stay in place, but their handlers do
-        /// nothing while DataReceived is null.
+        /// Detaches both event handlers, so no more readings or shakes are forwarded.
         /// </summary>
         protected override void Clear()
         {
-            DataReceived = null;
+            AccelerometerSensor.ReadingChanged -= ReadingChanged;
+            AccelerometerSensor.Shaken -= SensorOnShaken;
         }
 
         void ReadingChanged(object sender, AccelerometerReadingChangedEventArgs e)

@@ -61,9 +61,9 @@ namespace WinRTActionProvider.Sensors
             }
             return new List<PropertyViewModel>()
                    {
-                       GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinReportInterval,
+                       GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval,
                                                         () => _sensor.MinimumReportInterval.ToString()),
-                       GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportingInterval, 
+                       GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, 
                                                         () => _sensor.ReportInterval,
                                                         api, generalSensor)
                    };
@@ -83,7 +83,7 @@ namespace WinRTActionProvider.Sensors
 
             // ReportingInterval is the only readable property. Any other property throws
             // PROPERTY_NOT_SUPPORTED.
-            if (property == ReadWriteSensorProperty.ReportingInterval)
+            if (property == ReadWriteSensorProperty.ReportInterval)
             {
                 return _sensor.ReportInterval;
             }
@@ -103,7 +103,7 @@ namespace WinRTActionProvider.Sensors
             }
             try
             {
-                if (property == ReadWriteSensorProperty.ReportingInterval)
+                if (property == ReadWriteSensorProperty.ReportInterval)
                 {
                     // An unboxing cast: a boxed int or long throws InvalidCastException even when
                     // its value would fit in a uint.
@@ -162,11 +162,11 @@ namespace WinRTActionProvider.Sensors
         }
 
         /// <summary>
-        /// Handlers stay attached but do nothing while _dataReceived is null.
+        /// Detaches the handler, so no more readings are forwarded.
         /// </summary>
         protected override void Clear()
         {
-            _dataReceived = null;
+            _sensor.ReadingChanged -= ReadingChanged;
         }
 
         void ReadingChanged(object sender, CompassReadingChangedEventArgs e)

@@ -325,7 +325,7 @@ namespace WinRTActionProvider.Sensors
         {
             // Toggles between the two types; the default value of the field decides which one the
             // first record shows.
-            this._activity = this._activity == SensorType.Accelerometer1D ? SensorType.Light : SensorType.Accelerometer1D;
+            this._activity = this._activity == SensorType.Accelerometer ? SensorType.AmbientLight : SensorType.Accelerometer;
 
             int rand;
             var date = DateTime.Now;

@@ -23,13 +23,13 @@ namespace WinRTActionProvider.Sensors
     {
         #region Private Fields
 
-        private const SensorType SENSOR_TYPE = SensorType.Gyrometer3D;
+        private const SensorType SENSOR_TYPE = SensorType.Gyro;
 
         /// <summary>
         /// The three data fields are angular velocity about X, Y and Z, in the same order as Data
         /// in GetSensorRecord.
         /// </summary>
-        protected readonly Metadata _metadata = new Metadata(SensorType.Gyrometer3D.ToString(), new[] { "X", "Y", "Z" }) { DataFieldUnits = new[] { "deg/sec", "deg/sec", "deg/sec" } };
+        protected readonly Metadata _metadata = new Metadata(SensorType.Gyro.ToString(), new[] { "X", "Y", "Z" }) { DataFieldUnits = new[] { "deg/sec", "deg/sec", "deg/sec" } };
 
         protected Gyrometer _sensor;
 
@@ -112,7 +112,7 @@ namespace WinRTActionProvider.Sensors
             // there rather than failing the whole list.
             return new List<PropertyViewModel>()
                        {
-                           GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinReportInterval, () => this._sensor.MinimumReportInterval.ToString()),
+                           GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval, () => this._sensor.MinimumReportInterval.ToString()),
                            GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, () => this._sensor.ReportInterval, api, generalSensor)
                        };
         }
@@ -271,15 +271,11 @@ namespace WinRTActionProvider.Sensors
         /// </summary>
         protected override void Clear()
         {
-            // Only the handler is dropped; the ReadingChanged subscription stays, and
-            // ReadingChanged then returns without doing anything.
-            this._dataReceived = null;
+            this._sensor.ReadingChanged -= ReadingChanged;
         }
 
         private void ReadingChanged(object sender, GyrometerReadingChangedEventArgs e)
         {
-            // Checked on every event because Clear can null the handler while the sensor is still
-            // raising events.
             if (this._dataReceived != null)
             {
                 this._dataReceived(this.GetSensorRecord(e.Reading), null, default(SensorEventType));
@@ -308,7 +304,7 @@ namespace WinRTActionProvider.Sensors
                                            new GeneralSensor(
                                            this.SensorType, this.SensorId)
                                                {
-                                                   Description = SensorType.Gyrometer3D.ToString()
+                                                   Description = SensorType.Gyro.ToString()
                                                },
                                        TimeStamp = reading.Timestamp.LocalDateTime,
                        SystemTimeStamp = SensorViewerCommonUtils.GetHighPrecisionLocalTime()

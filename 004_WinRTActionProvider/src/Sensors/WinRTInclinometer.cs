@@ -23,12 +23,12 @@ namespace WinRTActionProvider.Sensors
     {
         #region Private Fields
 
-        private const SensorType SENSOR_TYPE = SensorType.Inclinometer3D;
+        private const SensorType SENSOR_TYPE = SensorType.Inclinometer;
 
         /// <summary>
         /// Data order is pitch, roll, yaw, matching the array built in GetSensorRecord.
         /// </summary>
-        private readonly Metadata _metadata = new Metadata(SensorType.Inclinometer3D.ToString(), new[] { "PitchDegrees", "RollDegrees", "YawDegrees" }) { DataFieldUnits = new[] { "degree", "degree", "degree" } };
+        private readonly Metadata _metadata = new Metadata(SensorType.Inclinometer.ToString(), new[] { "PitchDegrees", "RollDegrees", "YawDegrees" }) { DataFieldUnits = new[] { "degree", "degree", "degree" } };
 
         protected Inclinometer _sensor;
 
@@ -111,7 +111,7 @@ namespace WinRTActionProvider.Sensors
             // there rather than failing the whole list.
             return new List<PropertyViewModel>()
                        {
-                           GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinReportInterval, () => this._sensor.MinimumReportInterval.ToString()),
+                           GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval, () => this._sensor.MinimumReportInterval.ToString()),
                            GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, () => this._sensor.ReportInterval, api, generalSensor)
                        };
         }
@@ -270,15 +270,11 @@ namespace WinRTActionProvider.Sensors
         /// </summary>
         protected override void Clear()
         {
-            // Only the handler is dropped; the ReadingChanged subscription stays, and
-            // ReadingChanged then returns without doing anything.
-            this._dataReceived = null;
+            this._sensor.ReadingChanged -= ReadingChanged;
         }
 
         private void ReadingChanged(object sender, InclinometerReadingChangedEventArgs e)
         {
-            // Checked on every event because Clear can null the handler while the sensor is still
-            // raising events.
             if (this._dataReceived != null)
             {
                 this._dataReceived(this.GetSensorRecord(e.Reading), null, default(SensorEventType));
@@ -307,7 +303,7 @@ namespace WinRTActionProvider.Sensors
             // built the record.
             var record = new SensorRecord
                              {
-                                 Data = new[] { pitch, roll, yaw },
+                                 Data = new double[] { pitch, roll, yaw },
                                  Metadata = new[] { this._metadata },
                                  Sensor =
                                       new GeneralSensor(

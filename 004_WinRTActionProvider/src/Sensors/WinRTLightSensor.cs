@@ -23,12 +23,12 @@ namespace WinRTActionProvider.Sensors
     {
         #region Private Fields
 
-        private const SensorType SENSOR_TYPE = SensorType.Light;
+        private const SensorType SENSOR_TYPE = SensorType.AmbientLight;
 
         /// <summary>
         /// A single field, illuminance in lux, matching the one-element Data array.
         /// </summary>
-        protected readonly Metadata _metadata = new Metadata(SensorType.Light.ToString(), new[] { "Illuminance" }) { DataFieldUnits = new[] { "lux" } };
+        protected readonly Metadata _metadata = new Metadata(SensorType.AmbientLight.ToString(), new[] { "Illuminance" }) { DataFieldUnits = new[] { "lux" } };
 
         protected LightSensor _sensor;
 
@@ -111,7 +111,7 @@ namespace WinRTActionProvider.Sensors
             // there rather than failing the whole list.
             return new List<PropertyViewModel>()
                        {
-                           GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinReportInterval, () => this._sensor.MinimumReportInterval.ToString()),
+                           GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval, () => this._sensor.MinimumReportInterval.ToString()),
                            GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, () => this._sensor.ReportInterval, api, generalSensor)
                        };
         }
@@ -270,15 +270,11 @@ namespace WinRTActionProvider.Sensors
         /// </summary>
         protected override void Clear()
         {
-            // Only the handler is dropped; the ReadingChanged subscription stays, and
-            // ReadingChanged then returns without doing anything.
-            this._dataReceived = null;
+            this._sensor.ReadingChanged -= ReadingChanged;
         }
 
         private void ReadingChanged(object sender, LightSensorReadingChangedEventArgs e)
         {
-            // Checked on every event because Clear can null the handler while the sensor is still
-            // raising events.
             if (this._dataReceived != null)
             {
                 this._dataReceived(this.GetSensorRecord(e.Reading), null, default(SensorEventType));
@@ -303,13 +299,13 @@ namespace WinRTActionProvider.Sensors
             // built the record.
             var sensorRecord = new SensorRecord
                                    {
-                                       Data = new[] { reading.IlluminanceInLux },
+                                       Data = new double[] { reading.IlluminanceInLux },
                                        Metadata = new[] { this._metadata },
                                        Sensor =
                                            new GeneralSensor(
                                            this.SensorType, SensorId)
                                                {
-                                                   Description = SensorType.Light.ToString()
+                                                   Description = SensorType.AmbientLight.ToString()
                                                },
                                        TimeStamp = reading.Timestamp.LocalDateTime,
                        SystemTimeStamp = SensorViewerCommonUtils.GetHighPrecisionLocalTime()

@@ -57,12 +57,11 @@ namespace WinRTActionProvider.Sensors
         }
 
         /// <summary>
-        /// Dropping the handler stops delivery while leaving the ReadingChanged subscription in
-        /// place; later changes are then ignored by the null check.
+        /// Detaches the handler, so no more readings are forwarded.
         /// </summary>
         protected override void Clear()
         {
-            DataReceived = null;
+            OrientationSensor.ReadingChanged -= ReadingChanged;
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using PelteRex.CommonResources;
-using PelteRex.CommonResources.SensorRequestContainers;
 using SensorViewer.Common.Enums;
 using SensorViewer.Common.PropertiesViewModels;
 using System;
@@ -74,7 +73,7 @@ namespace WinRTActionProvider.Sensors
 
             return new List<PropertyViewModel>
             {
-                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinReportInterval,
+                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval,
                     () => _sensor.MinimumReportInterval.ToString()),
                 GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval,
                     () => (object) _sensor.ReportInterval,

@@ -1,5 +1,4 @@
 using PelteRex.CommonResources;
-using PelteRex.CommonResources.SensorRequestContainers;
 using SensorViewer.Common.Enums;
 using System;
 using System.Collections.Concurrent;
@@ -19,7 +18,7 @@ namespace WinRTActionProvider.Sensors
     /// </summary>
     public class WinRTSimpleOrientationSensor : WinRTSensor	
     {
-        private const SensorType SENSOR_TYPE = SensorType.DeviceOrientationSimpleDevice;
+        private const SensorType SENSOR_TYPE = SensorType.SimpleOrientation;
 
         #region Fields
         protected SimpleOrientationSensor _sensor;
@@ -27,7 +26,7 @@ namespace WinRTActionProvider.Sensors
         /// One metadata instance is shared by every record and names the single "Orientation"
         /// column.
         /// </summary>
-        private readonly Metadata _metadata = new Metadata(SensorType.DeviceOrientationSimpleDevice.ToString(), new[] { "Orientation" });
+        private readonly Metadata _metadata = new Metadata(SensorType.SimpleOrientation.ToString(), new[] { "Orientation" });
         private NewSensorDataReceived _dataReceived;
         #endregion
 
@@ -156,7 +155,7 @@ namespace WinRTActionProvider.Sensors
                                    Metadata = new Metadata[] { _metadata },
                                    Sensor = new GeneralSensor(SensorType, SensorId)
                                    {
-                                       Description = SensorType.DeviceOrientationSimpleDevice.ToString()
+                                       Description = SensorType.SimpleOrientation.ToString()
                                    },
                                    TimeStamp = SensorViewerCommonUtils.GetHighPrecisionLocalTime(),
                                    SystemTimeStamp = SensorViewerCommonUtils.GetHighPrecisionLocalTime()
@@ -164,8 +163,7 @@ namespace WinRTActionProvider.Sensors
             return sensorRecord;
         }
         /// <summary>
-        /// Each call adds one more OrientationChanged subscription; Clear only drops the handler
-        /// and does not unsubscribe.
+        /// Each call adds one more OrientationChanged subscription; Clear removes it.
         /// </summary>
         public override bool StartEvent()
         {
@@ -179,12 +177,11 @@ namespace WinRTActionProvider.Sensors
         }
 
         /// <summary>
-        /// After this runs, events still arrive but are discarded by the null check in
-        /// ReadingChanged.
+        /// Detaches the handler, so no more orientation changes are forwarded.
         /// </summary>
         protected override void Clear()
         {
-            _dataReceived = null;
+            _sensor.OrientationChanged -= ReadingChanged;
         }
     }
 }

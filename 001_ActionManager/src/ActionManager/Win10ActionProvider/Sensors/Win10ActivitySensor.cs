@@ -28,7 +28,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
        ///<summary>
        /// Indicates a sensor type.This field is read-only.
        ///</summary> 
-        private const SensorType SENSOR_TYPE = SensorType.ActivitySensor;
+        private const SensorType SENSOR_TYPE = SensorType.Activity;
 
         ///<summary>
         /// Represents the physical activity sensor of the device.
@@ -70,7 +70,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             // the next line.
             _sensor = await GetSensorWithTimeout(ActivitySensor.GetDefaultAsync(), timeout).ConfigureAwait(false);
             if (_sensor == null)
-                throw new WinRTApiException(WinRTFailureReason.SensorNotExists, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             // Subscribes to every activity type and marks each as checked, so the list starts in
             // step with the sensor. Calling init twice would append a second set of entries.
             foreach (ActivityType type in Enum.GetValues(typeof(ActivityType)))
@@ -106,10 +106,10 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception)
             {
-                throw new WinRTApiException(WinRTFailureReason.SensorNotExists, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
             if (_sensor == null)
-                throw new WinRTApiException(WinRTFailureReason.SensorNotExists, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             // Same subscription and list setup as the async overload, kept identical so both paths
             // give the same index order.
             foreach (ActivityType type in Enum.GetValues(typeof(ActivityType)))
@@ -125,7 +125,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
         /// Base data fields are Activity then Confidence, matching the first two values added in
         /// GetSensorRecord.
         /// </summary>
-        private readonly Metadata _metadata = new Metadata(SensorType.ActivitySensor.ToString(), "Activity", "Confidence");
+        private readonly Metadata _metadata = new Metadata(SensorType.Activity.ToString(), "Activity", "Confidence");
 
         /// <summary>
         /// Represents the Win10 activity sensor type.
@@ -158,7 +158,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
 					() => _sensor.PowerInMilliwatts.ToString(CultureInfo.InvariantCulture)),
 				GetSafelyReadOnlyProperty(ReadOnlySensorProperty.SupportedActivities,
 					() => supported.Count == 0 ? NONE : string.Join("\n", supported)),
-                GetSafelyReadWriteProperty(ReadWriteSensorProperty.SubscribedActivity,
+                GetSafelyReadWriteProperty(ReadWriteSensorProperty.SubscribedActivities,
 				() => this.activityItems, api, general)
 			};
 
@@ -179,9 +179,9 @@ namespace ActionManager.Win10ActionProvider.Sensors
             if (_sensor == null)
                 throw new NotSupportedException();
 
-            if (property == ReadWriteSensorProperty.SubscribedActivity)
+            if (property == ReadWriteSensorProperty.SubscribedActivities)
                 return this.activityItems;         
-            throw new WinRTApiException(WinRTFailureReason.PropertyNotExists, PropertyNotExistsErrorMessage(property.ToString()));
+            throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
 
             try
             {
-                if (property == ReadWriteSensorProperty.SubscribedActivity)
+                if (property == ReadWriteSensorProperty.SubscribedActivities)
                 {
                    
                     // Values are taken by position: entry i is treated as ActivityType i. A null
@@ -227,7 +227,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                 }
                 else
                 {
-                    throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value));
+                    throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value));
                 }
             }
             catch (WinRTApiException)
@@ -238,7 +238,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception e)
             {
-                throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value), e);
+                throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value), e);
             }
         }
 
@@ -276,9 +276,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
         /// </summary>
         protected override void Clear()
         {
-            // Only the handler is dropped; ReadingChanged stays attached but then forwards
-            // nothing.
-            _dataReceived = null;
+            _sensor.ReadingChanged -= ReadingChanged;
         }
 
         /// <summary>
@@ -300,14 +298,14 @@ namespace ActionManager.Win10ActionProvider.Sensors
             // A null reading still yields a record naming the sensor, with no data values or
             // timestamps.
             if (reading == null)
-                return new SensorRecord { Sensor = new GeneralSensor(SensorType, SensorId) { Description = SensorType.ActivitySensor.ToString(), FriendlyName = SensorType.ActivitySensor.ToString() } };
+                return new SensorRecord { Sensor = new GeneralSensor(SensorType, SensorId) { Description = SensorType.Activity.ToString(), FriendlyName = SensorType.Activity.ToString() } };
 
             ActivityType type = reading.Activity;
             ActivitySensorReadingConfidence confidence = reading.Confidence;
             var record = new SensorRecord
             {
                 DataString = new[] { type.ToString(), confidence.ToString() },
-                Sensor = new GeneralSensor(SensorType, SensorId, PersistentUniqueId) { Description = SensorType.ActivitySensor.ToString() },
+                Sensor = new GeneralSensor(SensorType, SensorId, PersistentUniqueId) { Description = SensorType.Activity.ToString() },
                 TimeStamp = reading.Timestamp.LocalDateTime,
                 SystemTimeStamp = SensorViewerCommonUtils.GetHighPrecisionLocalTime()
             };

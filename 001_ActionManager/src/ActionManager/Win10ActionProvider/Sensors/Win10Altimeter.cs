@@ -50,7 +50,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
 
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.SensorInitFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
         }
 
@@ -85,13 +85,13 @@ namespace ActionManager.Win10ActionProvider.Sensors
             // "0123ABCD-4567-89EF-..." becomes "0123ABCD456789EF".
             var hex = s2.Replace("-", "").Substring(0, 16);
             generalSensor.LocalLUID = new LUID(hex);
-            generalSensor.SensorGuid = new Guid(s2);
+            generalSensor.SensorGuid = PersistentUniqueId = new Guid(s2);
             generalSensor.MinReportInterval = _sensor.MinimumReportInterval.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             var props = new List<PropertyViewModel>
             {
                 GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceId, () => _sensor.DeviceId),
-                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinReportInterval, () => _sensor.MinimumReportInterval.ToString(System.Globalization.CultureInfo.InvariantCulture)), 
+                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval, () => _sensor.MinimumReportInterval.ToString(System.Globalization.CultureInfo.InvariantCulture)), 
                 GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, () => _sensor.ReportInterval, api, generalSensor),
             };
 
@@ -120,7 +120,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                 case ReadWriteSensorProperty.ReportLatency:
                     return _sensor.ReportLatency;
                 default:
-                    throw new WinRTApiException(WinRTFailureReason.PropertyNotExists, PropertyNotExistsErrorMessage(property.ToString()));
+                    throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
             }
         }
 
@@ -172,7 +172,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                         }
                         break;
                     default:
-                        throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value));
+                        throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value));
                 }
             }
             catch (WinRTApiException)
@@ -181,7 +181,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception ex)
             {
-                throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value), ex);
+                throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value), ex);
             }
         }
 
@@ -194,7 +194,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             AltimeterReading reading = _sensor.GetCurrentReading();
             if (reading == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.ReadingNull, GetReadingNullError());
+                throw new WinRTApiException(WinRTFailureReason.READING_NULL, GetReadingNullError());
             }
 
             return GetSensorRecord(reading);
@@ -211,9 +211,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
 
         protected override void Clear()
         {
-            // Dropping the handler stops records from being forwarded, but the event subscription
-            // stays attached.
-            _dataReceived = null;
+            _sensor.ReadingChanged -= ReadingChanged;
         }
 
         private void ReadingChanged(object sender, AltimeterReadingChangedEventArgs e)
@@ -230,7 +228,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             var ret = new SensorRecord
             {
                 Data = new double[] { reading.AltitudeChangeInMeters },
-                Sensor = new GeneralSensor(SensorType, SensorId)
+                Sensor = new GeneralSensor(SensorType, SensorId, PersistentUniqueId)
                 {
                     Description = SensorType.Altimeter.ToString()
                 },

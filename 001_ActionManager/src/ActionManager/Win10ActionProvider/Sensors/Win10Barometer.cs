@@ -47,7 +47,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
 
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.SensorInitFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
         }
 
@@ -69,13 +69,13 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception)
             {
-                throw new WinRTApiException(WinRTFailureReason.SensorInitFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
 
             // This covers the case where FromIdAsync completes with null instead of throwing.
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.SensorInitFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
 
             return true;
@@ -103,7 +103,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             var props = new List<PropertyViewModel>
             {
                 GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceId, () => _sensor.DeviceId),
-                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinReportInterval, () => _sensor.MinimumReportInterval.ToString(System.Globalization.CultureInfo.InvariantCulture)),
+                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval, () => _sensor.MinimumReportInterval.ToString(System.Globalization.CultureInfo.InvariantCulture)),
                 GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, () => _sensor.ReportInterval, api, generalSensor),
             };
 
@@ -136,7 +136,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                 case ReadWriteSensorProperty.ReportLatency:
                     return _sensor.ReportLatency;
                 default:
-                    throw new WinRTApiException(WinRTFailureReason.PropertyNotExists, PropertyNotExistsErrorMessage(property.ToString()));
+                    throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
             }
         }
 
@@ -187,7 +187,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                         }
                         break;
                     default:
-                        throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value));
+                        throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value));
                 }
             }
             catch (WinRTApiException)
@@ -196,7 +196,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception ex)
             {
-                throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value), ex);
+                throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value), ex);
             }
         }
 
@@ -208,7 +208,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             BarometerReading reading = _sensor.GetCurrentReading();
             if (reading == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.ReadingNull, GetReadingNullError());
+                throw new WinRTApiException(WinRTFailureReason.READING_NULL, GetReadingNullError());
             }
 
             return GetSensorRecord(reading);
@@ -224,9 +224,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
 
         protected override void Clear()
         {
-            // Only the handler is dropped. The event subscription stays attached, and readings are
-            // then ignored.
-            _dataReceived = null;
+            _sensor.ReadingChanged -= ReadingChanged;
         }
 
         private void ReadingChanged(object sender, BarometerReadingChangedEventArgs e)

@@ -52,7 +52,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
         {
             get
             {
-                return SensorType.SensorCustom;
+                return SensorType.Custom;
             }
         }
 
@@ -120,7 +120,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                 case ReadWriteSensorProperty.ReportLatency:
                     return _sensor.ReportLatency;
                 default:
-                    throw new WinRTApiException(WinRTFailureReason.ValueNotExists, PropertyNotExistsErrorMessage(property.ToString()));
+                    throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
             }
         }
 
@@ -181,7 +181,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                         break;
 
                     default:
-                        throw new WinRTApiException(WinRTFailureReason.ReadOnlyProperty, InvalidPropertyValueErrorMessage(property, value));
+                        throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value));
                 }
             }
             catch (WinRTApiException)
@@ -190,7 +190,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception e)
             {
-                throw new WinRTApiException(WinRTFailureReason.ReadOnlyProperty, InvalidPropertyValueErrorMessage(property, value), e);
+                throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value), e);
             }
         }
 
@@ -211,7 +211,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             // instead of returning an empty record.
             if (reading == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.NoReadings, GetReadingNullError());
+                throw new WinRTApiException(WinRTFailureReason.READING_NULL, GetReadingNullError());
             }
 
             return GetSensorRecord(reading);
@@ -233,12 +233,11 @@ namespace ActionManager.Win10ActionProvider.Sensors
         }
 
         /// <summary>
-        /// Dropping the callback stops ReadingChanged from forwarding records, while the event
-        /// subscription itself stays in place.
+        /// Detaches ReadingChanged, so no more records are forwarded.
         /// </summary>
         protected override void Clear()
         {
-            _dataReceived = null;
+            _sensor.ReadingChanged -= ReadingChanged;
         }
 
         /// <summary>
@@ -319,7 +318,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
         {
             if (_dataReceived != null)
             {
-                _dataReceived.Invoke(GetSensorRecord(e.Reading), null, SensorEventType.DataUpdated);
+                _dataReceived.Invoke(GetSensorRecord(e.Reading), null, SensorEventType.Data);
             }
         }
 

@@ -42,7 +42,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
 
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.ConnectionLost, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
         }
 
@@ -60,13 +60,13 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception)
             {
-                throw new WinRTApiException(WinRTFailureReason.ConnectionLost, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
 
 
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.ConnectionLost, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
 
             return true;
@@ -105,7 +105,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                 }
 
                 returnValue.Add(GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportLatency, () => _sensor.ReportLatency, api, generalSensor));
-                returnValue.Add(GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MaximumBatchSize, () => _sensor.MaxBatchSize.ToString(CultureInfo.InvariantCulture)));
+                returnValue.Add(GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MaxBatchSize, () => _sensor.MaxBatchSize.ToString(CultureInfo.InvariantCulture)));
             }
 
             return returnValue;
@@ -125,7 +125,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                 case ReadWriteSensorProperty.ReportLatency:
                     return _sensor.ReportLatency;
                 default:
-                    throw new WinRTApiException(WinRTFailureReason.PropertyNotExisted, PropertyNotExistsErrorMessage(property.ToString()));
+                    throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
             }
         }
         /// <inheritdoc />
@@ -178,7 +178,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                         }
                         break;
                     default:
-                        throw new WinRTApiException(WinRTFailureReason.PropertyNotExisted, PropertyNotExistsErrorMessage(property.ToString()));
+                        throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
                 }
             }
             catch (WinRTApiException)
@@ -189,7 +189,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception ex)
             {
-                throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value), ex);
+                throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value), ex);
             }
         }
 

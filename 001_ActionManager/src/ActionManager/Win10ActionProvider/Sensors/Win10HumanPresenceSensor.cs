@@ -60,7 +60,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
 
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.ConnectionLost, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
         }
 
@@ -83,13 +83,13 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception)
             {
-                throw new WinRTApiException(WinRTFailureReason.ConnectionLost, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
 
 
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.ConnectionLost, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
 
             return true;
@@ -127,13 +127,13 @@ namespace ActionManager.Win10ActionProvider.Sensors
         public override object GetProperty(ReadWriteSensorProperty property)
         {
             // This sensor has no writable properties, so every read-write request fails.
-            throw new WinRTApiException(WinRTFailureReason.PropertyNotExisted, PropertyNotExistsErrorMessage(property.ToString()));
+            throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
         }
 
         /// <inheritdoc />
         public override void SetProperty(ReadWriteSensorProperty property, object value)
         {
-            throw new WinRTApiException(WinRTFailureReason.PropertyNotExisted, PropertyNotExistsErrorMessage(property.ToString()));
+            throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
         }
 
         /// <inheritdoc />
@@ -144,7 +144,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             var reading = _sensor.GetCurrentReading();
             if (reading == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.OperationFailed, GetReadingNullError());
+                throw new WinRTApiException(WinRTFailureReason.READING_NULL, GetReadingNullError());
             }
 
             return GetSensorRecord(reading);
@@ -162,9 +162,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
         /// <inheritdoc />
         protected override void Clear()
         {
-            // Readings that arrive after clearing are dropped by the null-conditional call in
-            // ReadingChanged.
-            _dataReceived = null;
+            _sensor.ReadingChanged -= ReadingChanged;
         }
 
         /// <summary>
@@ -186,7 +184,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
         /// </summary>
         private void ReadingChanged(HumanPresenceSensor sender, HumanPresenceSensorReadingChangedEventArgs e)
         {
-            _dataReceived?.Invoke(GetSensorRecord(e.Reading), null, SensorEventType.DataArrived);
+            _dataReceived?.Invoke(GetSensorRecord(e.Reading), null, SensorEventType.Data);
         }
 
         #endregion

@@ -29,7 +29,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
 
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.ConnectionLost, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
         }
 

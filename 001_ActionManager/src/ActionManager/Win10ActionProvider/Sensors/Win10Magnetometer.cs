@@ -24,13 +24,13 @@ namespace ActionManager.Win10ActionProvider.Sensors
     [SuppressMessage("ReSharper", "ExceptionNotThrown")]
     public class Win10Magnetometer : WinRTSensor
     {
-        private const SensorType SENSOR_TYPE = SensorType.Magnetometer;
+        private const SensorType SENSOR_TYPE = SensorType.Magnometer;
         /// <summary>
         /// The first three data fields line up with the three numeric values in each record's Data,
         /// in X, Y, Z order; DirectionalAccuracy is the fourth field and carries no unit, so it is
         /// reported as the first DataString entry instead.
         /// </summary>
-        private readonly Metadata _metadata = new Metadata(SensorType.Magnetometer.ToString(), new string[] { "MagneticFieldX", "MagneticFieldY", "MagneticFieldZ", "DirectionalAccuracy" }) { DataFieldUnits = new string[] { "microTesla", "microTesla", "microTesla" } };
+        private readonly Metadata _metadata = new Metadata(SensorType.Magnometer.ToString(), new string[] { "MagneticFieldX", "MagneticFieldY", "MagneticFieldZ", "DirectionalAccuracy" }) { DataFieldUnits = new string[] { "microTesla", "microTesla", "microTesla" } };
 
         /// <summary>
         ///     Gets the underlying Classic WinRT API sensor object.
@@ -55,7 +55,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                 .ConfigureAwait(false);
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.NotSupported, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
         }
 
@@ -76,11 +76,11 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception)
             {
-                throw new WinRTApiException(WinRTFailureReason.NotSupported, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.NotSupported, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
 
             return true;
@@ -129,7 +129,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                                      GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceId, () => _sensor.DeviceId),
                                      GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval, () => _sensor.MinimumReportInterval.ToString(CultureInfo.InvariantCulture)),
                                      GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, ()=> _sensor.ReportInterval, api, generalSensor),
-                                     GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReadingOrientation, () => _sensor.ReadingTransform.ToString(), api, generalSensor)
+                                     GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReadingTransform, () => _sensor.ReadingTransform.ToString(), api, generalSensor)
                                  };
             if (SupportBatchMode)
             {
@@ -156,7 +156,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
 
             switch (property)
             {
-                case ReadWriteSensorProperty.ReadingOrientation:
+                case ReadWriteSensorProperty.ReadingTransform:
                     {
                         return _sensor.ReadingTransform.ToString();
                     }
@@ -173,7 +173,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
 
                 default:
                     {
-                        throw new WinRTApiException(WinRTFailureReason.PropertyNotSupported, PropertyNotExistsErrorMessage(property.ToString()));
+                        throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
                     }
             }
         }
@@ -192,7 +192,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             {
                 switch (property)
                 {
-                    case ReadWriteSensorProperty.ReadingOrientation:
+                    case ReadWriteSensorProperty.ReadingTransform:
                         {
                             // The value must be a string naming a DisplayOrientations member,
                             // matched without regard to case; any other type or name fails the
@@ -251,7 +251,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
 
                     default:
                         {
-                            throw new WinRTApiException(WinRTFailureReason.WriteAccessDenied, InvalidPropertyValueErrorMessage(property, value));
+                            throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value));
                         }
                 }
             }
@@ -261,7 +261,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception ex)
             {
-                throw new WinRTApiException(WinRTFailureReason.WriteAccessDenied, InvalidPropertyValueErrorMessage(property, value), ex);
+                throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value), ex);
             }
         }
 
@@ -278,7 +278,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             MagnetometerReading reading = _sensor.GetCurrentReading();
             if (reading == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.NotReady, GetReadingNullError());
+                throw new WinRTApiException(WinRTFailureReason.READING_NULL, GetReadingNullError());
             }
 
             return GetSensorRecord(reading);
@@ -299,12 +299,11 @@ namespace ActionManager.Win10ActionProvider.Sensors
         }
 
         /// <summary>
-        /// Drops the callback so that later events are ignored; the event handler itself stays
-        /// attached.
+        /// Detaches the event handler, so no more readings are forwarded.
         /// </summary>
         protected override void Clear()
         {
-            _dataReceived = null;
+            _sensor.ReadingChanged -= ReadingChanged;
         }
 
         #endregion
@@ -315,7 +314,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
         {
             if (_dataReceived != null)
             {
-                _dataReceived(GetSensorRecord(e.Reading), null, SensorEventType.ReadingChanged);
+                _dataReceived(GetSensorRecord(e.Reading), null, SensorEventType.Data);
             }
         }
 
@@ -333,7 +332,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             var sensorRecord = new SensorRecord
             {
                 Data = new[] { magneticFieldX, magneticFieldY, magneticFieldZ },
-                Sensor = new GeneralSensor(SensorType, SensorId, PersistentUniqueId) { Description = SensorType.Magnetometer.ToString() },
+                Sensor = new GeneralSensor(SensorType, SensorId, PersistentUniqueId) { Description = SensorType.Magnometer.ToString() },
                 TimeStamp = reading.Timestamp.LocalDateTime,
                 SystemTimeStamp = SensorViewerCommonUtils.GetHighPrecisionLocalTime()
             };
@@ -374,7 +373,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             sensorRecord.DataString = dataFieldsValues.ToArray();
             sensorRecord.Metadata = new[]
             {
-                new Metadata(SensorType.Magnetometer.ToString(), new string[] { })
+                new Metadata(SensorType.Magnometer.ToString(), new string[] { })
                 {
                     // Because the fields include the numeric X, Y, Z names as well as the string
                     // values, this list has three more entries than DataString. Units are left

@@ -54,7 +54,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             _sensor = await GetSensorWithTimeout(Pedometer.GetDefaultAsync(), timeout).ConfigureAwait(false);
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.NotSupported, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
         }
 
@@ -73,11 +73,11 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception)
             {
-                throw new WinRTApiException(WinRTFailureReason.NotSupported, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.NotSupported, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
 
             return true;
@@ -117,7 +117,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             var properties = new List<PropertyViewModel>
                                  {
                                      GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceId, () => _sensor.DeviceId),
-                                     GetSafelyReadOnlyProperty(ReadOnlySensorProperty.PowerInMilliwatt, () => _sensor.PowerInMilliwatts.ToString(CultureInfo.InvariantCulture)),
+                                     GetSafelyReadOnlyProperty(ReadOnlySensorProperty.PowerInMilliwatts, () => _sensor.PowerInMilliwatts.ToString(CultureInfo.InvariantCulture)),
                                      GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval, () => _sensor.MinimumReportInterval.ToString(CultureInfo.InvariantCulture)),
                                      GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, () => _sensor.ReportInterval, api, generalSensor)
                                  };
@@ -147,7 +147,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                 return _sensor.ReportInterval;
             }
 
-            throw new WinRTApiException(WinRTFailureReason.PropertyNotSupported, PropertyNotExistsErrorMessage(property.ToString()));
+            throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
         }
 
         public override void SetProperty(ReadWriteSensorProperty property, object value)
@@ -172,7 +172,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
                 }
                 else
                 {
-                    throw new WinRTApiException(WinRTFailureReason.WriteAccessDenied, InvalidPropertyValueErrorMessage(property, value));
+                    throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value));
                 }
             }
             catch (WinRTApiException)
@@ -181,7 +181,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception ex)
             {
-                throw new WinRTApiException(WinRTFailureReason.WriteAccessDenied, InvalidPropertyValueErrorMessage(property, value), ex);
+                throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value), ex);
             }
         }
 
@@ -192,12 +192,12 @@ namespace ActionManager.Win10ActionProvider.Sensors
             IReadOnlyDictionary<PedometerStepKind, PedometerReading> readings = _sensor.GetCurrentReadings();
             if (readings == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.NotReady, GetReadingNullError());
+                throw new WinRTApiException(WinRTFailureReason.READING_NULL, GetReadingNullError());
             }
 
             if (readings.Any() == false)
             {
-                throw new WinRTApiException(WinRTFailureReason.DataEmpty, GetReadingEmptyError());
+                throw new WinRTApiException(WinRTFailureReason.READING_EMPTY, GetReadingEmptyError());
             }
 
             // One system time is taken and shared by every reading, so all records in the
@@ -222,7 +222,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
 
         protected override void Clear()
         {
-            _dataReceived = null;
+            _sensor.ReadingChanged -= ReadingChanged;
         }
 
         #endregion
@@ -233,7 +233,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
         {
             if (_dataReceived != null)
             {
-                _dataReceived(GetSensorRecord(e.Reading), null, SensorEventType.ReadingChanged);
+                _dataReceived(GetSensorRecord(e.Reading), null, SensorEventType.Data);
             }
         }
 

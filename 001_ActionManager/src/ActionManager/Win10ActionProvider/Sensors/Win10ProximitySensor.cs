@@ -51,14 +51,14 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
             catch (Exception)
             {
-                throw new WinRTApiException(WinRTFailureReason.SensorInitializationFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
 
             // Opening can finish without throwing and still give no sensor, so a null result is
             // treated as a failed open too.
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.SensorInitializationFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
 
             return true;
@@ -102,12 +102,12 @@ namespace ActionManager.Win10ActionProvider.Sensors
         public override object GetProperty(ReadWriteSensorProperty property)
         {
             // The proximity sensor has no read-write properties, so every name is rejected.
-            throw new WinRTApiException(WinRTFailureReason.InvalidPropertyName, PropertyNotExistsErrorMessage(property.ToString()));
+            throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
         }
 
         public override void SetProperty(ReadWriteSensorProperty property, object value)
         {
-            throw new WinRTApiException(WinRTFailureReason.InvalidPropertyName, PropertyNotExistsErrorMessage(property.ToString()));
+            throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
         }
 
         protected override SensorRecord Poll(uint timeout)
@@ -117,7 +117,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             ProximitySensorReading reading = _sensor.GetCurrentReading();
             if (reading == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.DataRetrievalFailed, GetReadingNullError());
+                throw new WinRTApiException(WinRTFailureReason.READING_NULL, GetReadingNullError());
             }
 
             return GetSensorRecord(reading);
@@ -131,15 +131,14 @@ namespace ActionManager.Win10ActionProvider.Sensors
             }
 
 
-            // The handler is never removed here. Calling this twice subscribes twice, and each
-            // reading is then delivered twice.
+            // Calling this twice subscribes twice, and each reading is then delivered twice.
             _sensor.ReadingChanged += ReadingChanged;
             return true;
         }
 
         protected override void Clear()
         {
-            _dataReceived = null;
+            _sensor.ReadingChanged -= ReadingChanged;
         }
         #endregion //Override methods
 

@@ -33,7 +33,7 @@ namespace ActionManager.Win10ActionProvider.Sensors
             if (_sensor == null)
             {
                 // Null means the system has no relative orientation sensor.
-                throw new WinRTApiException(WinRTFailureReason.SensorInitializationFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
         }
 

@@ -58,7 +58,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.SensorInitializationFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
         }
 
@@ -83,12 +83,12 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
             }
             catch (Exception)
             {
-                throw new WinRTApiException(WinRTFailureReason.SensorInitializationFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
 
             if (_sensor == null)
             {
-                throw new WinRTApiException(WinRTFailureReason.SensorInitializationFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
             return true;
         }
@@ -129,9 +129,9 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
                 GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceId, () => _sensor.DeviceId),
                 GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MaxBatchSize, () => _sensor.MaxBatchSize.ToString(CultureInfo.InvariantCulture)),
                 GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval, () => _sensor.MinimumReportInterval.ToString(CultureInfo.InvariantCulture)),
-                GetSafelyReadWriteProperty(ReadWriteSensorProperty.Interval, () => _sensor.ReportInterval, api, generalSensor),
+                GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, () => _sensor.ReportInterval, api, generalSensor),
                 GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportLatency, () => _sensor.ReportLatency, api, generalSensor),
-                GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReadTransform, () => _sensor.ReadingTransform.ToString(), api, generalSensor)
+                GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReadingTransform, () => _sensor.ReadingTransform.ToString(), api, generalSensor)
             };
 
             // The shared read-only properties are only added for instances bound to a specific
@@ -158,14 +158,14 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 
             switch (property)
             {
-                case ReadWriteSensorProperty.ReadTransform:
+                case ReadWriteSensorProperty.ReadingTransform:
                     return _sensor.ReadingTransform.ToString();
-                case ReadWriteSensorProperty.Interval:
+                case ReadWriteSensorProperty.ReportInterval:
                     return _sensor.ReportInterval;
                 case ReadWriteSensorProperty.ReportLatency:
                     return _sensor.ReportLatency;
                 default:
-                    throw new WinRTApiException(WinRTFailureReason.InvalidPropertyName, PropertyNotExistsErrorMessage(property.ToString()));
+                    throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
             }
         }
 
@@ -185,14 +185,14 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
             {
                 switch (property)
                 {
-                    case ReadWriteSensorProperty.ReadTransform:
+                    case ReadWriteSensorProperty.ReadingTransform:
                         // The match ignores case and expects a DisplayOrientations name such as
                         // "Landscape". A value that is not a string, or an unknown name, fails and
                         // is wrapped below.
                         var valueToSet = (DisplayOrientations)Enum.Parse(typeof(DisplayOrientations), (string)value, true);
                         _sensor.ReadingTransform = valueToSet;
                         break;
-                    case ReadWriteSensorProperty.Interval:
+                    case ReadWriteSensorProperty.ReportInterval:
                         // The value must be boxed as uint. An int or a string makes the cast
                         // throw, and that becomes InvalidPropertyValue.
                         uint interval = (uint)value;
@@ -219,7 +219,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
                         _sensor.ReportLatency = latency;
                         break;
                     default:
-                        throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value));
+                        throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value));
                 }
             }
             catch (WinRTApiException)
@@ -232,7 +232,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
             {
                 // Any other failure, such as a cast or parse error, a range check or the WinRT
                 // setter, becomes InvalidPropertyValue with the cause kept.
-                throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value), ex);
+                throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value), ex);
             }
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PelteRex.CommonResources;
-using PelteRex.CommonResources.BaseContract;
 using SensorViewer.Common.Enums;
 using SensorViewer.Common.PropertiesViewModels;
 using SensorViewer.Common.Utils;
@@ -14,7 +13,6 @@ using Windows.Graphics.Display;
 using WinRTActionProvider;
 using Windows.Graphics.Display;
 using WinRTActionProvider.Abstract;
-using PelteRex.CommonResources.Utils;
 using WinRTActionProvider.Sensors;
 using Win10ActionProvider;
 
@@ -50,10 +48,10 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
             }
             catch (Exception)
             {
-                throw new WinRTApiException(WinRTFailureReason.AccessFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
             if (_sensor == null)
-                throw new WinRTApiException(WinRTFailureReason.AccessFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             return true;
         }
         public override SensorType SensorType { get { return SENSOR_TYPE; } }
@@ -69,8 +67,8 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
                 throw new NotSupportedException();
             List<PropertyViewModel> properties = new List<PropertyViewModel>()
             {
-                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceName, () => _sensor.DeviceId),
-                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinmumReportInterval, () => _sensor.MinimumReportInterval.ToString(CultureInfo.InvariantCulture)),
+                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceId, () => _sensor.DeviceId),
+                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval, () => _sensor.MinimumReportInterval.ToString(CultureInfo.InvariantCulture)),
                 GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, () => (object)_sensor.ReportInterval, api, generalSensor),
                 GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReadingTransform, () => _sensor.ReadingTransform.ToString(), api, generalSensor)
             };
@@ -79,7 +77,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
             {
                 if (SensorReadOnlyProperties != null)
                     properties.AddRange(SensorReadOnlyProperties);
-                properties.Add(GetSafelyReadWriteProperty(ReadWriteSensorProperty.BufferingTime, () => _sensor.ReportLatency, api, generalSensor));
+                properties.Add(GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportLatency, () => _sensor.ReportLatency, api, generalSensor));
                 properties.Add(GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MaxBatchSize, () => _sensor.MaxBatchSize.ToString(CultureInfo.InvariantCulture)));
             }
 
@@ -96,10 +94,10 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
                     return _sensor.ReadingTransform.ToString();
                 case ReadWriteSensorProperty.ReportInterval:
                     return _sensor.ReportInterval;
-                case ReadWriteSensorProperty.BufferingTime:
+                case ReadWriteSensorProperty.ReportLatency:
                     return _sensor.ReportLatency;
                 default:
-                    throw new WinRTApiException(WinRTFailureReason.NotSupported, PropertyNotExistsErrorMessage(property.ToString()));
+                    throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
             }
         }
         public override void SetProperty(ReadWriteSensorProperty property, object value)
@@ -123,7 +121,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
                             throw new Exception();
                         _sensor.ReportInterval = reportinterval;
                         break;
-                    case ReadWriteSensorProperty.BufferingTime:
+                    case ReadWriteSensorProperty.ReportLatency:
                         // Reflection lets this case fail as an invalid value on platforms whose
                         // Compass has no batching members.
                         var reportLatencyProperty = _sensor.GetType().GetProperty("ReportLatency", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty);
@@ -146,7 +144,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
                     default:
                         // Unlike GetProperty, an unknown property here is reported as UnknownError
                         // with the invalid-value message, not as NotSupported.
-                        throw new WinRTApiException(WinRTFailureReason.UnknownError, InvalidPropertyValueErrorMessage(property, value));
+                        throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value));
                 }
             }
             catch (WinRTApiException)
@@ -155,7 +153,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
             }
             catch (Exception ex)
             {
-                throw new WinRTApiException(WinRTFailureReason.UnknownError, InvalidPropertyValueErrorMessage(property, value), ex);
+                throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value), ex);
             }
         }
 

@@ -34,13 +34,13 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 			}
 			catch (Exception)
 			{
-				throw new WinRTApiException(WinRTFailureReason.SensorMalfunction, SensorInitFailedError());
+				throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
 			}
 			// FromIdAsync can complete with null when the id does not resolve to a usable sensor,
 			// so a null result is treated the same as a thrown failure.
 			if (_sensor == null)
 			{
-				throw new WinRTApiException(WinRTFailureReason.SensorMalfunction, SensorInitFailedError());
+				throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
 			}
 			return true;
 		}
@@ -59,7 +59,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 			List<PropertyViewModel> toReturn = new List<PropertyViewModel>
 			{
 				GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceId, () => _sensor.DeviceId), 
-				GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinReportInterval, () => _sensor.MinimumReportInterval.ToString(System.Globalization.CultureInfo.InvariantCulture)), 
+				GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval, () => _sensor.MinimumReportInterval.ToString(System.Globalization.CultureInfo.InvariantCulture)), 
 				GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, () => _sensor.ReportInterval, api, generalSensor), 
 				GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReadingTransform, () => _sensor.ReadingTransform.ToString(), api, generalSensor), 
 			};
@@ -97,7 +97,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 						return _sensor.ReportLatency;
 					}
 				default:
-					throw new WinRTApiException(WinRTFailureReason.PropertyDoesntExist, PropertyNotExistsErrorMessage(property.ToString()));
+					throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
 			}
 		}
 
@@ -159,7 +159,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 							break;
 						}
 					default:
-						throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value));
+						throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value));
 				}
 			}
 			catch (WinRTApiException)
@@ -168,7 +168,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 			}
 			catch (Exception e)
 			{
-				throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value), e);
+				throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value), e);
 			}
 		}
 

@@ -36,11 +36,11 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 			}
 			catch (Exception)
 			{
-				throw new WinRTApiException(WinRTFailureReason.SensorMalfunction, SensorInitFailedError());
+				throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
 			}
 			if (_sensor == null)
 			{
-				throw new WinRTApiException(WinRTFailureReason.SensorMalfunction, SensorInitFailedError());
+				throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
 			}
 			return true;
 		}
@@ -59,7 +59,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 			List<PropertyViewModel> toReturn = new List<PropertyViewModel>
 			{
 				GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceId, () => _sensor.DeviceId), 
-				GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinReportInterval, () => _sensor.MinimumReportInterval.ToString(System.Globalization.CultureInfo.InvariantCulture)), 
+				GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval, () => _sensor.MinimumReportInterval.ToString(System.Globalization.CultureInfo.InvariantCulture)), 
 				GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, () => _sensor.ReportInterval, api, generalSensor), 
 				GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReadingTransform, () => _sensor.ReadingTransform.ToString(), api, generalSensor), 
 			};
@@ -100,7 +100,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 						return _sensor.ReportLatency;
 					}
 				default:
-					throw new WinRTApiException(WinRTFailureReason.PropertyDoesntExist, PropertyNotExistsErrorMessage(property.ToString()));
+					throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
 			}
 		}
 
@@ -167,7 +167,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 							{
 								// If creation fails the old sensor is kept but its events stay
 								// stopped.
-								throw new WinRTApiException(WinRTFailureReason.SensorMalfunction, string.Format("{0} property change failed for sensor {1}. Cannot create new sensor instance for {2}.", property, SensorType, valueAsEnum));
+								throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, string.Format("{0} property change failed for sensor {1}. Cannot create new sensor instance for {2}.", property, SensorType, valueAsEnum));
 							}
 							// Earlier interval, latency and transform settings are not carried
 							// over to the new instance.
@@ -205,7 +205,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 					default:
 						// Unknown properties are reported as nonexistent here, while the gyrometer
 						// and light sensor report them as invalid values.
-						throw new WinRTApiException(WinRTFailureReason.PropertyDoesntExist, PropertyNotExistsErrorMessage(property.ToString()));
+						throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
 				}
 			}
 			catch (WinRTApiException)
@@ -214,7 +214,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 			}
 			catch (Exception e)
 			{
-				throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value), e);
+				throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value), e);
 			}
 		}
 

@@ -33,11 +33,11 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 			}
 			catch (Exception)
 			{
-				throw new WinRTApiException(WinRTFailureReason.SensorMalfunction, SensorInitFailedError());
+				throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
 			}
 			if (_sensor == null)
 			{
-				throw new WinRTApiException(WinRTFailureReason.SensorMalfunction, SensorInitFailedError());
+				throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
 			}
 			return true;
 		}
@@ -56,7 +56,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 			List<PropertyViewModel> toReturn = new List<PropertyViewModel>
 			{
 				GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceId, () => _sensor.DeviceId), 
-				GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinReportInterval, () => _sensor.MinimumReportInterval.ToString(System.Globalization.CultureInfo.InvariantCulture)), 
+				GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval, () => _sensor.MinimumReportInterval.ToString(System.Globalization.CultureInfo.InvariantCulture)), 
 				GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, () => _sensor.ReportInterval, api, generalSensor), 
 			};
 			if (SupportBatchMode)
@@ -87,7 +87,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 						return _sensor.ReportLatency;
 					}
 				default:
-					throw new WinRTApiException(WinRTFailureReason.PropertyDoesntExist, PropertyNotExistsErrorMessage(property.ToString()));
+					throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
 			}
 		}
 
@@ -137,7 +137,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 							break;
 						}
 					default:
-						throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value));
+						throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value));
 				}
 			}
 			catch (WinRTApiException)
@@ -146,7 +146,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 			}
 			catch (Exception e)
 			{
-				throw new WinRTApiException(WinRTFailureReason.InvalidPropertyValue, InvalidPropertyValueErrorMessage(property, value), e);
+				throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE, InvalidPropertyValueErrorMessage(property, value), e);
 			}
 		}
 
@@ -154,7 +154,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 		{
 			SensorRecord record = new SensorRecord
 			{
-				Data = new[] { reading.IlluminanceInLux },
+				Data = new double[] { reading.IlluminanceInLux },
 				Sensor =
 					new GeneralSensor(SensorType, SensorId, PersistentUniqueId)
 					{

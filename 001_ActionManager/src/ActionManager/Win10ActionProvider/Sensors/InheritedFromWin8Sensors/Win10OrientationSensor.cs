@@ -5,7 +5,6 @@ using Windows.Devices.Enumeration;
 using Windows.Devices.Sensors;
 using Windows.Graphics.Display;
 using WinRTActionProvider.Abstract;
-using PelteRex.CommonResources.Utils;
 using System.Threading.Tasks;
 using SensorViewer.Common.Utils;
 using WinRTActionProvider.Sensors;
@@ -15,7 +14,6 @@ using WinRTActionProvider;
 using System.Globalization;
 using PelteRex.CommonResources;
 using SensorViewer.Common.Enums;
-using PelteRex.CommonResources.BaseContract;
 using SensorViewer.Common.PropertiesViewModels;
 using Win10ActionProvider;
 
@@ -25,7 +23,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
     {
         protected OrientationSensor _sensor;
         private NewSensorDataReceived _dataReceived;
-        const SensorType SENSOR_TYPE = SensorType.OrientationSensor;
+        const SensorType SENSOR_TYPE = SensorType.DeviceOrientation;
         public override async Task InitDefault(uint timeout, NewSensorDataReceived newSensorDataHandler)
         {
             _dataReceived = newSensorDataHandler;
@@ -33,7 +31,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
             // no default orientation sensor exists. The timeout is not used on this path.
             _sensor = await Task.Run(() => OrientationSensor.GetDefault()).ConfigureAwait(false);
             if (_sensor == null)
-                throw new WinRTApiException(WinRTFailureReason.AccessFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
         }
         /// <summary>
         /// Opens one sensor by device id and waits up to timeout. Any failure, including a timeout,
@@ -52,10 +50,10 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
             }
             catch (Exception)
             {
-                throw new WinRTApiException(WinRTFailureReason.AccessFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             }
             if (_sensor == null)
-                throw new WinRTApiException(WinRTFailureReason.AccessFailed, SensorInitFailedError());
+                throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, SensorInitFailedError());
             return true;
         }
         public override SensorType SensorType { get { return SENSOR_TYPE; } }
@@ -70,9 +68,9 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
                 throw new NotSupportedException();
             List<PropertyViewModel> properties = new List<PropertyViewModel>()
             {
-                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceName, () => _sensor.DeviceId),
+                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceId, () => _sensor.DeviceId),
                 GetSafelyReadOnlyProperty(ReadOnlySensorProperty.ReadingType, () => _sensor.ReadingType.ToString()),
-                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinmumReportInterval, () => _sensor.MinimumReportInterval.ToString(CultureInfo.InvariantCulture)),
+                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MinimumReportInterval, () => _sensor.MinimumReportInterval.ToString(CultureInfo.InvariantCulture)),
                 GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportInterval, () => (object)_sensor.ReportInterval, api, generalSensor),
                 GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReadingTransform, () => _sensor.ReadingTransform.ToString(), api, generalSensor)
             };
@@ -83,7 +81,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
             {
                 if (SensorReadOnlyProperties != null)
                     properties.AddRange(SensorReadOnlyProperties);
-                properties.Add(GetSafelyReadWriteProperty(ReadWriteSensorProperty.BufferingTime, () => _sensor.ReportLatency, api, generalSensor));
+                properties.Add(GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReportLatency, () => _sensor.ReportLatency, api, generalSensor));
                 properties.Add(GetSafelyReadOnlyProperty(ReadOnlySensorProperty.MaxBatchSize, () => _sensor.MaxBatchSize.ToString(CultureInfo.InvariantCulture)));
             }
 
@@ -100,12 +98,12 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
                     return _sensor.ReadingTransform.ToString();
                 case ReadWriteSensorProperty.ReportInterval:
                     return _sensor.ReportInterval;
-                case ReadWriteSensorProperty.FeatureMode:
+                case ReadWriteSensorProperty.ReadingType:
                     return _sensor.ReadingType.ToString();
-                case ReadWriteSensorProperty.BufferingTime:
+                case ReadWriteSensorProperty.ReportLatency:
                     return _sensor.ReportLatency;
                 default:
-                    throw new WinRTApiException(WinRTFailureReason.NotSupported, PropertyNotExistsErrorMessage(property.ToString()));
+                    throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
             }
         }
         public override void SetProperty(ReadWriteSensorProperty property, object value)
@@ -130,7 +128,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
                             throw new Exception();
                         _sensor.ReportInterval = reportinterval;
                         break;
-                    case ReadWriteSensorProperty.FeatureMode:
+                    case ReadWriteSensorProperty.ReadingType:
                         var sensorReadingType = (SensorReadingType)Enum.Parse(typeof(SensorReadingType), (string)value, true);
                         // Asking for the reading type already in use returns early, so events are
                         // not stopped and restarted for nothing.
@@ -159,12 +157,12 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
                         // The old sensor was already detached, so if this throws, events stay
                         // stopped while _sensor still holds the old instance.
                         if (newSensor == null)
-                            throw new WinRTApiException(WinRTFailureReason.AccessFailed, string.Format("{0} property change failed for sensor {1}. Cannot create new sensor instance for {2}.", property,SensorType,sensorReadingType));
+                            throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, string.Format("{0} property change failed for sensor {1}. Cannot create new sensor instance for {2}.", property,SensorType,sensorReadingType));
                         _sensor = newSensor;
                         if (_dataReceived != null)
                             StartEvent();
                         break;
-                    case ReadWriteSensorProperty.BufferingTime:
+                    case ReadWriteSensorProperty.ReportLatency:
                         // ReportLatency and MaxBatchSize are looked up by reflection so that this
                         // case fails cleanly when the runtime sensor type lacks them, rather than
                         // depending on a compile-time check alone.
@@ -187,7 +185,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
                             throw new Exception();
                         break;
                     default:
-                        throw new WinRTApiException(WinRTFailureReason.NotSupported, PropertyNotExistsErrorMessage(property.ToString()));
+                        throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
                 }
             }
             catch(WinRTApiException)
@@ -196,7 +194,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
             }
             catch (Exception ex)
             {
-                throw new WinRTApiException(WinRTFailureReason.UnknownError,InvalidPropertyValueErrorMessage(property,value), ex);
+                throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE,InvalidPropertyValueErrorMessage(property,value), ex);
             }
         }
         protected override OrientationSensor OrientationSensor { get { return _sensor; } }

@@ -1,15 +1,11 @@
 using ActionManager.Win10ActionProvider.Sensors;
 using PelteRex.CommonResources;
-using PelteRex.CommonResources.Extensions;
-using PelteRex.CommonResources.Extensions.Display;
 using SensorViewer.Common.Enums;
 using SensorViewer.Common.PropertiesViewModels;
 using System;
 using System.Collections.Generic;
 using WinRTActionProvider;
 using WinRTActionProvider.Abstract;
-using WinRTActionProvider.Extensions;
-using WinRTActionProvider.Extensions.Display;
 using WinRTActionProvider.Sensors;
 
 namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
@@ -26,7 +22,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 
             return new List<PropertyViewModel>()
             {
-                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceID, () => _sensor.DeviceId),
+                GetSafelyReadOnlyProperty(ReadOnlySensorProperty.DeviceId, () => _sensor.DeviceId),
 
 
                 GetSafelyReadWriteProperty(ReadWriteSensorProperty.ReadingTransform, () => _sensor.ReadingTransform.ToString(),
@@ -47,7 +43,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
                 return _sensor.ReadingTransform.ToString();
             }
 
-            throw new WinRTApiException(WinRTFailureReason.Failed, PropertyNotExistsErrorMessage(property.ToString()));
+            throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED, PropertyNotExistsErrorMessage(property.ToString()));
         }
 
         public override void SetProperty(ReadWriteSensorProperty property, object value)
@@ -75,7 +71,7 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
             }
             catch (Exception exception)
             {
-                throw new WinRTApiException(WinRTFailureReason.Others,
+                throw new WinRTApiException(WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE,
                     InvalidPropertyValueErrorMessage(property, value), exception);
             }               
         }
