@@ -23,7 +23,7 @@ namespace Options
     {
         private readonly string[] flags = { "-", "--", "/" };
         
-        private readonly string flagPattern1 = @"^(--|-|\/)(\w*)";
+        private readonly string flagPattern1 = @"^(--|-|\/)(\?|\w*)";
 
         public OptionSet():base(StringComparer.OrdinalIgnoreCase) { }
   

@@ -55,10 +55,10 @@ namespace SensorViewer.Mediator
             get
             {
                 TimestampType loggingTimestampType;
-                // A missing or unparsable LoggingTimeStampType falls back to FileTimeUtc.
+                // A missing or unparsable LoggingTimeStampType falls back to Received.
                 if (!Enum.TryParse(ConfigurationManager.AppSettings["LoggingTimeStampType"], out loggingTimestampType))
                 {
-                    loggingTimestampType = TimestampType.FileTimeUtc;
+                    loggingTimestampType = TimestampType.Received;
                 }
                 return loggingTimestampType;
             }
@@ -129,9 +129,9 @@ namespace SensorViewer.Mediator
         private DataLogger CreateConfiguredDataLogger()
         {
             LogPath = LogPathBuilder.BuildPath(LogRootPath, LogRecordName, IsLogFilenamesWithTimestamp, true);
-            // LocalSystemTimeFileTimeUtc is passed to the logger as LocalSystemTimeUtc. Every
-            // other type is passed through unchanged.
-            return _mainDataModel.CreateDataLogger(LogPath, LoggingTimestampType.Equals(TimestampType.LocalSystemTimeFileTimeUtc) ? TimestampType.LocalSystemTimeUtc : LoggingTimestampType);
+            // ReceivedAndSystem is passed to the logger as System. Every other type is passed
+            // through unchanged.
+            return _mainDataModel.CreateDataLogger(LogPath, LoggingTimestampType.Equals(TimestampType.ReceivedAndSystem) ? TimestampType.System : LoggingTimestampType);
         }
 
         private void LogPathChanged()

@@ -8,7 +8,7 @@ using SensorViewer.Common;
 using SensorViewer.Common.Configs;
 using SensorViewer.Common.Enums;
 using SensorViewer.Common.EventArgs;
-using SensorViewer.Common.GlobalSynchronizationContext;
+using static SensorViewer.Common.GlobalSynchronizationContext;
 using SensorViewer.Common.Interfaces;
 using SensorViewer.Common.Utils;
 using SensorViewer.Common.ViewModels;
@@ -219,13 +219,13 @@ namespace SensorViewer.Mediator
                 _currentApiType = apiType;
                 switch (apiType)
                 {
-                    case ApiType.Win7:
+                    case ApiType.Windows7:
                         _api = new Win7SensorApi.SensorApiWin7Adapter();
                         break;
-                    case ApiType.Win8:
+                    case ApiType.Windows8:
                         _api = new WinRTActionProvider.Win8SensorDataProvider();
                         break;
-                    case ApiType.Win10:
+                    case ApiType.Windows10:
                         _api = new Win10ActionProvider.Win10SensorDataProvider();
                         break;
                     default:
@@ -345,9 +345,12 @@ namespace SensorViewer.Mediator
         {
             InterfaceSynchronizationContext.Post(o =>
             {
+                var sensorViewModel = new SensorViewModel(_api, e.GeneralSensor, e.PropertyList, e.SensorState);
+                sensorViewModel.ErrorEvent += SensorOnErrorEvent;
+                SettingsDataModel.ConfigDataModel.UpdateSensorViewModel(sensorViewModel);
                 lock (_sensorsLock)
                 {
-                    this.Sensors.Add(new SensorViewModel(_api, e.GeneralSensor, e.PropertyList, e.SensorState));
+                    this.Sensors.Add(sensorViewModel);
                 }
             }, null);
 

@@ -78,8 +78,12 @@ namespace SensorViewer.Mediator
         public async Task ResetApiAsync()
         {
             // Reloads the current type even if it equals the default ApiType value, without
-            // checking AvailableApis.
+            // checking AvailableApis. Logging is switched off and on so the logger follows the new
+            // API.
+            var loggingEnable = LoggingSettingsDataModel.IsLoggingEnabled;
+            LoggingSettingsDataModel.IsLoggingEnabled = false;
             await _mainDataModel.ReloadApi(_apiType).ConfigureAwait(false);
+            LoggingSettingsDataModel.IsLoggingEnabled = loggingEnable;
         }
 
         public ApiType GetApiType()

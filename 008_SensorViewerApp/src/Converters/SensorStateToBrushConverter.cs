@@ -65,17 +65,17 @@ namespace SensorViewer.App.Converters
 
             switch (state)
             {
-                case SensorState.Ok:
+                case SensorState.Ready:
                     return OkBrush;
                 case SensorState.NoData:
                     return NoDataBrush;
-                case SensorState.Warning:
+                case SensorState.AccessDenied:
                     return WarningBrush;
                 case SensorState.Error:
-                // Obsolete, Uninitialized and Undefined share the error brush.
-                case SensorState.Obsolete:
-                case SensorState.Uninitialized:
-                case SensorState.Undefined:
+                // Removed, Initializing and NotAvailable share the error brush.
+                case SensorState.Removed:
+                case SensorState.Initializing:
+                case SensorState.NotAvailable:
                     return ErrorBrush;
                 default:
                     // A SensorState value with no case here throws during binding.

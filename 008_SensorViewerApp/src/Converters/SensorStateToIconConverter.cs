@@ -19,19 +19,19 @@ namespace SensorViewer.App.Converters
 
             switch (state)
             {
-                case SensorState.Ok:
+                case SensorState.Ready:
                     return Char.ConvertFromUtf32(0xE914);
                 case SensorState.Error:
                     return Char.ConvertFromUtf32(0xE911);
-                case SensorState.Warning:
+                case SensorState.AccessDenied:
                     return Char.ConvertFromUtf32(0xE94D);
                 case SensorState.NoData:
                     return Char.ConvertFromUtf32(0xE950);
-                case SensorState.Undefined:
+                case SensorState.NotAvailable:
                     return Char.ConvertFromUtf32(0xE9FA);
-                case SensorState.Obsolete:
+                case SensorState.Removed:
                     return Char.ConvertFromUtf32(0xE908);
-                case SensorState.Uninitialized:
+                case SensorState.Initializing:
                     return Char.ConvertFromUtf32(0xE913);
                 default:
                     // New SensorState values need a glyph added here or they throw.

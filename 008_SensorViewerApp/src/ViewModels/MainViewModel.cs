@@ -255,7 +255,7 @@ namespace SensorViewer.App.ViewModels
             if (settings != null)
             {
                 settings.ConfigManagerViewModel.SaveCurrentConfiguration();
-                await ReloadApi(_currentApiType);
+                await settings.ResetApiAsync();
             }
         }
 

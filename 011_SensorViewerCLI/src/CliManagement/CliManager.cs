@@ -33,12 +33,12 @@ namespace SensorViewer.CLI.CliManagement
                     break;
                 case ArgsType.ConfigCreation:
 					_outputFilePath = args.OutputConfigFilePath;
-                    _mainCliDataModel = new MainCliDataModel(args.InputConfigFilePath, args.ApiType);
-                    // The handler is attached after the constructor has run, so it only fires if
-                    // InitializationCompleted is raised later.
-                    _mainCliDataModel.InitializationCompleted += MainCliDataModelOnInitializationCompleted;
-                    // Without a later InitializationCompleted event, WaitOne below never returns.
                     _waitHandle = new AutoResetEvent(false);
+                    _mainCliDataModel = new MainCliDataModel(args.InputConfigFilePath, args.ApiType);
+                    _mainCliDataModel.InitializationCompleted += MainCliDataModelOnInitializationCompleted;
+                    // Loading may have ended, or failed, before the handler was attached.
+                    if (!_mainCliDataModel.IsInitializationInProgress)
+                        MainCliDataModelOnInitializationCompleted(this, EventArgs.Empty);
                     _waitHandle.WaitOne();
                     break;
                 default:
@@ -48,9 +48,12 @@ namespace SensorViewer.CLI.CliManagement
 
 		private void MainCliDataModelOnInitializationCompleted(object sender, EventArgs eventArgs)
 		{
-			// Unsubscribes first so that a repeated event cannot save the file again.
+			// Unsubscribes first, and takes the path once, so that the file is saved only once.
 			_mainCliDataModel.InitializationCompleted -= MainCliDataModelOnInitializationCompleted;
-			_mainCliDataModel.SettingsDataModel.ConfigDataModel.SaveToFile(_outputFilePath);
+			string outputFilePath = Interlocked.Exchange(ref _outputFilePath, null);
+			if (outputFilePath == null)
+				return;
+			_mainCliDataModel.SettingsDataModel.ConfigDataModel.SaveToFile(outputFilePath);
 			_waitHandle.Set();
 		}
 

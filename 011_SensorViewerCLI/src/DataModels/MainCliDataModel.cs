@@ -29,13 +29,13 @@ namespace SensorViewer.CLI.DataModels
 				return;
 			}
 
-			PrintLog(string.Format("Loading configuration from file {0}", inputConfigFilePath));
+			PrintLog(string.Format("Loading configuration from file {0}", inputConfigFilePath), MessageType.Normal);
 			// Blocks until the config is loaded, so the log path check below sees the loaded
 			// state.
 			SettingsDataModel.ConfigDataModel.LoadConfigFromFile(inputConfigFilePath).Wait();
 			if (CsvLogger.DataLogger != null)
 			{
-				PrintLog("Logs will be written to " + SettingsDataModel.LoggingSettingsDataModel.LogPath);
+				PrintLog("Logs will be written to " + SettingsDataModel.LoggingSettingsDataModel.LogPath, MessageType.Normal);
 			}
 		}
 

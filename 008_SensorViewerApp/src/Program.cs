@@ -1,0 +1,59 @@
+using System;
+using System.Globalization;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using System.Windows.Threading;
+using SensorViewer.CLI.CliManagement;
+using SensorViewer.Common;
+
+namespace SensorViewer.App
+{
+    /// <summary>
+    /// With arguments runs the CLI, which touches no WPF type; with none opens the main window.
+    /// </summary>
+    public static class Program
+    {
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            // SensorDataLogger formats its timestamps with this culture.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture;
+            return args.Length > 0 ? RunCli(args) : RunGui();
+        }
+
+        /// <summary>
+        /// Help gives 0 and a wrong argument 1; the parser has already printed both.
+        /// </summary>
+        public static int RunCli(string[] args)
+        {
+            ParsedArgs parsedArgs;
+            try
+            {
+                parsedArgs = new Parser().Parse(args);
+            }
+            catch (ParserHelpException)
+            {
+                return 0;
+            }
+            catch (ParserArgumentException)
+            {
+                return 1;
+            }
+            using (var cliManager = new CliManager())
+            {
+                cliManager.Run(parsedArgs);
+            }
+            return 0;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static int RunGui()
+        {
+            var application = new Application();
+            GlobalSynchronizationContext.InterfaceSynchronizationContext = new DispatcherSynchronizationContext(application.Dispatcher);
+            // The window is made inside the dispatcher loop, so the view models' awaits resume on it.
+            application.Startup += (sender, e) => new MainWindow().Show();
+            return application.Run();
+        }
+    }
+}

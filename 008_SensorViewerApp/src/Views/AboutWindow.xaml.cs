@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace SensorViewer.App
+{
+    public partial class AboutWindow : Window
+    {
+        public AboutWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
