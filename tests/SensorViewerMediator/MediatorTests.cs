@@ -47,18 +47,13 @@ namespace SensorSuite.Tests.SensorViewerMediator
             var configFile = Path.Combine(_root, "app.config");
             File.WriteAllText(configFile, "<configuration><appSettings><add key=\"LogRootPath\" value=\"" + _root + "\" /><add key=\"LogRecordName\" value=\"run\" />" +
                                           "<add key=\"IsLogFilenamesWithTimestamp\" value=\"" + isLogFilenamesWithTimestamp + "\" /></appSettings></configuration>");
+            // The domain is not unloaded: under Mono an unload waits for the sensor API's loading
+            // threads, which may still run.
             var domain = AppDomain.CreateDomain("logging", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configFile });
-            try
-            {
-                var logging = (LoggingSwitch)domain.CreateInstanceAndUnwrap(typeof(LoggingSwitch).Assembly.FullName, typeof(LoggingSwitch).FullName);
+            var logging = (LoggingSwitch)domain.CreateInstanceAndUnwrap(typeof(LoggingSwitch).Assembly.FullName, typeof(LoggingSwitch).FullName);
 
-                Assert.Equal(new[] { true, false }, logging.SwitchOnAndOff());
-                Assert.Matches(folderPattern, new DirectoryInfo(Assert.Single(Directory.GetDirectories(_root))).Name);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            Assert.Equal(new[] { true, false }, logging.SwitchOnAndOff());
+            Assert.Matches(folderPattern, new DirectoryInfo(Assert.Single(Directory.GetDirectories(_root))).Name);
         }
 
         public class LoggingSwitch : MarshalByRefObject
