@@ -1,9 +1,6 @@
 // Stand-in for the sensor hub firmware behind the HECI driver (no device here): it answers the
 // SMHI and trace requests the transports carry, in the wire form of the message classes.
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using ISHDiagnosticTool.Transport.SMHI.Enums;
 using ISHDiagnosticTool.Transport.SMHI.Model;
 using ISHDiagnosticTool.Transport.Trace.Enum;

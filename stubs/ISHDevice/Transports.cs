@@ -1,6 +1,5 @@
 // Stand-in for the HECI transports to the sensor hub (no HECI driver here): each passes its
 // requests to the simulated firmware and hands back its answer.
-using System;
 using System.Collections.Generic;
 using ISHDiagnosticTool.Common.Enums;
 
