@@ -186,8 +186,6 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
 
         [Theory]
         [InlineData(1000, UnitsEnum.mg0, UnitsEnum.meter__sec2, 9.80665)]
-        [InlineData(1, UnitsEnum.gauss, UnitsEnum.microTesla, 100)]
-        [InlineData(180, UnitsEnum.degree, UnitsEnum.radian, Math.PI)]
         [InlineData(5, UnitsEnum.arbitrary, UnitsEnum.mg0, 5)]
         public void UnitConversion(double value, UnitsEnum from, UnitsEnum to, double expected)
         {

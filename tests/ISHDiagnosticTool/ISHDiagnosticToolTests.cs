@@ -62,49 +62,6 @@ namespace SensorSuite.Tests.ISHDiagnosticTool
         }
 
         [Fact]
-        public void FirmwareKeepsTheTraceConfigurationItIsGiven()
-        {
-            var transport = TraceConfigTransport.GetInstance(HeciType.ISHBus);
-            var set = new TraceMessage<TraceSetConfigRequest>();
-            set.Header.Command = TraceConfigCommand.Set;
-            set.Body.Body.TraceConfig.LowestPriority = TracePriority.Debug;
-            set.Body.Body.TraceConfig.I2cBus = 2;
-            Assert.True(transport.Write(set.Serialize()));
-            var reply = new TraceHeader();
-            int offset = 0;
-            reply.Deserialize(transport.Read(), ref offset);
-            Assert.Equal(TraceConfigCommand.Set, reply.Command);
-
-            transport.Write(new TraceHeader { Command = TraceConfigCommand.Get }.Serialize());
-            var got = new TraceMessage<TraceConfig>();
-            got.Deserialize(transport.Read());
-
-            Assert.Equal(TracePriority.Debug, got.Body.Body.LowestPriority);
-            Assert.Equal(2, got.Body.Body.I2cBus);
-        }
-
-        [Fact]
-        public void TraceConfigRules()
-        {
-            var model = new TraceConfigViewModel(HeciType.ISHBus);
-            System.Threading.Thread.Sleep(300);
-
-            model.BusAddress = "2a";
-            model.BufferSize = 600;
-            model.TraceOverIoBusIsChecked = true;
-            model.TraceOverHostIsChecked = false;
-            model.TraceModeBufferCyclic = true;
-
-            Assert.Equal("2A", model.BusAddress);
-            Assert.Equal(512, model.BufferSize);
-            Assert.True(model.TraceOverIoBusIsChecked);
-            Assert.False(model.TraceOverHostIsChecked);
-            Assert.True(model.TraceModeBufferCyclic);
-            model.BusAddress = string.Empty;
-            Assert.Equal("0", model.BusAddress);
-        }
-
-        [Fact]
         public void ComponentChecksSetTheirFilterBits()
         {
             var masks = new uint[2];

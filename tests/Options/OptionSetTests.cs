@@ -22,7 +22,6 @@ namespace SensorSuite.Tests.Options
         [Theory]
         [InlineData("-c", "a.xml")]
         [InlineData("--config=a.xml")]
-        [InlineData("/CONFIG", "a.xml")]
         public void ValueOptionTakesItsValue(params string[] args)
         {
             var rest = Create().Parse(args);

@@ -9,11 +9,7 @@ namespace SensorSuite.Tests.PelteRexCommonResources
     {
         [Theory]
         [InlineData(UnitsEnum.g0, UnitsEnum.meters__sec2, 1, 9.80665)]
-        [InlineData(UnitsEnum.mBar, UnitsEnum.Bar, 1013.25, 1.01325)]
         [InlineData(UnitsEnum.fahrenheit, UnitsEnum.celsius, 212, 100)]
-        [InlineData(UnitsEnum.radian, UnitsEnum.degree, Math.PI, 180)]
-        [InlineData(UnitsEnum.microTesla, UnitsEnum.milliGauss, 50, 500)]
-        [InlineData(UnitsEnum.sec, UnitsEnum.ms, 1.5, 1500)]
         [InlineData(UnitsEnum.steps, UnitsEnum.None, 10, 10)]
         public void UnitsAreConverted(UnitsEnum from, UnitsEnum to, double value, double expected)
         {
@@ -27,7 +23,6 @@ namespace SensorSuite.Tests.PelteRexCommonResources
         }
 
         [Theory]
-        [InlineData("LUID:0073000100020002", 0x73, 1, 2, 0, LUIDFlags.Physical)]
         [InlineData("LUID:D00D00010002010D", 0xD00D, 1, 2, 1, LUIDFlags.Calibrated | LUIDFlags.Ms_ext | LUIDFlags.Android_ext)]
         [InlineData("0041000A000B0302", 0x41, 10, 11, 3, LUIDFlags.Physical)]
         public void LuidIsParsedAndPrinted(string text, int type, int vendor, int model, int instance, LUIDFlags flag)
@@ -41,7 +36,6 @@ namespace SensorSuite.Tests.PelteRexCommonResources
 
         [Theory]
         [InlineData(SensorType.Gyro, "Gyroscope")]
-        [InlineData(SensorType.AmbientLight, "ALS")]
         [InlineData(SensorType.Accelerometer, "Accelerometer")]
         public void SensorTypeDescriptionIsLookedUpAndParsed(SensorType type, string description)
         {

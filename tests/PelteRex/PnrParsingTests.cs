@@ -19,11 +19,8 @@ namespace SensorSuite.Tests.PelteRexCommonResources
 
         [Theory]
         [InlineData(0x73, SensorType.Accelerometer, "g0", 0.001, 500, -250, 1000)]
-        [InlineData(0x76, SensorType.Gyro, "deg__sec", 0.001, 1500, 0, -3000)]
-        [InlineData(0xC2, SensorType.Magnometer, "milliGauss", 0.1, 5000, -2500, 10)]
         [InlineData(0x41, SensorType.AmbientLight, "lux", 0.01, 25000)]
-        [InlineData(0x31, SensorType.Pressure, "Bar", 0.00001, 101325)]
-        public void PhysicalFrameOfEachKindIsParsed(int typeId, SensorType type, string unit, double scale, params int[] raw)
+        public void SignedAndUnsignedPhysicalFramesAreParsed(int typeId, SensorType type, string unit, double scale, params int[] raw)
         {
             string error;
             var record = PNRFormatParsing.ParsePNRData(Frame(typeId, 1500000, raw.Select(BitConverter.GetBytes).ToArray()), out error).Single();

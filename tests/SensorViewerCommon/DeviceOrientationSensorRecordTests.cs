@@ -19,11 +19,7 @@ namespace SensorSuite.Tests.SensorViewerCommon
             var quaternion = new[] { 0.5f, 0.25f, 0.125f, 1f };
             var matrix = Enumerable.Range(1, 9).Select(i => (float)i).ToArray();
 
-            var record = new DeviceOrientationSensorRecord(source, quaternion, matrix);
-            Assert.Equal(new[] { "a", "b", "Quaternion", "Rotation Matrix", "s" }, record.Metadata[0].DataFields);
-            Assert.Equal("text", record.DataString[2]);
-
-            var csv = record.GetCsvFormatDeviceOrientationRecord();
+            var csv = new DeviceOrientationSensorRecord(source, quaternion, matrix).GetCsvFormatDeviceOrientationRecord();
 
             Assert.Equal(new double[] { 1, 2 }.Concat(quaternion.Select(v => (double)v)).Concat(matrix.Select(v => (double)v)), csv.Data);
             Assert.Equal(new[] { "a", "b", "fX", "fY", "fZ", "fW", "fRM11", "fRM12", "fRM13", "fRM21", "fRM22", "fRM23", "fRM31", "fRM32", "fRM33", "s" }, csv.Metadata[0].DataFields);

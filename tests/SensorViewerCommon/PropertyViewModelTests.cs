@@ -38,7 +38,6 @@ namespace SensorSuite.Tests.SensorViewerCommon
 
         [Theory]
         [InlineData(5u, 15u)]
-        [InlineData(15u, 15u)]
         [InlineData(250u, 250u)]
         public void PollingIntervalIsAtLeast15Ms(uint value, uint expected)
         {

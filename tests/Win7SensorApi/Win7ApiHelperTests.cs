@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using PelteRex.CommonResources;
 using SensorViewer.Common;
+using SensorViewer.Common.Enums;
 using SensorViewer.Common.Interfaces;
 using SensorViewer.Common.Utils;
 using Xunit;
@@ -46,16 +47,6 @@ namespace SensorSuite.Tests.Win7SensorApi
             Assert.Equal("SENSOR_CATEGORY_MOTION", Property(accelerometer, "WPD_FUNCTIONAL_OBJECT_CATEGORY"));
             Assert.Equal(new[] { SensorType.Accelerometer, SensorType.AmbientLight, SensorType.DeviceOrientation, SensorType.Custom }.OrderBy(t => t),
                 results.Select(r => r.SensorInitData.GeneralSensor.SensorType).OrderBy(t => t));
-        }
-
-        [Fact]
-        public void ReportInterval_IsWrittenAndReadBack()
-        {
-            GeneralSensor light = Sensor(SensorType.AmbientLight);
-
-            Helper.SetReportInterval(light, 250);
-
-            Assert.Equal(250u, Helper.GetReportInterval(light));
         }
 
         [Fact]
@@ -110,21 +101,22 @@ namespace SensorSuite.Tests.Win7SensorApi
         }
 
         [Fact]
-        public void Streaming_RaisesDataUpdatedUntilStopped()
+        public void Adapter_LoadsTheSensorsAndStreamsAtTheReportIntervalUntilStopped()
         {
+            var adapter = new SensorApiWin7Adapter();
+            var completed = new ManualResetEventSlim();
+            Assert.Equal(4, adapter.GetAsyncAllSensors(null, completed.Set, CancellationToken.None).Result);
+            Assert.True(completed.Wait(5000));
             GeneralSensor light = Sensor(SensorType.AmbientLight);
-            Helper.SetReportInterval(light, 20);
             int updates = 0;
-            EventHandler<SensorViewer.Common.EventArgs.SensorDataEventArgs> handler = (s, e) =>
-            {
-                if (e.SensorRecord.Sensor.Equals(light)) Interlocked.Increment(ref updates);
-            };
-            Helper.SensorDataUpdated += handler;
+            adapter.SensorDataUpdated += (s, e) => { if (e.SensorRecord.Sensor.Equals(light)) Interlocked.Increment(ref updates); };
             try
             {
-                Helper.StartSensorStreaming(light);
+                adapter.SetProperty(light, ReadWriteSensorProperty.ReportInterval, 20);
+                Assert.Equal(20u, adapter.GetProperty(light, ReadWriteSensorProperty.ReportInterval));
+                adapter.StartSensorStreaming(light);
                 Assert.True(SpinWait.SpinUntil(() => updates >= 2, 5000));
-                Helper.StopSensorStreaming(light);
+                adapter.StopSensorStreaming(light);
                 Thread.Sleep(50);
                 int afterStop = updates;
                 Thread.Sleep(100);
@@ -132,8 +124,8 @@ namespace SensorSuite.Tests.Win7SensorApi
             }
             finally
             {
-                Helper.StopSensorStreaming(light);
-                Helper.SensorDataUpdated -= handler;
+                adapter.StopSensorStreaming(light);
+                adapter.Dispose();
             }
         }
     }

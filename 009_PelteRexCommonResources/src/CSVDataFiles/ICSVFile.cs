@@ -1,72 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
 namespace PelteRex.CommonResources.CSVDataFiles
 {
-    #region using directives
-
-    using System;
-    using System.Collections.Generic;
-    using System.Collections.ObjectModel;
-    using System.Linq;
-
-    #endregion
-
     /// <summary>
-    /// Disposable, so owners must dispose it to release the underlying file.
+    /// Represents abstract CSV like file, with header and named columns
     /// </summary>
     public interface ICSVFile : IDisposable
     {
-        #region Properties
-
         /// <summary>
-        /// NumberOfLines has no stated rule here on whether the header row counts.
+        /// Gets the number of columns.
         /// </summary>
+        /// <value>
+        /// The number of columns.
+        /// </value>
         int NumberOfColumns { get; }
+        /// <summary>
+        /// Gets the number of lines.
+        /// </summary>
+        /// <value>
+        /// The number of lines.
+        /// </value>
         int NumberOfLines { get; }
-
         /// <summary>
-        /// A collection of all the header names
+        /// Gets the header.
         /// </summary>
+        /// <value>
+        /// The header.
+        /// </value>
         IEnumerable<string> Header { get; }
-
         /// <summary>
-        /// Gets a collection of ICSVColumns, where each column consists of a header name
-        /// and a collection of all the data associated with it.
+        /// Gets all data.
         /// </summary>
+        /// <value>
+        /// All data.
+        /// </value>
         IEnumerable<ICSVColumn> AllData { get; }
-        #endregion
-
-        #region Methods
 
         /// <summary>
-        /// Writes out any buffered data.
+        /// Reads columns
         /// </summary>
-        void Flush();
-
-        /// <summary>
-        /// Returns each requested header mapped to a read-only view of its column values.
-        /// </summary>
+        /// <param name="headersToRead">String header names of columns which will be read</param>
+        /// <returns>Returns loaded columns data as dictionary with header as key and data as value</returns>
+        /// <exception cref="System.ArgumentNullException"></exception>
+        /// <exception cref="System.ArgumentException">Wrong columns header in collection</exception>
         Dictionary<string, ReadOnlyCollection<string>> ReadColumns(IEnumerable<string> headersToRead);
 
         /// <summary>
-        /// Keys are header names; the bool reports whether the record was appended.
+        /// Appends new record
         /// </summary>
+        /// <param name="data">Key value pairs containing headers and its corresponding data as new record</param>
+        /// <exception cref="System.ArgumentNullException"></exception>
+        /// <returns>Returns true if any new column be added</returns>
+        /// <remarks>Even if none new column will be added this method can be utilized to add new record</remarks>
         bool AppendRecord(Dictionary<string, string> data);
 
         /// <summary>
-        /// Used to write Data to the StreamWriter from this CSVFile.
+        /// Writes the columns.
         /// </summary>
-        /// <param name="newData">The keys correspond to the headers in the CSVFile.
-        /// Values are the list of strings in the order they are expected to be written to the CSVFile.</param>
+        /// <param name="newData">The new data.</param>
+        /// <exception cref="System.ArgumentNullException"></exception>
+        /// <remarks>All columns passed in this method will be written to CSV file. If a column doesn't exists, it will be added. If column already exists, it will be modified.
+        /// Even if none new column will be added this method can be utilized to modify already existsing columns</remarks>
         void WriteColumns(Dictionary<string, List<string>> newData);
-
-        #endregion
-
-        #region Events
-
-        /// <summary>
-        /// Listeners receive new data as it is added to the file.
-        /// </summary>
-        event EventHandler<CsvDataEventArgs> NewCsvFileData;
-
-        #endregion
     }
 }
