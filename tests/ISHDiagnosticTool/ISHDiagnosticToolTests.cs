@@ -62,6 +62,14 @@ namespace SensorSuite.Tests.ISHDiagnosticTool
         }
 
         [Fact]
+        public void VirtualSensorsShowTheTypeOfTheirLuid()
+        {
+            var model = new MainViewModel();
+
+            Assert.Equal("DeviceOrientation", model.VirtualSensors.Single(s => s.Luid == "008A000100010000").SensorType);
+        }
+
+        [Fact]
         public void FirmwareKeepsTheTraceConfigurationItIsGiven()
         {
             var transport = TraceConfigTransport.GetInstance(HeciType.ISHBus);

@@ -234,7 +234,7 @@ namespace ISHDiagnosticTool.App.ViewModels
                         this.diagnosticModel.PhysicalSensors.Add(new PhysicalSensorModel()
                         {
                             SensorName = HIDMinidriverSensors[singleHwSensorReport.Luid.ToString()].FriendlyName,
-                            SensorType = singleHwSensorReport.Luid.PhysicalSensorType.ToString(),
+                            SensorType = singleHwSensorReport.Luid.SensorType.ToString(),
                             Manufacturer = HIDMinidriverSensors[singleHwSensorReport.Luid.ToString()].SensorManufacturer,
                             Model = HIDMinidriverSensors[singleHwSensorReport.Luid.ToString()].SensorModel,
                             Luid = singleHwSensorReport.Luid.ToString(),
@@ -250,7 +250,7 @@ namespace ISHDiagnosticTool.App.ViewModels
                         this.diagnosticModel.VirtualSensors.Add(new VirtualSensorModel()
                         {
                             SensorName = HIDMinidriverSensors[singleVirtualSensorReport.Luid.ToString()].FriendlyName,
-                            SensorType = singleVirtualSensorReport.Luid.PhysicalSensorType.ToString(),
+                            SensorType = singleVirtualSensorReport.Luid.SensorType.ToString(),
                             Manufacturer = HIDMinidriverSensors[singleVirtualSensorReport.Luid.ToString()].SensorManufacturer,
                             Model = HIDMinidriverSensors[singleVirtualSensorReport.Luid.ToString()].SensorModel,
                             Luid = singleVirtualSensorReport.Luid.ToString(),

@@ -119,6 +119,14 @@ namespace PelteRex.CommonResources.PNRHelpers
         }
 
         /// <summary>
+        /// The type id mapped as SensorTypeMapping maps usage ids, virtual sensor types included.
+        /// </summary>
+        public SensorType SensorType
+        {
+            get { return SensorTypeMapping.MappingFromUsageID(SensorTypeID); }
+        }
+
+        /// <summary>
         /// Two LUIDs are equal when all five fields match; Model is ignored.
         /// </summary>
         public override bool Equals(object obj)
