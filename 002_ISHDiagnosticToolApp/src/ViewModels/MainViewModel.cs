@@ -94,6 +94,11 @@ namespace ISHDiagnosticTool.App.ViewModels
             get { return diagnosticModel.VirtualSensors; }
         }
 
+        /// <summary>
+        /// Gets the firmware version shown under the tabs
+        /// </summary>
+        public string FirmwareVersion { get; private set; }
+
 
 
         /// <summary>
@@ -172,6 +177,7 @@ namespace ISHDiagnosticTool.App.ViewModels
             if (FirmwareVersion != null)
             {
                 this.diagnosticModel.SystemInfo.Add(new SystemInfoModel() { Name = FirmwareVersion.Value.Key, Value = FirmwareVersion.Value.Value });
+                this.FirmwareVersion = FirmwareVersion.Value.Value;
             }
 
             if (TeeDriverVersion != null)
