@@ -31,6 +31,11 @@ namespace ISHDiagnosticTool.App.ViewModels
         private string traceLogMessage = string.Empty;
 
         /// <summary>
+        /// Keeps the trace log at a fixed number of messages
+        /// </summary>
+        private TextBoxManager traceLogManager = new TextBoxManager();
+
+        /// <summary>
         /// for property
         /// </summary>
         private ICommand showTraceConfigCommand = null;
@@ -292,15 +297,16 @@ namespace ISHDiagnosticTool.App.ViewModels
                         {
                             traceMessage.Deserialize(buffer);
                             string message = TraceCatalogParser.GetInstance().GetMessage(traceMessage.Body.Body);
-                            // Each line is numbered from 1 and appended to the whole text, so the
-                            // property string grows without limit.
-                            this.TraceLogMessage = this.TraceLogMessage + lineNumber++ + ":" + message;
+                            // Each line is numbered from 1; the manager keeps only the latest lines.
+                            this.traceLogManager.AddMessage(lineNumber++ + ":" + message);
+                            this.TraceLogMessage = this.traceLogManager.Message;
                         }
                     }
                     catch (Exception ex)
                     {
                         // A failure is logged as a line and the loop keeps reading.
-                        this.TraceLogMessage = this.TraceLogMessage + ex.Message + Environment.NewLine;
+                        this.traceLogManager.AddMessage(ex.Message + Environment.NewLine);
+                        this.TraceLogMessage = this.traceLogManager.Message;
                     }
                 }
             }
