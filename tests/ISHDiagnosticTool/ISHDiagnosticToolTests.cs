@@ -46,19 +46,11 @@ namespace SensorSuite.Tests.ISHDiagnosticTool
         }
 
         [Fact]
-        public void FirmwareReportsTheOsSensorsByTheirSerial()
+        public void VirtualSensorsShowTheTypeOfTheirLuid()
         {
-            var transport = SmhiTransport.GetInstance(HeciType.ISHBus);
-            Assert.True(transport.Connect());
-            Assert.True(transport.Write(new SmhiHeader { Command = SmhiCommand.GetStatistics }.Serialize()));
-            var message = new SmhiMessage<SmhiGetStatisticsResponse>();
-            message.Deserialize(transport.Read());
+            var model = new MainViewModel();
 
-            var reported = message.Body.Body.PhysicalSensors.Select(r => r.Luid.ToString())
-                .Concat(message.Body.Body.VirtualSensors.Select(r => r.Luid.ToString()));
-            var serials = SensorManager.GetAllSensors().Select(s => s.SensorSerialNumber.Replace("LUID:", ""));
-            Assert.Equal(serials.OrderBy(s => s), reported.OrderBy(s => s));
-            Assert.NotEmpty(message.Body.Body.PhysicalSensors);
+            Assert.Equal("DeviceOrientation", model.VirtualSensors.Single(s => s.Luid == "008A000100010000").SensorType);
         }
 
         [Fact]

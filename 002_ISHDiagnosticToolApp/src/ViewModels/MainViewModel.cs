@@ -31,6 +31,11 @@ namespace ISHDiagnosticTool.App.ViewModels
         private string traceLogMessage = string.Empty;
 
         /// <summary>
+        /// Keeps the trace log at a fixed number of messages
+        /// </summary>
+        private TextBoxManager traceLogManager = new TextBoxManager();
+
+        /// <summary>
         /// for property
         /// </summary>
         private ICommand showTraceConfigCommand = null;
@@ -93,6 +98,11 @@ namespace ISHDiagnosticTool.App.ViewModels
         {
             get { return diagnosticModel.VirtualSensors; }
         }
+
+        /// <summary>
+        /// Gets the firmware version shown under the tabs
+        /// </summary>
+        public string FirmwareVersion { get; private set; }
 
 
 
@@ -172,6 +182,7 @@ namespace ISHDiagnosticTool.App.ViewModels
             if (FirmwareVersion != null)
             {
                 this.diagnosticModel.SystemInfo.Add(new SystemInfoModel() { Name = FirmwareVersion.Value.Key, Value = FirmwareVersion.Value.Value });
+                this.FirmwareVersion = FirmwareVersion.Value.Value;
             }
 
             if (TeeDriverVersion != null)
@@ -234,7 +245,7 @@ namespace ISHDiagnosticTool.App.ViewModels
                         this.diagnosticModel.PhysicalSensors.Add(new PhysicalSensorModel()
                         {
                             SensorName = HIDMinidriverSensors[singleHwSensorReport.Luid.ToString()].FriendlyName,
-                            SensorType = singleHwSensorReport.Luid.PhysicalSensorType.ToString(),
+                            SensorType = singleHwSensorReport.Luid.SensorType.ToString(),
                             Manufacturer = HIDMinidriverSensors[singleHwSensorReport.Luid.ToString()].SensorManufacturer,
                             Model = HIDMinidriverSensors[singleHwSensorReport.Luid.ToString()].SensorModel,
                             Luid = singleHwSensorReport.Luid.ToString(),
@@ -250,7 +261,7 @@ namespace ISHDiagnosticTool.App.ViewModels
                         this.diagnosticModel.VirtualSensors.Add(new VirtualSensorModel()
                         {
                             SensorName = HIDMinidriverSensors[singleVirtualSensorReport.Luid.ToString()].FriendlyName,
-                            SensorType = singleVirtualSensorReport.Luid.PhysicalSensorType.ToString(),
+                            SensorType = singleVirtualSensorReport.Luid.SensorType.ToString(),
                             Manufacturer = HIDMinidriverSensors[singleVirtualSensorReport.Luid.ToString()].SensorManufacturer,
                             Model = HIDMinidriverSensors[singleVirtualSensorReport.Luid.ToString()].SensorModel,
                             Luid = singleVirtualSensorReport.Luid.ToString(),
@@ -286,15 +297,16 @@ namespace ISHDiagnosticTool.App.ViewModels
                         {
                             traceMessage.Deserialize(buffer);
                             string message = TraceCatalogParser.GetInstance().GetMessage(traceMessage.Body.Body);
-                            // Each line is numbered from 1 and appended to the whole text, so the
-                            // property string grows without limit.
-                            this.TraceLogMessage = this.TraceLogMessage + lineNumber++ + ":" + message;
+                            // Each line is numbered from 1; the manager keeps only the latest lines.
+                            this.traceLogManager.AddMessage(lineNumber++ + ":" + message);
+                            this.TraceLogMessage = this.traceLogManager.Message;
                         }
                     }
                     catch (Exception ex)
                     {
                         // A failure is logged as a line and the loop keeps reading.
-                        this.TraceLogMessage = this.TraceLogMessage + ex.Message + Environment.NewLine;
+                        this.traceLogManager.AddMessage(ex.Message + Environment.NewLine);
+                        this.TraceLogMessage = this.traceLogManager.Message;
                     }
                 }
             }
