@@ -115,6 +115,8 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
             Assert.Equal(1, magOffsetX.Outliers);
             Assert.Equal(new[] { "Accelerometer", "AmbientLightSensor", "AmbientLightSensor_2", "Magnetometer" },
                 report.GetVirtualSensors().Select(x => x.Sensor).OrderBy(x => x));
+            Assert.Contains(logs, x => x.LogMessage.Contains("path of data is " + Path.Combine(dir, "dev7", "motion_logfile.xml")));
+            Assert.DoesNotContain(logs, x => x.LogMessage.Contains("als_logfile") && !x.LogMessage.StartsWith("Adding"));
         }
 
         [Fact]
@@ -127,6 +129,7 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
             Assert.True(ok);
             var kept = Enumerable.Range(0, 9).Select(k => AlsFactor(k, 9)).ToList();
             Assert.Equal(kept.Average(f => Math.Abs(kept.Average() - f) / f), report.GetVirtualSensors().Single(x => x.Sensor == "AmbientLightSensor").Average, 9);
+            Assert.Contains(logs, x => x.LogMessage.Contains("path of data is " + Path.Combine(dir, "dev9", "als_logfile.xml")));
         }
 
         [Fact]

@@ -168,8 +168,8 @@ namespace CalibrationAnalysisTool
                 }
             }
 
-            // The position in Paths is the device index. PublishOutliers and the outlier removal
-            // in FindPerModel both rely on that index.
+            // Outlier messages name files by each sensor's own paths, which ALS files do not
+            // share with motion files; Paths holds every accepted file.
             this.date.Add(xmldata.date);
             this.Paths.Add(fileName);
 
@@ -213,6 +213,7 @@ namespace CalibrationAnalysisTool
                         offset = new Vector(sensor.Offset);
                     }
                     this.physicalSensors[current].total_points++;
+                    this.physicalSensors[current].paths.Add(fileName);
                     this.physicalSensors[current].offset.data.Add(offset);
                     this.physicalSensors[current].axis_mapping.data.Add(sensor.AxisMapping);
                     this.physicalSensors[current].Noise.data.Add(new Vector(sensor.WhiteNoise));
@@ -283,6 +284,7 @@ namespace CalibrationAnalysisTool
                     Vector v = Vector.Zeros(3);
                     v.x = sensor.averageMultiplier.val;
                     this.physicalSensors[current].scaling_factor.data.Add(v);
+                    this.physicalSensors[current].paths.Add(fileName);
 
                     // A device's id is its position in the devices list, which is the same index
                     // used when outliers remove devices.
@@ -473,15 +475,15 @@ namespace CalibrationAnalysisTool
 
                 sensor.offset.calcStat();
                 sensor.offset.FindOutliers(removeSigma);
-                sensor.offset.PublishOutliers("offset", sensor.Type, this.Paths);
+                sensor.offset.PublishOutliers("offset", sensor.Type, sensor.paths);
 
                 sensor.scale.calcStat();
                 sensor.scale.FindOutliers(removeSigma);
-                sensor.scale.PublishOutliers("scale", sensor.Type, this.Paths);
+                sensor.scale.PublishOutliers("scale", sensor.Type, sensor.paths);
 
                 sensor.Noise.calcStat();
                 sensor.Noise.FindOutliers(removeSigma);
-                sensor.Noise.PublishOutliers("noise", sensor.Type, this.Paths);
+                sensor.Noise.PublishOutliers("noise", sensor.Type, sensor.paths);
 
                 // Rotation statistics feed the single_rotation outlier test. Rotation itself flags
                 // no outliers.
@@ -489,15 +491,15 @@ namespace CalibrationAnalysisTool
 
                 sensor.scaling_factor.calcStat();
                 sensor.scaling_factor.FindOutliers(removeSigma);
-                sensor.scaling_factor.PublishOutliers("als", sensor.Type, this.Paths);
+                sensor.scaling_factor.PublishOutliers("als", sensor.Type, sensor.paths);
 
                 sensor.single_rotation.calcStat();
                 sensor.single_rotation.FindOutliers(sensor.rotation, removeSigma);
-                sensor.single_rotation.PublishOutliers("rotation", sensor.Type, this.Paths);
+                sensor.single_rotation.PublishOutliers("rotation", sensor.Type, sensor.paths);
 
                 if (sensor.Type != SensorType.AmbientLightSensor)
                 {
-                    axisMapping &= sensor.axis_mapping.check(this.Paths, sensor.Type, sensor.luid);
+                    axisMapping &= sensor.axis_mapping.check(sensor.paths, sensor.Type, sensor.luid);
                 }
 
 

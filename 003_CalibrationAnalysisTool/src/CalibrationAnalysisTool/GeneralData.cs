@@ -206,6 +206,11 @@ namespace CalibrationAnalysisTool
         /// </summary>
         public List<Devices> devices = new List<Devices>();
 
+        /// <summary>
+        /// The log file of each entry, in the same order as the other per-device data.
+        /// </summary>
+        public List<string> paths = new List<string>();
+
         public PerModelSensorCalibration() { }
 
         public PerModelSensorCalibration(SensorType sensorType, string _luid, UnitsEnum unitsEnum, bool primary)
