@@ -200,8 +200,6 @@ namespace SensorViewer.Common.ViewModels
 
         private void CreateNewListOfData(List<SensorRecord> tempList)
         {
-            ListOfData.Clear();
-
             var list = new ObservableCollection<LineViewModel>();
 
             for (var i = 0; i < tempList.First().Data.Length; i++)
