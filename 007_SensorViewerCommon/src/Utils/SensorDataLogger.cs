@@ -45,7 +45,7 @@ namespace SensorViewer.Common.Utils
                                                                     _sensorDataFile.Flush();
                                                                     Thread.Sleep(500);
                                                                 }
-                                                            });
+                                                            }, TaskCreationOptions.LongRunning);
                 }
                 _queue.Enqueue(sensorRecord);
             }
