@@ -33,6 +33,14 @@ namespace WinRTActionProvider
                 TimeStamp = records[0].TimeStamp;
                 SystemTimeStamp = records[0].SystemTimeStamp;
             }
+
+            // One metadata group, as other records carry: every record's numeric fields, then every
+            // record's string fields (a stable sort), the order in which Data and DataString are read.
+            var fields = records.SelectMany(r => r.Metadata.SelectMany(m => m.DataFields.Zip(m.DataFieldUnits, Tuple.Create))
+                                                 .Select((field, i) => Tuple.Create(field, i >= (r.Data == null ? 0 : r.Data.Length)))).OrderBy(f => f.Item2).Select(f => f.Item1).ToArray();
+            Metadata = new[] { new Metadata(records[0].Metadata[0].Name) { DataFields = fields.Select(f => f.Item1).ToArray(), DataFieldUnits = fields.Select(f => f.Item2).ToArray() } };
+            Data = records.SelectMany(r => r.Data ?? new double[0]).ToArray();
+            DataString = records.SelectMany(r => r.DataString ?? new string[0]).ToArray();
         }
 
         public IEnumerable<SensorRecord> PollingRecords

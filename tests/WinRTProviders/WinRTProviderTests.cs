@@ -62,7 +62,7 @@ namespace SensorSuite.Tests.WinRTProviders
             api.UpdateSensorData(sensor.Key);
             Assert.True(received.TryTake(out var polled, 5000));
             Assert.Same(sensor.Key, polled.GeneralSensor);
-            SensorRecord record = polled.SensorRecord is CombinedSensorRecord combined ? combined.Records.First() : polled.SensorRecord;
+            SensorRecord record = polled.SensorRecord;
             Assert.Equal(sensor.Key, record.Sensor);
             Assert.Equal(firstField, record.Metadata[0].DataFields[0]);
             Assert.True(record.Metadata[0].DataFields.Length >= (record.Data?.Length ?? 0) + (record.DataString?.Length ?? 0));
