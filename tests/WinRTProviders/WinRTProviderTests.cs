@@ -150,6 +150,20 @@ namespace SensorSuite.Tests.WinRTProviders
         }
 
         [Fact]
+        public void ShakeCarriesItsRegisteredSensor()
+        {
+            using (var api = new Win10())
+            {
+                var accelerometer = Load(api, api.Results).Single(sensor => sensor.Key.SensorType == SensorType.Accelerometer).Key;
+                var shakes = new BlockingCollection<SensorEventArgs>();
+                api.SensorEventReceived += (sender, e) => shakes.Add(e);
+                api.StartSensorStreaming(accelerometer);
+                Assert.True(shakes.TryTake(out var shake, 12000));
+                Assert.Same(accelerometer, shake.GeneralSensor);
+            }
+        }
+
+        [Fact]
         public void AltimeterRecordsReachTheirSensor()
         {
             using (var api = new Win10())

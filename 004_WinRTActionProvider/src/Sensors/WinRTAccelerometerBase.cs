@@ -94,13 +94,13 @@ namespace WinRTActionProvider.Sensors
 
         /// <summary>
         /// A shake carries no data values. It is sent with the SHAKE event type and only the
-        /// timestamps set.
+        /// sensor and the timestamps set.
         /// </summary>
         private void SensorOnShaken(Accelerometer sender, AccelerometerShakenEventArgs args)
         {
             if (DataReceived != null)
             {
-                DataReceived(new SensorRecord() { TimeStamp = args.Timestamp.DateTime, SystemTimeStamp = DateTime.Now }, null, SensorViewer.Common.Enums.SensorEventType.SHAKE);
+                DataReceived(new SensorRecord() { Sensor = new GeneralSensor(SensorType, SensorId, PersistentUniqueId), TimeStamp = args.Timestamp.DateTime, SystemTimeStamp = DateTime.Now }, null, SensorViewer.Common.Enums.SensorEventType.SHAKE);
             }
         }
 
