@@ -144,9 +144,9 @@ namespace Options
                         }
                         else
                         {
-                            // A switch given last with no value following it makes this read past
-                            // the array and throw.
-                            switchValue = parsingArray[parsingIndex + 1];
+                            // A switch given last with no value following it passes null to the
+                            // handler.
+                            switchValue = parsingIndex + 1 < parsingArray.Length ? parsingArray[parsingIndex + 1] : null;
                             parsingIndex++;
                         }
                         ((dynamic)action)(switchValue);

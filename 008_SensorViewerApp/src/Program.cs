@@ -25,7 +25,8 @@ namespace SensorViewer.App
         }
 
         /// <summary>
-        /// Help gives 0 and a wrong argument 1; the parser has already printed both.
+        /// Help gives 0, and a wrong argument or a failed load 1; the parser has already printed the
+        /// help and its errors.
         /// </summary>
         public static int RunCli(string[] args)
         {
@@ -44,7 +45,16 @@ namespace SensorViewer.App
             }
             using (var cliManager = new CliManager())
             {
-                cliManager.Run(parsedArgs);
+                try
+                {
+                    cliManager.Run(parsedArgs);
+                }
+                catch (AggregateException e)
+                {
+                    // A failed load: the API this machine lacks or a config file that is not XML.
+                    Console.WriteLine(e.InnerException.Message);
+                    return 1;
+                }
             }
             return 0;
         }

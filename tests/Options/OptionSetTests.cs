@@ -41,9 +41,12 @@ namespace SensorSuite.Tests.Options
         }
 
         [Fact]
-        public void ValueOptionWithoutValueThrows()
+        public void ValueOptionWithoutValueGetsNull()
         {
-            Assert.ThrowsAny<Exception>(() => Create().Parse(new[] { "-c" }));
+            _config = "a.xml";
+            Create().Parse(new[] { "-c" });
+
+            Assert.Null(_config);
         }
 
         [Fact]
