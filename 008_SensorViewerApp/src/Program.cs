@@ -16,13 +16,17 @@ namespace SensorViewer.App
         [STAThread]
         public static int Main(string[] args)
         {
-            // SensorDataLogger formats its timestamps with this culture.
-            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture;
+            // SensorDataLogger formats its timestamps with this culture's full pattern, here the one
+            // 009's SensorDataFile writes by default and reads back to the millisecond.
+            var culture = (CultureInfo)CultureInfo.CurrentCulture.Clone();
+            culture.DateTimeFormat.FullDateTimePattern = "dd-MMM-yy HH:mm:ss.fff";
+            CultureInfo.DefaultThreadCurrentCulture = culture;
             return args.Length > 0 ? RunCli(args) : RunGui();
         }
 
         /// <summary>
-        /// Help gives 0 and a wrong argument 1; the parser has already printed both.
+        /// Help gives 0, and a wrong argument or a failed load 1; the parser has already printed the
+        /// help and its errors.
         /// </summary>
         public static int RunCli(string[] args)
         {
@@ -41,7 +45,16 @@ namespace SensorViewer.App
             }
             using (var cliManager = new CliManager())
             {
-                cliManager.Run(parsedArgs);
+                try
+                {
+                    cliManager.Run(parsedArgs);
+                }
+                catch (AggregateException e)
+                {
+                    // A failed load: the API this machine lacks or a config file that is not XML.
+                    Console.WriteLine(e.InnerException.Message);
+                    return 1;
+                }
             }
             return 0;
         }

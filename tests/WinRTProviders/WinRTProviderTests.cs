@@ -62,7 +62,7 @@ namespace SensorSuite.Tests.WinRTProviders
             api.UpdateSensorData(sensor.Key);
             Assert.True(received.TryTake(out var polled, 5000));
             Assert.Same(sensor.Key, polled.GeneralSensor);
-            SensorRecord record = polled.SensorRecord is CombinedSensorRecord combined ? combined.Records.First() : polled.SensorRecord;
+            SensorRecord record = polled.SensorRecord;
             Assert.Equal(sensor.Key, record.Sensor);
             Assert.Equal(firstField, record.Metadata[0].DataFields[0]);
             Assert.True(record.Metadata[0].DataFields.Length >= (record.Data?.Length ?? 0) + (record.DataString?.Length ?? 0));
@@ -146,6 +146,20 @@ namespace SensorSuite.Tests.WinRTProviders
                 };
                 Assert.Equal(expected.OrderBy(t => t), sensors.Select(sensor => sensor.Key.SensorType).OrderBy(t => t));
                 Assert.Equal("0x1B", sensors.Single(sensor => sensor.Key.SensorType == SensorType.Custom).Key.Description);
+            }
+        }
+
+        [Fact]
+        public void ShakeCarriesItsRegisteredSensor()
+        {
+            using (var api = new Win10())
+            {
+                var accelerometer = Load(api, api.Results).Single(sensor => sensor.Key.SensorType == SensorType.Accelerometer).Key;
+                var shakes = new BlockingCollection<SensorEventArgs>();
+                api.SensorEventReceived += (sender, e) => shakes.Add(e);
+                api.StartSensorStreaming(accelerometer);
+                Assert.True(shakes.TryTake(out var shake, 12000));
+                Assert.Same(accelerometer, shake.GeneralSensor);
             }
         }
 
