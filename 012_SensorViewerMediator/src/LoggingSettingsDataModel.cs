@@ -39,13 +39,13 @@ namespace SensorViewer.Mediator
                 // change LastMessage.
                 if (IsLoggingEnabled == value)
                     return;
+                // Enabling creates a new log folder path and a new logger each time. Disabling
+                // drops the logger by setting it to null.
+                CsvLogger.DataLogger = value ? CreateConfiguredDataLogger() : null;
                 _mainDataModel.SettingsDataModel.LastMessage = 
                     value 
                         ? string.Format("Started logging events to csv files in folder: {0}", LogPath)
                         : "Stopped logging events to csv files.";
-                // Enabling creates a new log folder path and a new logger each time. Disabling
-                // drops the logger by setting it to null.
-                CsvLogger.DataLogger = value ? CreateConfiguredDataLogger() : null;
                 RaisePropertyChanged("IsLoggingEnabled");
             }
         }

@@ -52,13 +52,16 @@ namespace SensorSuite.Tests.SensorViewerMediator
             var domain = AppDomain.CreateDomain("logging", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configFile });
             var logging = (LoggingSwitch)domain.CreateInstanceAndUnwrap(typeof(LoggingSwitch).Assembly.FullName, typeof(LoggingSwitch).FullName);
 
-            Assert.Equal(new[] { true, false }, logging.SwitchOnAndOff());
-            Assert.Matches(folderPattern, new DirectoryInfo(Assert.Single(Directory.GetDirectories(_root))).Name);
+            string message;
+            Assert.Equal(new[] { true, false }, logging.SwitchOnAndOff(out message));
+            var folder = new DirectoryInfo(Assert.Single(Directory.GetDirectories(_root))).Name;
+            Assert.Matches(folderPattern, folder);
+            Assert.Equal("Started logging events to csv files in folder: " + _root + "\\" + folder + "\\", message);
         }
 
         public class LoggingSwitch : MarshalByRefObject
         {
-            public bool[] SwitchOnAndOff()
+            public bool[] SwitchOnAndOff(out string message)
             {
                 using (var model = new MainCliDataModel(null))
                 {
@@ -66,6 +69,7 @@ namespace SensorSuite.Tests.SensorViewerMediator
                     var logging = model.SettingsDataModel.LoggingSettingsDataModel;
                     logging.IsLoggingEnabled = true;
                     var on = logging.IsLoggingEnabled;
+                    message = model.SettingsDataModel.LastMessage;
                     logging.IsLoggingEnabled = false;
                     return new[] { on, logging.IsLoggingEnabled };
                 }
