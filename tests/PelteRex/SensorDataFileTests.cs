@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -46,12 +47,21 @@ namespace SensorSuite.Tests.PelteRexCommonResources
         [Fact]
         public void RecordsOfTwoSensorsComeBackFromTheFile()
         {
-            WriteTwoSensors();
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             string log;
             List<SensorRecord> read;
-            using (var file = new SensorDataFile(_path))
+            try
             {
-                read = file.ReadSensorRecords(out log);
+                WriteTwoSensors();
+                using (var file = new SensorDataFile(_path))
+                {
+                    read = file.ReadSensorRecords(out log);
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
 
             var expected = new[] { Record(SensorType.Accelerometer, 5, Xyz, 0.1, -0.2, 0.98), Record(SensorType.AmbientLight, 15, Level, 250) };

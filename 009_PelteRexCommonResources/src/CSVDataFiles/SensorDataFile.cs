@@ -603,10 +603,9 @@ namespace PelteRex.CommonResources.CSVDataFiles
                     }
 
                     double csvValue;
-                    // This parse uses the current culture, while the relative time below is parsed
-                    // with the invariant culture. Under a comma-decimal culture, "1.5" in a data
-                    // cell is not read as 1.5.
-                    if (Double.TryParse(csvValueString, out csvValue))
+                    // Cells are parsed with the invariant culture they are written in, as the relative
+                    // time below is.
+                    if (Double.TryParse(csvValueString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out csvValue))
                     {
                         if (!isDouple[j].HasValue)
                         {
