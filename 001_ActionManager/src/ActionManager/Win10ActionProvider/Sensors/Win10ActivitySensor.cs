@@ -254,9 +254,12 @@ namespace ActionManager.Win10ActionProvider.Sensors
             var asyncInfo = _sensor.GetCurrentReadingAsync();
             asyncInfo.Completed += delegate(IAsyncOperation<ActivitySensorReading> info, AsyncStatus status)
             {
-                // No status check here; GetResults on a failed or cancelled operation throws
-                // inside the callback. _dataReceived is not null-checked, unlike ReadingChanged.
-                _dataReceived(GetSensorRecord(info.GetResults()), null, SensorEventType.Data);
+                // Only a completed operation is read; the handler is read once and null-checked,
+                // like ReadingChanged.
+                var handler = _dataReceived;
+                if (status != AsyncStatus.Completed || handler == null)
+                    return;
+                handler(GetSensorRecord(info.GetResults()), null, SensorEventType.Data);
             };
             return null;
         }
