@@ -134,6 +134,7 @@ namespace Windows.Devices.Sensors
         private HumanPresenceSensor(SimulatedDevice device) : base(device) { }
 
         public static IAsyncOperation<HumanPresenceSensor> GetDefaultAsync() { return OpenAsync(SimulatedDevice.OfType(ProximitySensor.Type), d => new HumanPresenceSensor(d)); }
+        public static IAsyncOperation<HumanPresenceSensor> FromIdAsync(string sensorId) { return OpenAsync(SimulatedDevice.FromId(sensorId, ProximitySensor.Type), d => new HumanPresenceSensor(d)); }
 
         public uint? MinDetectableDistanceInMillimeters { get { return 0; } }
         public uint? MaxDetectableDistanceInMillimeters { get { return 300; } }

@@ -73,9 +73,9 @@ namespace ActionManager.Win10ActionProvider.Sensors
             
              try
             {
-                // The device passed in is not used: this overload always opens the default human
-                // presence sensor, blocking on Result until it arrives or the timeout ends.
-                _sensor = GetSensorWithTimeout(HumanPresenceSensor.GetDefaultAsync(), timeout).Result;
+                // Opens the human presence sensor of the device passed in, blocking on Result until
+                // it arrives or the timeout ends.
+                _sensor = GetSensorWithTimeout(HumanPresenceSensor.FromIdAsync(sensorDevice.Id), timeout).Result;
                 if (_sensor != null)
                 {
                     Console.WriteLine("DeviceId: {0}", _sensor.DeviceId);
