@@ -291,8 +291,9 @@ namespace ActionManager.Win10ActionProvider.Sensors
                 return false;
             }
 
-            // Each call adds another handler, so calling this more than once delivers every
-            // reading more than once.
+            // A handler attached by an earlier call is removed first, so every reading is
+            // delivered once.
+            _sensor.ReadingChanged -= ReadingChanged;
             _sensor.ReadingChanged += ReadingChanged;
 
             return true;
