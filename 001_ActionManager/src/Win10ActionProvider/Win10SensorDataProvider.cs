@@ -18,6 +18,7 @@ namespace Win10ActionProvider
     using PelteRex.CommonResources.PNRHelpers;
     using WinRTActionProvider;
     using WinRTActionProvider.Abstract;
+    using SensorViewer.Common;
     using SensorViewer.Common.PropertiesViewModels;
     using SensorViewer.Common.Enums;
 
@@ -194,11 +195,15 @@ namespace Win10ActionProvider
             }
 
             // If no custom sensor has an ID, the builder is empty and the selector starts with
-            // bare closing parentheses.
+            // the proximity sensor selector.
             string ret = sb.ToString();
-            ret += ")";
-            ret += " AND System.Devices.InterfaceEnabled:=System.StructuredQueryType.Boolean#True)";
-            ret += " OR (" + ProximitySensor.GetDeviceSelector() + ")";
+            if (!ret.IsNullOrEmpty())
+            {
+                ret += ")";
+                ret += " AND System.Devices.InterfaceEnabled:=System.StructuredQueryType.Boolean#True)";
+                ret += " OR ";
+            }
+            ret += "(" + ProximitySensor.GetDeviceSelector() + ")";
 
             // Well-known sensor selectors are added only when Accelerometer.GetDeviceSelector
             // exists on this OS.
@@ -401,9 +406,9 @@ namespace Win10ActionProvider
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                throw new Exception("get the GUID from sensors failed.");
+                _newSensorEvent?.Invoke(new GeneralSensorAsyncInitResult(new SensorInitializationException(null, "get the GUID from sensors failed.", ex)));
             }
         }
     }
