@@ -375,7 +375,14 @@ namespace ISHDiagnosticTool.App.ViewModels
             // initializer.
             System.Threading.Tasks.Task.Run(() => 
             {
-                this.Initialize();
+                try
+                {
+                    this.Initialize();
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Failed to load trace config! " + ex.Message);
+                }
             });
         }
         #endregion ctor & dtor
@@ -468,11 +475,11 @@ namespace ISHDiagnosticTool.App.ViewModels
                 if (transport.Write(inBuffer))
                 {
                     byte[] readBuffer = transport.Read();
-                    // Replaced before the null check, so an empty read leaves default values. A
-                    // failed connect or write keeps the previous config.
-                    this.traceConfig = new TraceMessage<TraceConfig>();
+                    // Replaced only when data is read, so a failed connect, write or read keeps
+                    // the previous config.
                     if (readBuffer != null)
                     {
+                        this.traceConfig = new TraceMessage<TraceConfig>();
                         this.traceConfig.Deserialize(readBuffer);
                         // Built after deserializing so the nodes take the newly read
                         // ComponentsFilterMask.
@@ -522,10 +529,16 @@ namespace ISHDiagnosticTool.App.ViewModels
                 if (transport.Write(inBuffer))
                 {
                     byte[] reply = transport.Read();
+                    if (reply == null)
+                    {
+                        MessageBox.Show("Failed to save trace config!");
+                        return;
+                    }
+
                     TraceHeader traceHeader = new TraceHeader();
                     int offsetReply = 0;
-                    // Only the reply header is parsed. Success is reported once the write has gone
-                    // through.
+                    // Only the reply header is parsed. Success is reported once a reply has been
+                    // read.
                     traceHeader.Deserialize(reply, ref offsetReply);
 
                     MessageBox.Show("Trace config has been saved.");
