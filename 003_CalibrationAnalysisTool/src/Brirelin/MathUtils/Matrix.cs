@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Xml.Serialization;
 
 namespace Brirelin.MathUtils
@@ -28,15 +29,15 @@ namespace Brirelin.MathUtils
         public string ValuesSingle
         {
             // Text is row-major: commas separate columns and a semicolon ends each row, so a 2x2
-            // matrix of 1,2,3,4 becomes "1,2;3,4;". Numbers are written with the current culture,
+            // matrix of 1,2,3,4 becomes "1,2;3,4;". Numbers are written with the invariant culture,
             // as the matching parse in the setter also uses it.
-            get { string rets = ""; for (int r = 0; r < Rows; r++) for (int c = 0; c < Cols; c++) { rets += Values[r, c].ToString(); if (c < Cols - 1) rets += ","; else rets += ";"; } return rets; }
+            get { string rets = ""; for (int r = 0; r < Rows; r++) for (int c = 0; c < Cols; c++) { rets += Values[r, c].ToString(CultureInfo.InvariantCulture); if (c < Cols - 1) rets += ","; else rets += ";"; } return rets; }
             set 
             {
                 // This setter relies on the Rows and Cols attributes being set before the element
                 // is read; if they are missing or the count does not match, Values stays unset and
                 // the text is dropped.
-                double[] vals = (value??"").Split(new char[]{',', ';'}, StringSplitOptions.RemoveEmptyEntries).Select(double.Parse).ToArray();
+                double[] vals = (value??"").Split(new char[]{',', ';'}, StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
                 if (Rows != 0 && Cols != 0 && Rows * Cols == vals.Length)
                 {
                     Values = new double[Rows, Cols];
@@ -130,9 +131,9 @@ namespace Brirelin.MathUtils
         {
             Matrix result = new Matrix(this.Rows, this.Cols - 1);
             int offsetFlag = 0;
-            // The loop stops at Cols-2 and writes only row rowNum-1, which is 1-based; all other
+            // The loop writes only row rowNum-1, which is 1-based; all other
             // rows of the result stay zero.
-            for (int i = 0; i < this.Cols - 2; i++)
+            for (int i = 0; i < this.Cols; i++)
             {
                 if (i == numOfFiledToRemove)
                 {
@@ -1335,7 +1336,7 @@ namespace Brirelin.MathUtils
                     // row, which becomes the single nonzero component of the result.
                     inAbs /= 3;
                     result = Vector.Zeros(3);
-                    result[inAbs] = Math.PI / 2;
+                    result[inAbs] = Math.PI;
                     return result;
                 }
             }
@@ -1345,9 +1346,9 @@ namespace Brirelin.MathUtils
             if (Math.Abs(costh) > 3)
                 costh = 3 * Math.Sign(costh);
             double theta = Math.Acos((costh - 1) / 2);
-            // The result is the angle over twice its sine, which cancels the 2*sin(theta) length
-            // of the unnormalized axis; since the axis is already normalized above, the stored
-            // length is theta/(2 sin theta), not theta.
+            // normalize() returns a normalized copy and leaves result as it is, so result keeps
+            // the 2*sin(theta) length of the unnormalized axis; the angle over twice its sine
+            // makes the stored length theta.
             theta = theta / (2 * Math.Sin(theta));
 
             result *= theta;
