@@ -173,8 +173,8 @@ namespace Brirelin.MathUtils
         }
 
         /// <summary>
-        /// No normalization; qw keeps the default of 1 from the parameterless constructor instead
-        /// of the original qw, so this equals Conjugate only when qw is 1.
+        /// No normalization; qw is copied from the original, so this equals Conjugate whenever the
+        /// quaternion is unit with qw not negative.
         /// </summary>
         public Quaternion GetConjugate()
         {
@@ -182,7 +182,8 @@ namespace Brirelin.MathUtils
             {
                 qx = -qx,
                 qy = -qy,
-                qz = -qz
+                qz = -qz,
+                qw = qw
             };
         }
 
