@@ -85,9 +85,8 @@ namespace Brirelin.MathUtils
                 this.sum += values[i];
                 this.SquareSum += (values[i] * values[i]);
             }
-            // Unweighted data resets TotalWeight to the sample count, which discards any weight
-            // added before.
-            this.TotalWeight = length;
+            // Each unweighted sample adds a weight of 1 to TotalWeight.
+            this.TotalWeight += values.Length;
         }
 
         /// <summary>
