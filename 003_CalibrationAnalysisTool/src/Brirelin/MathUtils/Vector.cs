@@ -345,11 +345,16 @@ namespace Brirelin.MathUtils
         }
 
         /// <summary>
-        /// Not clamped, unlike VectorAngle, so rounding past +-1 gives NaN.
+        /// Clamped to +-1 like VectorAngle, so rounding does not give NaN.
         /// </summary>
         public static double Angle(Vector a, Vector b)
         {
-            return Math.Acos(a.innerProduct(b) / (a.norm() * b.norm()));
+            double cos = a.innerProduct(b) / (a.norm() * b.norm());
+            if (Math.Abs(cos) > 1)
+            {
+                cos = Math.Sign(cos);
+            }
+            return Math.Acos(cos);
         }
 
         public Vector Vector3CrossProduct(Vector vecB)
@@ -501,8 +506,8 @@ namespace Brirelin.MathUtils
             return R;
         }
         /// <summary>
-        /// Accepts ';', space or ',' between numbers; Double.Parse follows the current culture, so
-        /// ',' used as a decimal separator would split numbers apart.
+        /// Accepts ';', space or ',' between numbers; numbers are read with the invariant culture,
+        /// so '.' is the decimal separator.
         /// </summary>
         public static Vector Parse(String vectorString)
         {
@@ -510,7 +515,7 @@ namespace Brirelin.MathUtils
             String[] numbers = vectorString.Split(new char[] { ';', ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (String n in numbers)
             {
-                values.Add(Double.Parse(n));
+                values.Add(Double.Parse(n, System.Globalization.CultureInfo.InvariantCulture));
             }
             return new Vector(values.ToArray());
         }
@@ -588,7 +593,7 @@ namespace Brirelin.MathUtils
             String a = "";
             for (int i = 0; i < Length; i++)
             {
-                a += values[i];
+                a += values[i].ToString(System.Globalization.CultureInfo.InvariantCulture);
                 a += ",";
             }
             return a.Remove(a.Length - 1);
