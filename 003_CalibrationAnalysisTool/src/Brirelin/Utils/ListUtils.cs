@@ -50,8 +50,8 @@ namespace Brirelin.Utils
             returnIndices.Add(index);
             double nearestValue = 0;
 
-            // When the nearest index is 0, the search for equal neighbours is skipped.
-            if (index > 0)
+            // When there is no nearest index (empty list), the search for equal neighbours is skipped.
+            if (index >= 0)
                 nearestValue = list[index];
             else
                 return returnIndices;
@@ -63,8 +63,8 @@ namespace Brirelin.Utils
                 returnIndices.Insert(returnIndices.Count, i);
             }
 
-            // The loop stops before index 0, so index 0 is never added as a duplicate.
-            for (int i = index - 1; i > 0; i--)
+            // The loop runs down to index 0, so equal values at the start are included.
+            for (int i = index - 1; i >= 0; i--)
             {
                 if (list[i] != nearestValue)
                     break;
