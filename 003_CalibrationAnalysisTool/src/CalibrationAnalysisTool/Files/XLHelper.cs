@@ -210,10 +210,9 @@ namespace CalibrationAnalysisTool.Files
             MergeCell mergeCell;
             for (int i = firstRow; i <= lastRow; i++)
             {
-                // Removes earlier merges whose reference contains the first column's cell for each
-                // row in the range. This is a plain substring test, so "A1" also matches "A10" or
-                // "BA1", and merges that start in other columns are left alone.
-                foreach (OpenXmlElement elem in mergeCells.ChildElements.Where(x => ((MergeCell)x).Reference.ToString().Contains(firstColumn + i)).ToList())
+                // Removes earlier merges whose range overlaps the new range's columns in each row
+                // of the range.
+                foreach (OpenXmlElement elem in mergeCells.ChildElements.Where(x => MergeOverlapsRow(((MergeCell)x).Reference.Value, firstColumn, lastColumn, i)).ToList())
                 {
                     mergeCells.RemoveChild(elem);
                 }
@@ -222,6 +221,32 @@ namespace CalibrationAnalysisTool.Files
             // first.
             mergeCell = new MergeCell() { Reference = new StringValue(firstColumn + firstRow + ":" + lastColumn + lastRow) };
             mergeCells.Append(mergeCell);
+        }
+
+        private static bool MergeOverlapsRow(string reference, string firstColumn, string lastColumn, int row)
+        {
+            string[] parts = reference.Split(':');
+            string end = parts[parts.Length - 1];
+            return ColumnNumber(parts[0]) <= ColumnNumber(lastColumn) && ColumnNumber(end) >= ColumnNumber(firstColumn)
+                && RowNumber(parts[0]) <= row && RowNumber(end) >= row;
+        }
+
+        private static int ColumnNumber(string cellReference)
+        {
+            int n = 0;
+            foreach (char c in cellReference.ToUpperInvariant())
+            {
+                if (c >= 'A' && c <= 'Z')
+                {
+                    n = n * 26 + (c - 'A' + 1);
+                }
+            }
+            return n;
+        }
+
+        private static int RowNumber(string cellReference)
+        {
+            return int.Parse(new string(cellReference.Where(char.IsDigit).ToArray()));
         }
     }
 }
