@@ -246,12 +246,12 @@ namespace CalibrationAnalysisTool
             // fills the scaling matrix
             rawScaling.data.Add(mat);
             // Each call appends one entry to rawScaling, scale, rotation and single_rotation,
-            // which keeps them aligned by device. SVD gives mat = U Σ Vᵀ. Σ is the per-axis scale
-            // and U·Vᵀ the nearest rotation.
+            // which keeps them aligned by device. SVD gives mat = U Σ Vᵀ. The diagonal of V Σ Vᵀ
+            // is the per-axis scale in axis order and U·Vᵀ the nearest rotation.
             Vector r = Vector.Zeros(3);
             SVD s = new SVD(mat);
             Vector sig = new Vector(3);
-            sig = s.Sigma.Diag();
+            sig = (s.V * s.Sigma * s.V.transpose()).Diag();
             scale.data.Add(sig);
             Matrix U_dot_Vt = s.U * s.V.transpose();
             // A diagonal U·Vᵀ is recorded as a zero rotation vector.
