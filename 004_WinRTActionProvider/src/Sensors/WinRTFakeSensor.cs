@@ -66,6 +66,12 @@ namespace WinRTActionProvider.Sensors
         private bool _endEvents = false;
 
         /// <summary>
+        /// Incremented by StopEvent under _lock; a loop ends once this no longer matches the value
+        /// it started with.
+        /// </summary>
+        private int _stopCount;
+
+        /// <summary>
         /// Flips between two sensor types on every record, so consecutive records carry alternating
         /// strings.
         /// </summary>
@@ -256,9 +262,11 @@ namespace WinRTActionProvider.Sensors
         /// </returns>
         public override bool StartEvent()
         {
+            int stopCount;
             lock (this._lock)
             {
                 this._endEvents = false;
+                stopCount = this._stopCount;
             }
 
             // One background loop per StartEvent; calling it twice without StopEvent runs two
@@ -272,7 +280,7 @@ namespace WinRTActionProvider.Sensors
                             {
                                 // Checked under the lock before each record, so a StopEvent ends
                                 // the loop at its next iteration at the latest.
-                                if (this._endEvents)
+                                if (this._endEvents || stopCount != this._stopCount)
                                 {
                                     break;
                                 }
@@ -308,6 +316,7 @@ namespace WinRTActionProvider.Sensors
             lock (this._lock)
             {
                 this._endEvents = true;
+                this._stopCount++;
             }
 
             return true;
