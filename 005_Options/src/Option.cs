@@ -74,9 +74,9 @@ namespace Options
         {
             foreach (var s in this.switchDefinition.Split('|'))
             {
-                // Each '|' alternative becomes a lookup name with trailing ';' and '=' removed, so
+                // Each '|' alternative becomes a lookup name with trailing ';', '=' and ':' removed, so
                 // "name|n=" registers "name" and "n".
-                Switches.Add(s.Trim(';', '='));
+                Switches.Add(s.Trim(';', '=', ':'));
             }
         }
 
@@ -157,6 +157,18 @@ namespace Options
                         parsingIndex += 2;
                     }
                     break;
+                case SwitchValueType.Optional:
+                    // The value may only be given inline, as "-n:5" or "-n=5"; otherwise null is passed.
+                    var optionalParts = parsingArray[parsingIndex].Split(new[] { ':', '=' }, 2);
+                    if (maxValueCount == 0)
+                    {
+                        ((dynamic)action)();
+                    }
+                    else
+                    {
+                        ((dynamic)action)(optionalParts.Length > 1 ? optionalParts[1] : null);
+                    }
+                    break;
                 case SwitchValueType.VariableNumberOfArgumentsst:
                     // The first argument after the switch is passed as the name and is taken even
                     // if it looks like a switch.
@@ -165,7 +177,7 @@ namespace Options
                     var endParseIndex = parsingIndex + 1;
                     // Scans forward until the next switch-shaped argument; endParseIndex ends on
                     // the last value before it, or on the final argument.
-                    for (int i = parsingIndex + 1; i < parsingArray.Length; i++)
+                    for (int i = parsingIndex + 2; i < parsingArray.Length; i++)
                     {
                         endParseIndex = i;
                         if (Regex.Match(parsingArray[i], SWITCH_KEY_PATTERN).Success)
@@ -197,7 +209,7 @@ namespace Options
         /// </summary>
         public string DescriptionMessage(int tableLenCount)
         {
-            return string.Format("{0,-" + tableLenCount + "}   "+this.description, this.switchDefinition);
+            return string.Format("{0,-" + tableLenCount + "}   ", this.switchDefinition) + this.description;
         }
     }
 }
