@@ -751,7 +751,12 @@ namespace CalibrationToolGUI
         {
             if (remote)
             {
-                calibrationProcess.StandardInput.WriteLine("exit");
+                try
+                {
+                    calibrationProcess.StandardInput.WriteLine("exit");
+                }
+                catch (IOException)
+                { }
                 if (!calibrationProcess.HasExited)
                 {
                     calibrationProcess.ErrorDataReceived -= calibrationProcess_ErrorDataReceived;
