@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Xml.Schema;
 using System.Collections.Generic;
+using System.Globalization;
 
 using System.Xml.Serialization;
 using Brirelin.MathUtils;
@@ -443,13 +444,13 @@ namespace CalibrationToolGUI
 		{
 			List<double> values = new List<double>();
 			// Empty entries are dropped, so "1, 2;;3" gives (1,2,3) and "" gives a vector of
-			// length 0. double.Parse follows the current culture and throws on text that is not a
+			// length 0. double.Parse uses the invariant culture and throws on text that is not a
 			// number.
 			string[] valuesString = vectorString.Split(new char[] { ';', ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
 
 			foreach (string val in valuesString)
 			{
-				values.Add(double.Parse(val));
+				values.Add(double.Parse(val, CultureInfo.InvariantCulture));
 			}
 
 			return new Vector(values.ToArray());
@@ -518,12 +519,12 @@ namespace CalibrationToolGUI
 
 			for (int i = 0; i < Length; i++)
 			{
-				ret += values[i];
+				ret += values[i].ToString(CultureInfo.InvariantCulture);
 				ret += ",";
 			}
 
-			// Drops the trailing comma. The output uses the current culture, so Parse reads it
-			// back only under the same culture.
+			// Drops the trailing comma. The output uses the invariant culture, so Parse reads it
+			// back under any culture.
 			return ret.Length > 0 ? ret.Remove(ret.Length - 1) : ret;
 		}
 
