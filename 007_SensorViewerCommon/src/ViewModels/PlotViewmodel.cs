@@ -239,6 +239,7 @@ namespace SensorViewer.Common.ViewModels
         {
             _updateTimer.Dispose();
             _removeChartDataTimer.Dispose();
+            _updateRecordTimer.Dispose();
         }
 
         private void OnResetChartEvaluation()
