@@ -175,7 +175,7 @@ namespace SensorViewer.App.ViewModels
             SaveFileDialog fileDialog = new SaveFileDialog
             {
                 InitialDirectory = Directory.GetCurrentDirectory(),
-                RestoreDirectory = false,
+                RestoreDirectory = true,
                 DefaultExt = FILE_DEFAULT_EXT,
                 FileName = FILE_NAME_DEFAULT,
                 Title = SAVE_ACTION_TITLE,
@@ -186,20 +186,27 @@ namespace SensorViewer.App.ViewModels
 
             SettingsViewModel.LastMessage = "Saving logs to file: " + fileDialog.FileName;
 
-            using (var sw = File.CreateText(fileDialog.FileName))
+            try
             {
-                if (LogParagraphs != null) {
-                    // Only the first inline of each paragraph is written, and only when it is a
-                    // Run; SaveLog adds one Run per paragraph.
-                    foreach (Run line in LogParagraphs.OfType<Paragraph>().Select(k => k.Inlines.FirstInline).OfType<Run>()) {
+                using (var sw = File.CreateText(fileDialog.FileName))
+                {
+                    if (LogParagraphs != null) {
+                        // Only the first inline of each paragraph is written, and only when it is a
+                        // Run; SaveLog adds one Run per paragraph.
+                        foreach (Run line in LogParagraphs.OfType<Paragraph>().Select(k => k.Inlines.FirstInline).OfType<Run>()) {
                
-                        sw.WriteLine(line.Text);
+                            sw.WriteLine(line.Text);
 
+                        }
                     }
                 }
-            }
 
-            SettingsViewModel.LastMessage = "Logs saved to: " + fileDialog.FileName;
+                SettingsViewModel.LastMessage = "Logs saved to: " + fileDialog.FileName;
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         public ICommand ClearLogsCommand => _clearLogsCommand ?? (_clearLogsCommand = new RelayCommand(ClearLogsActionHandler));
