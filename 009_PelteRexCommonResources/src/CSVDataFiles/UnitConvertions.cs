@@ -57,6 +57,8 @@ namespace PelteRex.CommonResources.CSVDataFiles
         private static bool CheckedIfAxisHaveUnits(SensorType sensorType, string axisName)
         {
             var axesComponent = DefinedHeaders.FirstOrDefault(header => header.Headers.Contains(sensorType.GetDescriptionOrDefault(), StringComparer.OrdinalIgnoreCase));
+            if (axesComponent == null)
+                return false;
             var axes = axesComponent.Axes;
             if(sensorType == SensorType.TimeStamp)
             {
