@@ -48,7 +48,7 @@ namespace PelteRex.CommonResources
             XmlSerializer localBuildSerializer = new XmlSerializer(typeof(SensorDefs));
             SensorDefs localBuilds = null;
 
-            using (FileStream sr = File.Open(customSensorConfigFile, FileMode.Open))
+            using (FileStream sr = File.Open(customSensorConfigFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 using (var xmlReader = new System.Xml.XmlTextReader(sr))
                 {
