@@ -90,15 +90,16 @@ namespace PelteRex.CommonResources
             lock (_nameListLock)
             {
                 // Only hits are cached, so an unknown name is searched again on every call. The
-                // cache key is the exact string without the OS type, so a cached result is
-                // returned for any OS type asked later.
+                // cache key is the OS type together with the exact string, so a cached result is
+                // returned only for the same OS type.
+                var cacheKey = customSensorOsType + "|" + descriptionOrName;
                 if (_nameToDescription == null)
                 {
                     _nameToDescription = new Dictionary<string, CustomSensorList>();
                 }
-                else if (_nameToDescription.ContainsKey(descriptionOrName))
+                else if (_nameToDescription.ContainsKey(cacheKey))
                 {
-                    return _nameToDescription[descriptionOrName];
+                    return _nameToDescription[cacheKey];
                 }
                 var relatedCustomSensors = CustomSensorXMLParser.SensorDefinitions.CustomSensors.CustomSensorsArray.
                     Where(customSensor => CheckIfRequested(descriptionOrName, customSensor)).ToArray();
@@ -110,7 +111,7 @@ namespace PelteRex.CommonResources
 
                 if (sensor != null)
                 {
-                    _nameToDescription.Add(descriptionOrName, sensor);
+                    _nameToDescription.Add(cacheKey, sensor);
                 }
                 return sensor;
 
