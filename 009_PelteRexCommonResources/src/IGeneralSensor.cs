@@ -245,9 +245,9 @@ public override string ToString()
             if(double.IsNaN(low) || double.IsNaN(high))
                 return double.NaN;
 
-            // Shifts low left by 32 bits and adds high; the result is divided by 1000, so a
+            // Shifts high left by 32 bits and adds low; the result is divided by 1000, so a
             // microsecond count becomes milliseconds.
-            return (((long) low << 32) + high)/1000.0;
+            return (((long) high << 32) + low)/1000.0;
         }
     }
 
