@@ -104,7 +104,10 @@ namespace PelteRex.CommonResources.PNRHelpers
                     recordLength = (uint)data[dataIndex];
                     if (recordLength == 0)
                     {
-                        message.AppendLine("Last part of data from file is corrupted.");
+                        lock (message)
+                        {
+                            message.AppendLine("Last part of data from file is corrupted.");
+                        }
                         if (supportBrirelinInput)
                         {
                             // With supportBrirelinInput, a zero length does not end the loop;
@@ -133,7 +136,10 @@ namespace PelteRex.CommonResources.PNRHelpers
                     }
                     else
                     {
-                        message.AppendLine("Last part of data from file is corrupted.");
+                        lock (message)
+                        {
+                            message.AppendLine("Last part of data from file is corrupted.");
+                        }
                         continue;
                     }
 
@@ -172,7 +178,10 @@ namespace PelteRex.CommonResources.PNRHelpers
             }
             catch (Exception ex)
             {
-                message.AppendLine(string.Format("Error when parsing record {0}. Error message {1}.", BitConverter.ToString(data), ex.Message));
+                lock (message)
+                {
+                    message.AppendLine(string.Format("Error when parsing record {0}. Error message {1}.", BitConverter.ToString(data), ex.Message));
+                }
             }
         }
         #endregion 
@@ -365,7 +374,10 @@ namespace PelteRex.CommonResources.PNRHelpers
                 }
                 else
                 {
-                    message.AppendLine("Last part of data from file is corrupted.");
+                    lock (message)
+                    {
+                        message.AppendLine("Last part of data from file is corrupted.");
+                    }
                     return;
                 }
 
@@ -400,7 +412,10 @@ namespace PelteRex.CommonResources.PNRHelpers
             }
             catch (Exception ex)
             {
-                message.AppendLine(string.Format("Error when parsing record {0}. Error message {1}.", BitConverter.ToString(data), ex.Message));
+                lock (message)
+                {
+                    message.AppendLine(string.Format("Error when parsing record {0}. Error message {1}.", BitConverter.ToString(data), ex.Message));
+                }
             }
         }
 
@@ -535,8 +550,8 @@ namespace PelteRex.CommonResources.PNRHelpers
                 
             });
 
-            // Order comes from enumerating the Dictionary, not from index.
-            return results.ToList().Select(result => result.Value).ToArray();
+            // Order comes from the index.
+            return results.OrderBy(result => result.Key).Select(result => result.Value).ToArray();
         }
 
         #endregion
@@ -561,8 +576,9 @@ namespace PelteRex.CommonResources.PNRHelpers
             }
 
             var bag = new List<PNRMessage>();
+            var ordered = new PNRMessage[records.Count];
             object _lock = new object();
-            Parallel.ForEach(records, data =>
+            Parallel.ForEach(records, (data, state, position) =>
             {
                 PNRMessage record = null;
                 try
@@ -573,20 +589,24 @@ namespace PelteRex.CommonResources.PNRHelpers
                 {
                     // The message text is collected but not returned, so failed frames are dropped
                     // silently for the caller.
-                    message.AppendLine(string.Format("Failed to parse. Error:{0} Invalid PNR data:{1}", ex.Message, BitConverter.ToString(data)));
+                    lock (message)
+                    {
+                        message.AppendLine(string.Format("Failed to parse. Error:{0} Invalid PNR data:{1}", ex.Message, BitConverter.ToString(data)));
+                    }
                     return;
                 }
                 lock (_lock)
                 {
-                    bag.Add(record);
+                    ordered[position] = record;
                 }
             });
+            bag.AddRange(ordered.Where(entry => entry != null));
             if (bag == null)
             {
                 throw new Exception();
             }
 
-            // The list order follows parallel completion, not file order.
+            // The list order follows file order.
             return bag;
         }
         #endregion
