@@ -111,7 +111,7 @@ namespace PelteRex.CommonResources.PNRHelpers
 
             var serializer = new XmlSerializer(typeof(PNRSensors));
             PNRSensors result = null;
-            using (var fs = File.Open(xmlSensorConfigFilePath, FileMode.Open))
+            using (var fs = File.Open(xmlSensorConfigFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             using (XmlReader reader = new XmlTextReader(fs) { XmlResolver = null })
             {
                 try
