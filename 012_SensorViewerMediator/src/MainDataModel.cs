@@ -260,7 +260,11 @@ namespace SensorViewer.Mediator
         {
             // Only the first view model whose GeneralSensor is equal is updated. Data for an
             // unknown sensor is dropped.
-            ISensorViewModel sensorViewModel = Sensors.FirstOrDefault(f => f.GeneralSensor.Equals(e.GeneralSensor));
+            ISensorViewModel sensorViewModel;
+            lock (_sensorsLock)
+            {
+                sensorViewModel = Sensors.FirstOrDefault(f => f.GeneralSensor.Equals(e.GeneralSensor));
+            }
             if(sensorViewModel != null)
             {
                 // Pushes the console-log flag on each update, so a change to the main model's
@@ -299,7 +303,11 @@ namespace SensorViewer.Mediator
 
         private void ApiOnSensorStateChanged(Object sender, SensorStateChangedEventArgs e)
         {
-            ISensorViewModel sensorViewModel = Sensors.FirstOrDefault(f => f.GeneralSensor.Equals(e.GeneralSensor));
+            ISensorViewModel sensorViewModel;
+            lock (_sensorsLock)
+            {
+                sensorViewModel = Sensors.FirstOrDefault(f => f.GeneralSensor.Equals(e.GeneralSensor));
+            }
             
             if (sensorViewModel != null)
             {
@@ -317,7 +325,11 @@ namespace SensorViewer.Mediator
 
         private void ApiOnSensorLeave(object sender, SensorLeaveEventArgs e)
         {
-            ISensorViewModel sensorViewModel = Sensors.FirstOrDefault(f => f.GeneralSensor.Equals(e.GeneralSensor));
+            ISensorViewModel sensorViewModel;
+            lock (_sensorsLock)
+            {
+                sensorViewModel = Sensors.FirstOrDefault(f => f.GeneralSensor.Equals(e.GeneralSensor));
+            }
             
             if (sensorViewModel != null)
             {
