@@ -32,7 +32,7 @@ namespace Win7SensorApi
 
             // XmlResolver is cleared so the reader does not fetch external entities or DTDs named
             // in the file.
-            using (FileStream fileStream = File.Open(xmlPath, FileMode.Open))
+            using (FileStream fileStream = File.Open(xmlPath, FileMode.Open, FileAccess.Read, FileShare.Read))
             using (XmlReader xmlReader = new XmlTextReader(fileStream) { XmlResolver = null })
             {
                 try
