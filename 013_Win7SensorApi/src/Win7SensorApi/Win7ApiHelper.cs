@@ -1998,11 +1998,11 @@ namespace Win7SensorApi
                         // A quaternion is kept only when it has exactly 4 floats, and a rotation
                         // matrix only when it has exactly 9. Any other length is shown as text
                         // instead.
-                        if (propertyKeyAsString == SENSOR_DATA_TYPE_QUATERNION_FIELD && value.Length == 4)
+                        if (propertyKeyAsString == SENSOR_DATA_TYPE_QUATERNION_FIELD && value != null && value.Length == 4)
                         {
                             quaternionOrientationSensor.AddRange(value);
                         }
-                        else if (propertyKeyAsString == SENSOR_DATA_TYPE_ROTATION_MATRIX_FIELD && value.Length == 9)
+                        else if (propertyKeyAsString == SENSOR_DATA_TYPE_ROTATION_MATRIX_FIELD && value != null && value.Length == 9)
                         {
                             rotationMatrixOrientationSensor.AddRange(value);
                         }
@@ -2011,8 +2011,8 @@ namespace Win7SensorApi
                             //Data types that are not decoded specifically become readble.
                             vendorData.Add(propertyKeyAsString);
                             // The floats are joined with single spaces. For example, 16 bytes
-                            // become four numbers, such as "1 0 0 0".
-                            readableDataList.Add(string.Join(" ", value)); // It can be broken into an array, but it is not crucial at this point.
+                            // become four numbers, such as "1 0 0 0". Other byte counts are shown as raw bytes.
+                            readableDataList.Add(value != null ? string.Join(" ", value) : BitConverter.ToString(dataAsBinary)); // It can be broken into an array, but it is not crucial at this point.
                         }
                     }
                     else
