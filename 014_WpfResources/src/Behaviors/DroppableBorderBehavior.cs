@@ -36,7 +36,7 @@ namespace WpfResources.Behaviors
         {
             var thickness = (uint)dependencyPropertyChangedEventArgs.NewValue;
             var self = dependencyObject as DroppableBorderBehavior;
-            if (self != null)
+            if (self != null && self.AssociatedObject != null)
             {
                 // Resets to the idle layout, with padding on both edges and no border.
                 self.AssociatedObject.Padding = GetBarThickness(thickness, BorderVisibility.Both, self.DropOrientation);
