@@ -42,14 +42,14 @@ namespace SensorViewer.App.ViewModels
 
         public ICommand LoadConfigCommand => _loadConfigCommand ?? (_loadConfigCommand = new RelayCommand(o =>
         {
-            var fileDialog = new OpenFileDialog { Filter = FILE_FILTER };
+            var fileDialog = new OpenFileDialog { Filter = FILE_FILTER, RestoreDirectory = true };
             if (fileDialog.ShowDialog() == true)
                 _mainViewModel.RunActionWithDisabledSettings(() => LoadConfigFromFile(fileDialog.FileName));
         }));
 
         public ICommand SaveConfigCommand => _saveConfigCommand ?? (_saveConfigCommand = new RelayCommand(o =>
         {
-            var fileDialog = new SaveFileDialog { Filter = FILE_FILTER, DefaultExt = "xml" };
+            var fileDialog = new SaveFileDialog { Filter = FILE_FILTER, DefaultExt = "xml", RestoreDirectory = true };
             if (fileDialog.ShowDialog() == true)
                 SaveToFile(fileDialog.FileName);
         }));
