@@ -16,8 +16,8 @@ namespace CalibrationAnalysisTool.Files
         public static string ToString(this double value, double defaultVal)
         {
             // NaN is the only value replaced; infinities and zero are formatted as they are, and
-            // the result uses the current culture's number format.
-            return (double.IsNaN(value) ? defaultVal : value).ToString();
+            // the result uses the invariant culture, as the report's number cells need.
+            return (double.IsNaN(value) ? defaultVal : value).ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
