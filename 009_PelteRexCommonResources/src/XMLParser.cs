@@ -41,7 +41,7 @@ namespace PelteRex.CommonResources
 
 			var serializer = new XmlSerializer(typeof(GenericSensorHeaderList));
 			GenericSensorHeaderList tmp;
-			using (var fileStream = File.Open(tmp1, FileMode.Open, FileAccess.Read))
+			using (var fileStream = File.Open(tmp1, FileMode.Open, FileAccess.Read, FileShare.Read))
 			using (var reader = new XmlTextReader(fileStream) { XmlResolver = null })
 			{
 				try
@@ -109,7 +109,7 @@ namespace PelteRex.CommonResources
 
 			var serializer = new XmlSerializer(typeof(PhysicalSensors));
 			PhysicalSensors tmp;
-			using (var fileStream = File.Open(PHYSICAL_SENSOR_DEFINITION_FILE, FileMode.Open, FileAccess.Read))
+			using (var fileStream = File.Open(PHYSICAL_SENSOR_DEFINITION_FILE, FileMode.Open, FileAccess.Read, FileShare.Read))
 			using (var reader = new XmlTextReader(fileStream) { XmlResolver = null })
 			{
 				try
