@@ -132,15 +132,27 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
             Assert.Contains(logs, x => x.LogMessage.Contains("path of data is " + Path.Combine(dir, "dev9", "als_logfile.xml")));
         }
 
-        [Fact]
-        public void OffsetsLoggedInAnotherUnit_AreConvertedIntoTheModelUnit()
+        [Theory]
+        [InlineData("en-US")]
+        [InlineData("de-DE")]
+        public void OffsetsLoggedInAnotherUnit_AreConvertedIntoTheModelUnit(string culture)
         {
             WriteDevices(3, g0Device: 1, als: false);
-
-            Run(Global.DEFAULT_REMOVE_SIGMA, out bool ok);
+            CultureInfo before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            bool ok;
+            XmlSensor accel;
+            try
+            {
+                Run(Global.DEFAULT_REMOVE_SIGMA, out ok);
+                accel = ReadBack(AccelLuid);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
 
             Assert.True(ok);
-            var accel = ReadBack(AccelLuid);
             for (int i = 0; i < 3; i++)
             {
                 double offset = UnitConverter.Convert(accel.Offset[i], accel.Unit, UnitsEnum.meter__sec2);
@@ -175,6 +187,10 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
 
             Assert.Equal(0.3 * 180 / Math.PI, sensor.single_rotation.data[0], 6);
             Assert.Equal(new[] { 1.1, 1.2, 1.3 }, sensor.scale.data[0].Values.OrderBy(x => x).Select(x => Math.Round(x, 6)));
+
+            sensor.decomposeMatrix(Matrix.rotation_matrix_from_axis(new Vector(0.1, 0.2, 0.2)) * new Matrix(3, 3, new double[] { 1.3, 0, 0, 0, 1.1, 0, 0, 0, 1.2 }));
+
+            Assert.Equal(new[] { 1.3, 1.1, 1.2 }, sensor.scale.data[1].Values.Select(x => Math.Round(x, 6)));
         }
 
         [Fact]

@@ -15,6 +15,7 @@ namespace SensorSuite.Tests.Options
             return new OptionSet
             {
                 { "c|config=", "The config file.", v => _config = v },
+                { "l|load:", "Loads the config file.", v => _config = v },
                 { "?|help", "Show this help.", () => _help = true }
             };
         }
@@ -22,6 +23,7 @@ namespace SensorSuite.Tests.Options
         [Theory]
         [InlineData("-c", "a.xml")]
         [InlineData("--config=a.xml")]
+        [InlineData("--load:a.xml")]
         public void ValueOptionTakesItsValue(params string[] args)
         {
             var rest = Create().Parse(args);

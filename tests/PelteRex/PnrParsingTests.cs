@@ -66,5 +66,15 @@ namespace SensorSuite.Tests.PelteRexCommonResources
             Assert.Equal(SensorType.AmbientLight, records.Single().Sensor.SensorType);
             Assert.Contains("recorded partially or corrupted", error);
         }
+
+        [Fact]
+        public void FramesAreSplitInFileOrder()
+        {
+            var data = Enumerable.Range(1, 50).SelectMany(i => Frame(0x41, (ulong)i * 1000, BitConverter.GetBytes(i))).ToArray();
+
+            var frames = PNRFormatParsing.ConvertToPNRFrames(data);
+
+            Assert.Equal(Enumerable.Range(1, 50).Select(i => (ulong)i * 1000), frames.Select(f => f.MicroSeconds));
+        }
     }
 }
