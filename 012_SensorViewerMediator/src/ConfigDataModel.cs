@@ -121,11 +121,12 @@ namespace SensorViewer.Mediator
             MainDataModel.SettingsDataModel.LoggingSettingsDataModel.IsLoggingEnabled = false;
             // ConfigureAwait(false) lets the rest of this method run off the UI thread, so the
             // steps after it must not need the UI thread.
-            bool wasApiTheSame = await MainDataModel.SettingsDataModel.SetApiTypeAsync(mainConfig.ApiType).ConfigureAwait(false);
+            bool wasApiReloaded = await MainDataModel.SettingsDataModel.SetApiTypeAsync(mainConfig.ApiType).ConfigureAwait(false);
             MainDataModel.SettingsDataModel.LoggingSettingsDataModel.Deserialize(mainConfig.LoggingConfig);
-            // The existing Sensors collection is updated only when SetApiTypeAsync returns false.
-            // Otherwise the sensors are left as they are.
-            if (!wasApiTheSame)
+            // The existing Sensors collection is updated only when SetApiTypeAsync returns false,
+            // that is when the API was already loaded. A reloaded API's new sensors take the stored
+            // config as they are created.
+            if (!wasApiReloaded)
             {
                 await UpdateSensorsConfiguration(MainDataModel.Sensors, mainConfig.Sensors).ConfigureAwait(false);
             }
