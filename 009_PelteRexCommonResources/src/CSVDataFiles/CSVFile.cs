@@ -312,8 +312,8 @@ namespace PelteRex.CommonResources.CSVDataFiles
             // Flushing makes buffered appends visible to the reader before the file is re-parsed.
             Flush();
             _dataCache.Clear();
-            // ReadHeaders reads the first line from the reader's current position, so this parse
-            // is correct only if the reader is at the start of the file.
+            // ReadHeaders rewinds the reader and reads the first line, so the data lines below are
+            // read from the second line on.
             ReadHeaders();
             string newLine; int lineNumber = 0;
             while ((newLine = _streamReader.ReadLine()) != null)
