@@ -282,13 +282,13 @@ namespace Win7SensorApi
 
             // Keys defined in the XML come from the parser's item list. Each item becomes a key
             // whose GUID is taken from the GuidDef text.
-            var weko = PropertyKeyXMLParser.GuidAndPropertyDefinition.PropertyKeyList.SensorPropertyKeyItemList.ToList();
+            var xmlKeyItems = PropertyKeyXMLParser.GuidAndPropertyDefinition.PropertyKeyList.SensorPropertyKeyItemList.ToList();
 
 
 
-            if (weko != null)
+            if (xmlKeyItems != null)
             {
-                foreach (var item in weko)
+                foreach (var item in xmlKeyItems)
                 {
                     // new Guid throws FormatException if GuidDef is not valid GUID text. In that
                     // case the whole build fails and _readOnlyKeys stays null.
