@@ -78,12 +78,12 @@ namespace SensorViewer.Common.ViewModels
 
             // Copy first so a record set concurrently by SensorDataUpdated is not lost in the null
             // check.
-            var my = _sensorRecordToUpdate;
+            var latestRecord = _sensorRecordToUpdate;
 
             _sensorRecordToUpdate = null;
 
             lock (_newDataLock)
-                _dataToAdd.Add(my);
+                _dataToAdd.Add(latestRecord);
         }
 
         private void RemoveChartDataTimerOnElapsed(object sender, ElapsedEventArgs elapsedEventArgs)
