@@ -98,8 +98,8 @@ namespace WinRTActionProvider.Sensors
                 {
                     // Parsing ignores case, so "landscape" is accepted. An unknown name or a
                     // non-string value lands in the generic catch and is wrapped.
-                    DisplayOrientations interval = (DisplayOrientations)Enum.Parse(typeof(DisplayOrientations), (string)value, true);
-                    _sensor.ReadingTransform = interval;
+                    DisplayOrientations readingTransform = (DisplayOrientations)Enum.Parse(typeof(DisplayOrientations), (string)value, true);
+                    _sensor.ReadingTransform = readingTransform;
                 }
                 else
                 {
