@@ -206,15 +206,15 @@ namespace ActionManager.Win10ActionProvider.Sensors
                         {
                             // The value must be a boxed uint; a boxed int or other type fails the
                             // unboxing cast.
-                            var timeout = (uint)value;
+                            var interval = (uint)value;
                             // An interval below the device minimum is rejected instead of being
                             // passed to the sensor.
-                            if (timeout < _sensor.MinimumReportInterval)
+                            if (interval < _sensor.MinimumReportInterval)
                             {
                                 throw new Exception();
                             }
 
-                            _sensor.ReportInterval = timeout;
+                            _sensor.ReportInterval = interval;
                             break;
                         }
 
@@ -228,18 +228,18 @@ namespace ActionManager.Win10ActionProvider.Sensors
 
                             if (propertyReportLatency != null && propertyMaxBatchSize != null)
                             {
-                                var val = (uint)value;
+                                var latency = (uint)value;
                                 var maxBatchSize = propertyMaxBatchSize.GetValue(_sensor, null);
                                 // The latency may not exceed the time it takes to fill one batch.
                                 // Example: an interval of 20 ms and a MaxBatchSize of 50 allow at
                                 // most 1000 ms. The product is uint arithmetic and can wrap on
                                 // very large values.
-                                if (val > _sensor.ReportInterval * (uint)maxBatchSize)
+                                if (latency > _sensor.ReportInterval * (uint)maxBatchSize)
                                 {
                                     throw new Exception();
                                 }
 
-                                propertyReportLatency.SetValue(_sensor, val);
+                                propertyReportLatency.SetValue(_sensor, latency);
                             }
                             else
                             {

@@ -162,13 +162,13 @@ namespace ActionManager.Win10ActionProvider.Sensors
                 {
                     // The value must be a boxed uint at or above the device minimum; anything else
                     // is wrapped as WriteAccessDenied.
-                    var timeout = (uint)value;
-                    if (timeout < _sensor.MinimumReportInterval)
+                    var interval = (uint)value;
+                    if (interval < _sensor.MinimumReportInterval)
                     {
                         throw new Exception();
                     }
 
-                    _sensor.ReportInterval = timeout;
+                    _sensor.ReportInterval = interval;
                 }
                 else
                 {
