@@ -14,17 +14,17 @@ namespace SensorViewer.Common.Utils
         public static string BuildPath(string rootDir, string recordName, bool useTimestamp, bool createDirectory = true)
         {
             //get file name
-            var absPath = "_";
+            var folderSuffix = "_";
             if (useTimestamp)
             {
                 // Resolution is one second, so two calls within the same second return the same
                 // folder.
-                absPath += DateTime.Now.ToString("dd_MM_yy_HH_mm_ss");
+                folderSuffix += DateTime.Now.ToString("dd_MM_yy_HH_mm_ss");
             }
             else
             {
                 //find last-folder number           
-                var match = Directory.GetDirectories(rootDir)
+                var highestNumber = Directory.GetDirectories(rootDir)
                     .Select(subdir => Regex.Match((new DirectoryInfo(subdir)).Name, "^" + Regex.Escape(recordName) + @"_(\d+)$"))
                     .Where(m => m.Success)
                     .Select(m => (int?)int.Parse(m.Groups[1].Value))
@@ -32,13 +32,13 @@ namespace SensorViewer.Common.Utils
 
                 // Only subfolders named exactly recordName_N count. With run_0 and run_3 present
                 // the next folder is run_4; with none it is run_0.
-                var lastFolder = match ?? -1;
+                var lastFolder = highestNumber ?? -1;
 
-                absPath += (lastFolder + 1).ToString(); 
+                folderSuffix += (lastFolder + 1).ToString(); 
             }
 
-            //get full path join absPath
-            var fullPath = rootDir + "\\" + recordName + absPath + "\\";
+            //get full path join folderSuffix
+            var fullPath = rootDir + "\\" + recordName + folderSuffix + "\\";
             
             //create folder is not exist
             if (createDirectory && !Directory.Exists(fullPath))
