@@ -167,15 +167,14 @@ namespace PelteRex.CommonResources.CSVDataFiles
             }
             IList<string> headerList = headersToRead as IList<string> ?? headersToRead.ToList();
             //header check
-            var headerException = headerList.FirstOrDefault(header => _dataCache.All(column => column.Header != header));
-            if (headerException != null)
+            var unknownHeader = headerList.FirstOrDefault(header => _dataCache.All(column => column.Header != header));
+            if (unknownHeader != null)
             {
-                throw new ArgumentException(string.Format("Unknown column header: {0}", headerException), "headersToRead");
+                throw new ArgumentException(string.Format("Unknown column header: {0}", unknownHeader), "headersToRead");
             }
             // Duplicate names in headersToRead each join to the same column, so ToDictionary
             // throws ArgumentException on the repeated key.
-            Dictionary<string, ReadOnlyCollection<string>> retVal = headerList.Join(AllData, header => header, column => column.Header, (s, column) => column).ToDictionary(column => column.Header, column => column.Data);
-            return retVal;
+            return headerList.Join(AllData, header => header, column => column.Header, (s, column) => column).ToDictionary(column => column.Header, column => column.Data);
         }
 
         /// <summary>
