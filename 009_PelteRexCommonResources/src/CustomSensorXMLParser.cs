@@ -45,8 +45,8 @@ namespace PelteRex.CommonResources
                 return null;
             }
 
-            XmlSerializer localBuildSerializer = new XmlSerializer(typeof(SensorDefs));
-            SensorDefs localBuilds = null;
+            XmlSerializer serializer = new XmlSerializer(typeof(SensorDefs));
+            SensorDefs sensorDefinitions = null;
 
             using (FileStream sr = File.Open(customSensorConfigFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
@@ -55,11 +55,11 @@ namespace PelteRex.CommonResources
                     // With no resolver, external entities and DTD references in the file are not
                     // fetched while reading.
                     xmlReader.XmlResolver = null;
-                    // A parse error is written to the console and swallowed; localBuilds stays
+                    // A parse error is written to the console and swallowed; sensorDefinitions stays
                     // null and that null is cached by the Lazy.
                     try
                     {
-                        localBuilds = (SensorDefs)localBuildSerializer.Deserialize(xmlReader);
+                        sensorDefinitions = (SensorDefs)serializer.Deserialize(xmlReader);
                     }
                     catch (Exception ex)
                     {
@@ -68,7 +68,7 @@ namespace PelteRex.CommonResources
                 }
             }
 
-            return localBuilds;
+            return sensorDefinitions;
         }
     }
         
