@@ -38,12 +38,12 @@ namespace SensorViewer.Common.SensorValue
                     //each PITCH/ROLL value contains four bytes
                     var fourBytesPart = 4;
                     // Example: 16 bytes give 4 four-byte parts, which form 2 pitch/roll pairs.
-                    var pairCount = count / fourBytesPart;
+                    var partCount = count / fourBytesPart;
                     var pitchValue = 0;
                     var rollValue = 0;
                     // Only whole pitch/roll pairs are printed; a trailing lone four-byte part and
                     // leftover bytes under four are ignored.
-                    for (var idx = 0; idx < (pairCount / 2); idx++)
+                    for (var idx = 0; idx < (partCount / 2); idx++)
                     {
                         pitchValue = BitConverter.ToInt32(bytes, 2 * idx * fourBytesPart);
                         rollValue = BitConverter.ToInt32(bytes, ((2 * idx) + 1) * fourBytesPart);
