@@ -60,36 +60,36 @@ namespace Win10ActionProvider
 
             // The watcher task finishes only after the first enumeration, so awaiting all tasks
             // covers sensors found at start-up.
-            var installedsensors = new List<Task>() { InitWin10Sensor()};
-            installedsensors.Add(InitializeSensor(new Win10SimpleOrientationSensor(), newSensorEvent));
-            installedsensors.Add(InitializeSensor(new Win10Altimeter(), newSensorEvent));
+            var initializations = new List<Task>() { InitWin10Sensor()};
+            initializations.Add(InitializeSensor(new Win10SimpleOrientationSensor(), newSensorEvent));
+            initializations.Add(InitializeSensor(new Win10Altimeter(), newSensorEvent));
             // Where the watcher's selector covers the well-known sensors, only the watcher, simple
             // orientation and altimeter are started here; the other sensors are then found only
             // through the watcher.
             if (!WinRTApiInformation.IsMethodPresent("Windows.Devices.Sensors.Accelerometer", "GetDeviceSelector"))
             {
-                installedsensors.Add(InitializeSensor(new Win10Accelerometer(), newSensorEvent));
-                installedsensors.Add(InitializeSensor(new Win10Compass(), newSensorEvent));
-                installedsensors.Add(InitializeSensor(new Win10Gyrometer(), newSensorEvent));
-                installedsensors.Add(InitializeSensor(new Win10Inclinometer(), newSensorEvent));
-                installedsensors.Add(InitializeSensor(new Win10LightSensor(), newSensorEvent));
-                installedsensors.Add(InitializeSensor(new Win10OrientationSensor(), newSensorEvent));
-                installedsensors.Add(InitializeSensor(new Win10ActivitySensor(), newSensorEvent));
-                installedsensors.Add(InitializeSensor(new Win10Barometer(), newSensorEvent));
-                installedsensors.Add(InitializeSensor(new Win10Magnetometer(), newSensorEvent));
-                installedsensors.Add(InitializeSensor(new Win10Pedometer(), newSensorEvent));
+                initializations.Add(InitializeSensor(new Win10Accelerometer(), newSensorEvent));
+                initializations.Add(InitializeSensor(new Win10Compass(), newSensorEvent));
+                initializations.Add(InitializeSensor(new Win10Gyrometer(), newSensorEvent));
+                initializations.Add(InitializeSensor(new Win10Inclinometer(), newSensorEvent));
+                initializations.Add(InitializeSensor(new Win10LightSensor(), newSensorEvent));
+                initializations.Add(InitializeSensor(new Win10OrientationSensor(), newSensorEvent));
+                initializations.Add(InitializeSensor(new Win10ActivitySensor(), newSensorEvent));
+                initializations.Add(InitializeSensor(new Win10Barometer(), newSensorEvent));
+                initializations.Add(InitializeSensor(new Win10Magnetometer(), newSensorEvent));
+                initializations.Add(InitializeSensor(new Win10Pedometer(), newSensorEvent));
 
                 // These four types are created directly only from build 14393 on.
                 if ((Environment.OSVersion.Version.Major == 10) && (Environment.OSVersion.Version.Build >= 14393))
                 {
-                    installedsensors.Add(InitializeSensor(new Win10LinearAccelerometer(), newSensorEvent));
-                    installedsensors.Add(InitializeSensor(new Win10Gravity(), newSensorEvent));
-                    installedsensors.Add(InitializeSensor(new Win10RelativeOrientation(), newSensorEvent));
-                    installedsensors.Add(InitializeSensor(new Win10GeomagneticOrientation(), newSensorEvent));
+                    initializations.Add(InitializeSensor(new Win10LinearAccelerometer(), newSensorEvent));
+                    initializations.Add(InitializeSensor(new Win10Gravity(), newSensorEvent));
+                    initializations.Add(InitializeSensor(new Win10RelativeOrientation(), newSensorEvent));
+                    initializations.Add(InitializeSensor(new Win10GeomagneticOrientation(), newSensorEvent));
                 }
             }
                      
-            return installedsensors.ToArray();
+            return initializations.ToArray();
         }
 
         public override PropertyViewModel GetCorrespondingReadWriteProperty(ReadWriteSensorProperty propertyType, object property, GeneralSensor generalSensor, Exception ex = null)
@@ -375,7 +375,7 @@ namespace Win10ActionProvider
                             defaultFriendlyName += " Sensor";
                         }
 
-                        var gs = localLUIDStr.Substring(0, 1) == "0"
+                        var generalSensor = localLUIDStr.Substring(0, 1) == "0"
                                     ? new GeneralSensor(sensor.SensorType, sensor.SensorId, sensor.PersistentUniqueId)
                                     {
                                         FriendlyName = defaultFriendlyName,
@@ -394,14 +394,14 @@ namespace Win10ActionProvider
                         if (sensor.GetType() == typeof(Win10CustomSensor))
                         {
                             var customSensor = sensor as Win10CustomSensor;
-                            if (customSensor != null) gs.Description = customSensor.GetDescriptionProperty();
+                            if (customSensor != null) generalSensor.Description = customSensor.GetDescriptionProperty();
                         }
 
                         // Callers that passed no callback still get sensors initialised, but
                         // nothing is reported.
                         if (_newSensorEvent != null)
                         {
-                            _newSensorEvent(new GeneralSensorAsyncInitResult(new KeyValuePair<GeneralSensor, WinRTSensor>(gs, sensor)));
+                            _newSensorEvent(new GeneralSensorAsyncInitResult(new KeyValuePair<GeneralSensor, WinRTSensor>(generalSensor, sensor)));
                         }
                     }
                 }
