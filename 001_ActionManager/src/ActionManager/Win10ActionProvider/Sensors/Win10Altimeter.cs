@@ -80,12 +80,12 @@ namespace ActionManager.Win10ActionProvider.Sensors
             var devicePathMatch = SensorDeviceSelector.DeviceIdRegex.Match(_sensor.DeviceId);
             // Group 2 of DeviceIdRegex must be a GUID string, because the Guid constructor below
             // throws on anything else.
-            var s2 = devicePathMatch.Groups[2].Value.ToUpper();
+            var sensorInstanceId = devicePathMatch.Groups[2].Value.ToUpper();
             // Removes the dashes and keeps the first 16 hex digits to build the LUID. For example,
             // "0123ABCD-4567-89EF-..." becomes "0123ABCD456789EF".
-            var hex = s2.Replace("-", "").Substring(0, 16);
+            var hex = sensorInstanceId.Replace("-", "").Substring(0, 16);
             generalSensor.LocalLUID = new LUID(hex);
-            generalSensor.SensorGuid = PersistentUniqueId = new Guid(s2);
+            generalSensor.SensorGuid = PersistentUniqueId = new Guid(sensorInstanceId);
             generalSensor.MinReportInterval = _sensor.MinimumReportInterval.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             var props = new List<PropertyViewModel>
