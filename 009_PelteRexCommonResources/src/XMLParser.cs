@@ -32,34 +32,34 @@ namespace PelteRex.CommonResources
 
 		private static GenericSensorHeaderList ParseGenericSensorHeaders()
 		{
-			var tmp1 = SharedUtils.GetFullLocalPath(SENSOR_DEFINITION_FILE);
+			var definitionFilePath = SharedUtils.GetFullLocalPath(SENSOR_DEFINITION_FILE);
 
-			if (!File.Exists(tmp1))
+			if (!File.Exists(definitionFilePath))
 			{
 				return null;
 			}
 
 			var serializer = new XmlSerializer(typeof(GenericSensorHeaderList));
-			GenericSensorHeaderList tmp;
-			using (var fileStream = File.Open(tmp1, FileMode.Open, FileAccess.Read, FileShare.Read))
+			GenericSensorHeaderList sensorHeaders;
+			using (var fileStream = File.Open(definitionFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
 			using (var reader = new XmlTextReader(fileStream) { XmlResolver = null })
 			{
 				try
 				{
-					tmp = (GenericSensorHeaderList)serializer.Deserialize(reader);
+					sensorHeaders = (GenericSensorHeaderList)serializer.Deserialize(reader);
 				}
 				catch (Exception ex)
 				{
 					Console.WriteLine(String.Format("An error occurred parsing the {0} file: {1}", SENSOR_DEFINITION_FILE, ex.ToString()));
-					tmp = null;
+					sensorHeaders = null;
 				}
 			}
-			if (tmp != null)
+			if (sensorHeaders != null)
 			{
-				tmp.ParseUnitSets();
+				sensorHeaders.ParseUnitSets();
 			}
 
-			return tmp;
+			return sensorHeaders;
 		}
 
 		private static StreamXmlList ParseSensorsInformation()
@@ -108,22 +108,22 @@ namespace PelteRex.CommonResources
 			}
 
 			var serializer = new XmlSerializer(typeof(PhysicalSensors));
-			PhysicalSensors tmp;
+			PhysicalSensors physicalSensors;
 			using (var fileStream = File.Open(PHYSICAL_SENSOR_DEFINITION_FILE, FileMode.Open, FileAccess.Read, FileShare.Read))
 			using (var reader = new XmlTextReader(fileStream) { XmlResolver = null })
 			{
 				try
 				{
-					tmp = (PhysicalSensors)serializer.Deserialize(reader);
+					physicalSensors = (PhysicalSensors)serializer.Deserialize(reader);
 				}
 				catch (Exception ex)
 				{
 					Console.WriteLine(String.Format("An error occurred parsing the {0} file: {1}", PHYSICAL_SENSOR_DEFINITION_FILE, ex.ToString()));
-					tmp = null;
+					physicalSensors = null;
 				}
 			}
 
-			return tmp;
+			return physicalSensors;
 		}
 	}
 }
