@@ -115,19 +115,19 @@ namespace PelteRex.CommonResources.CSVDataFiles
                 if(CheckedIfAxisHaveUnits(record.Sensor.SensorType, record.Metadata[0].DataFields[i]))
                 {
                     var unit = GetDefaultUnit(record.Sensor.SensorType, record.Metadata[0].DataFields[i]);
-                    var x =
+                    var csvUnitEntry =
                         unit.Units.FirstOrDefault(
                             e =>
                             string.Equals(e.Name, record.Metadata[0].DataFieldUnits[i],
                                           StringComparison.InvariantCultureIgnoreCase));
 
-                    if (x != null)
+                    if (csvUnitEntry != null)
                     {
                         UnitsEnum csvUnit;
                         UnitsEnum defaultUnit;
 
                         // A failed parse leaves the value 0, which is checked below as None.
-                        Enum.TryParse(x.MapTo, true, out csvUnit);
+                        Enum.TryParse(csvUnitEntry.MapTo, true, out csvUnit);
                         Enum.TryParse(ifWindowsDefault ? unit.BaseWindowsUnit : unit.BaseUnit, out defaultUnit);
 
                         if (csvUnit == UnitsEnum.None || defaultUnit == UnitsEnum.None)
