@@ -154,7 +154,7 @@ namespace ISHDiagnosticTool.App.ViewModels
             string SystemBuildNumber = SystemInformation.GetSystemBuildNumber();
 
             // The prefix of this ID decides which transport type is used below.
-            string tmp = SystemInformation.GetTeeDriverDeviceId();
+            string teeDriverDeviceId = SystemInformation.GetTeeDriverDeviceId();
             
             var FirmwareVersion = SystemInformation.GetIshBusDriverVersion();
 
@@ -165,11 +165,11 @@ namespace ISHDiagnosticTool.App.ViewModels
             var ISHStatus = SystemInformation.GetISHStatus();
 
             // If the ID has neither prefix, heciType keeps the enum's default value.
-            if (tmp.StartsWith("PCI\\"))
+            if (teeDriverDeviceId.StartsWith("PCI\\"))
             {
                 heciType = HeciType.ISHEthernet;
             }
-            else if (tmp.StartsWith("ROOT\\"))
+            else if (teeDriverDeviceId.StartsWith("ROOT\\"))
             {
                 heciType = HeciType.ISHBus;
             }

@@ -427,23 +427,23 @@ namespace ISHDiagnosticTool.App.ViewModels
                 };
                 for (int j = 0; j < e.ChildNodes.Count; j++)
                 {
-                    XmlElement xx = (XmlElement)e.ChildNodes[j];
+                    XmlElement childElement = (XmlElement)e.ChildNodes[j];
                     TraceConfigComponentViewModel child = new TraceConfigComponentViewModel
                     {
-                        Name = xx.GetAttribute("string"),
+                        Name = childElement.GetAttribute("string"),
                         Component = this.traceConfig.Body.Body.ComponentsFilterMask,
                         Index = i,
                         Parent = parent,
                     };
                     // A child without a "value" attribute aborts building the whole tree.
-                    if (xx.GetAttribute("value") == string.Empty)
+                    if (childElement.GetAttribute("value") == string.Empty)
                     {
                         throw new FormatException("Trace component value is missing.");
                     }
 
                     // The value is a hex bit number, e.g. "A" gives 1 << 10 = 0x400. A uint shift
                     // uses only the low five bits of the count, so "20" (32) gives bit 0.
-                    child.Mask = (uint)1 << Convert.ToInt32(xx.GetAttribute("value"), 16);
+                    child.Mask = (uint)1 << Convert.ToInt32(childElement.GetAttribute("value"), 16);
                     parent.Items.Add(child);
                 }
 
