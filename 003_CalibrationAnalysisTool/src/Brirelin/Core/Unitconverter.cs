@@ -188,8 +188,8 @@ namespace Brirelin.Core
 
             double metricTime = 0d;
             bool isConvertedTime = false;
-            bool isConvertedToTimeDone = false;
-            object convertedToTime = null;
+            bool isTargetConverted = false;
+            object convertedValue = null;
 
             // value must be convertible to double, otherwise System.Convert throws.
             double tmpVal = System.Convert.ToDouble(value);
@@ -221,25 +221,25 @@ namespace Brirelin.Core
             switch (convertTo)
             {
                 case UnitsEnum.hour:
-                    convertedToTime = metricTime / (60.0*60.0*1000.0); // mSec
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricTime / (60.0*60.0*1000.0); // mSec
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.second:
-                    convertedToTime = (metricTime) / 1000.0;
-                    isConvertedToTimeDone = true;
+                    convertedValue = (metricTime) / 1000.0;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.millisecond:
-                    convertedToTime = metricTime;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricTime;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.tenmicrosecond:
-                    convertedToTime = metricTime * 100; // mSec
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricTime * 100; // mSec
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.microsecond:
                     // Dividing by 1e-3 multiplies by 1000, so 5 ms give 5000 µs.
-                    convertedToTime = metricTime / 1e-3; // mSec
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricTime / 1e-3; // mSec
+                    isTargetConverted = true;
                     break;
             }
 
@@ -280,25 +280,25 @@ namespace Brirelin.Core
             {
                 case UnitsEnum.radian:
                 case UnitsEnum.rad__sec:
-                    convertedToTime = metricAngle;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricAngle;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.degree:
                 case UnitsEnum.deg__sec:
-                    convertedToTime = metricAngle * RADIAM_TO_DEGREE;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricAngle * RADIAM_TO_DEGREE;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.centiDegree:
-                    convertedToTime = metricAngle * RADIAM_TO_DEGREE * 100;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricAngle * RADIAM_TO_DEGREE * 100;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.mdeg__sec:
-                    convertedToTime = metricAngle * RADIAM_TO_DEGREE * 1000;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricAngle * RADIAM_TO_DEGREE * 1000;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.centi_mdeg_sec:
-                    convertedToTime = metricAngle * RADIAM_TO_DEGREE * 100000;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricAngle * RADIAM_TO_DEGREE * 100000;
+                    isTargetConverted = true;
                     break;
 
             }
@@ -332,24 +332,24 @@ namespace Brirelin.Core
             switch (convertTo)
             {
                 case UnitsEnum.mile:
-                    convertedToTime = metricLength * 0.000621371;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricLength * 0.000621371;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.km:
-                    convertedToTime = metricLength / 1000;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricLength / 1000;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.meter:
-                    convertedToTime = metricLength;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricLength;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.cm:
-                    convertedToTime = metricLength * 100;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricLength * 100;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.mm:
-                    convertedToTime = metricLength * 1000;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricLength * 1000;
+                    isTargetConverted = true;
                     break;
             }
 
@@ -374,16 +374,16 @@ namespace Brirelin.Core
             switch (convertTo)
             {
                 case UnitsEnum.mile__hour:
-                    convertedToTime = metricSpeed * 2.23694;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricSpeed * 2.23694;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.km__hour:
-                    convertedToTime = metricSpeed * 3.6;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricSpeed * 3.6;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.meter__sec:
-                    convertedToTime = metricSpeed;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricSpeed;
+                    isTargetConverted = true;
                     break;
             }
 
@@ -412,20 +412,20 @@ namespace Brirelin.Core
             switch (convertTo)
             {
                 case UnitsEnum.meter__sec2:
-                    convertedToTime = metricAccl;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricAccl;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.g0:
-                    convertedToTime = metricAccl / GRAVITY;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricAccl / GRAVITY;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.mg0:
-                    convertedToTime = metricAccl * GRAVITY_MILLI_G / GRAVITY;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricAccl * GRAVITY_MILLI_G / GRAVITY;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.microg0:
-                    convertedToTime = metricAccl * 1000.0 * GRAVITY_MILLI_G / GRAVITY;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricAccl * 1000.0 * GRAVITY_MILLI_G / GRAVITY;
+                    isTargetConverted = true;
                     break;
             }
 
@@ -457,20 +457,20 @@ namespace Brirelin.Core
             switch (convertTo)
             {
                 case UnitsEnum.gauss:
-                    convertedToTime = metricMag / GRAVITY_MILLI_G;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricMag / GRAVITY_MILLI_G;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.milliGauss:
-                    convertedToTime = metricMag;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricMag;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.microGauss:
-                    convertedToTime = metricMag * GRAVITY_MILLI_G;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricMag * GRAVITY_MILLI_G;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.microTesla:
-                    convertedToTime = metricMag /10;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricMag /10;
+                    isTargetConverted = true;
                     break;
             }
 
@@ -490,12 +490,12 @@ namespace Brirelin.Core
             switch (convertTo)
             {
                 case UnitsEnum.lux:
-                    convertedToTime = metricLight;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricLight;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.millilux:
-                    convertedToTime = metricLight * GRAVITY_MILLI_G;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricLight * GRAVITY_MILLI_G;
+                    isTargetConverted = true;
                     break;
             }
 
@@ -521,16 +521,16 @@ namespace Brirelin.Core
             switch (convertTo)
             {
                 case UnitsEnum.celsius:
-                    convertedToTime = metricTemperature;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricTemperature;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.kelvin:
-                    convertedToTime = metricTemperature + 273.15;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricTemperature + 273.15;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.fahrenheit:
-                    convertedToTime = (metricTemperature * 1.8) + 32;
-                    isConvertedToTimeDone = true;
+                    convertedValue = (metricTemperature * 1.8) + 32;
+                    isTargetConverted = true;
                     break;
             }
 
@@ -581,40 +581,40 @@ namespace Brirelin.Core
             switch (convertTo)
             {
                 case UnitsEnum.kPascal:
-                    convertedToTime = metricPressure * 100;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricPressure * 100;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.hPascal:
-                    convertedToTime = metricPressure * GRAVITY_MILLI_G;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricPressure * GRAVITY_MILLI_G;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.Pascal:
-                    convertedToTime = metricPressure * 1e5;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricPressure * 1e5;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.Bar:
-                    convertedToTime = metricPressure;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricPressure;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.mBar:
-                    convertedToTime = metricPressure * GRAVITY_MILLI_G;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricPressure * GRAVITY_MILLI_G;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.Standard_atmosphere:
-                    convertedToTime = metricPressure * 0.98692;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricPressure * 0.98692;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.Technical_atmosphere:
-                    convertedToTime = metricPressure * 1.0197;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricPressure * 1.0197;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.Torr:
-                    convertedToTime = metricPressure * 750.06;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricPressure * 750.06;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.PSI:
-                    convertedToTime = metricPressure * 14.50377;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricPressure * 14.50377;
+                    isTargetConverted = true;
                     break;
             }
             double metricMetabolic = 0d;
@@ -633,22 +633,22 @@ namespace Brirelin.Core
             switch (convertTo)
             {
                 case UnitsEnum.kcal_min_kg:
-                    convertedToTime = metricMetabolic;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricMetabolic;
+                    isTargetConverted = true;
                     break;
                 case UnitsEnum.cal_min_kg:
-                    convertedToTime = metricMetabolic * GRAVITY_MILLI_G;
-                    isConvertedToTimeDone = true;
+                    convertedValue = metricMetabolic * GRAVITY_MILLI_G;
+                    isTargetConverted = true;
                     break;
             }
 
 
             // Succeeds only when both the source and the target unit were recognised. Units with
             // no branch, such as tesla, nm, ticks or kcal, fall through to the exception.
-            if (isConvertedTime & isConvertedToTimeDone)
-                return (T)System.Convert.ChangeType(convertedToTime, value.GetType());
-            else if (isConvertedAngle & isConvertedToTimeDone)
-                return (T)System.Convert.ChangeType(convertedToTime, value.GetType());
+            if (isConvertedTime & isTargetConverted)
+                return (T)System.Convert.ChangeType(convertedValue, value.GetType());
+            else if (isConvertedAngle & isTargetConverted)
+                return (T)System.Convert.ChangeType(convertedValue, value.GetType());
 
             throw new Exception("Unit conversion failed, no conversion found: from-" + convertFrom + " to-" + convertTo);
 
