@@ -72,46 +72,46 @@ namespace Options
             return nonParsedArgs;
         }
 
-        public void Add(string v1, string v2, Action<string, string[]> p)
+        public void Add(string switchDefinition, string description, Action<string, string[]> action)
         {
             // Count -1 matches Option.VariableParameterCount; it only yields list mode when the
             // definition contains '='.
-            var option = new Option(v1, v2, -1, p);
+            var option = new Option(switchDefinition, description, -1, action);
             this.Add(option);
         }
-        public void Add(string v1, string v2, Action p)
+        public void Add(string switchDefinition, string description, Action action)
         {
-            var option = new Option(v1, v2, 0, p);
-            this.Add(option);
-        }
-
-
-
-        public void Add(string v1, string v2, Action<string> p)
-        {
-            var option = new Option(v1, v2, 1, p);
+            var option = new Option(switchDefinition, description, 0, action);
             this.Add(option);
         }
 
-        public void Add(string v1, string v2, Action<string, string> p)
+
+
+        public void Add(string switchDefinition, string description, Action<string> action)
         {
-            var option = new Option(v1, v2, 2, p);
+            var option = new Option(switchDefinition, description, 1, action);
             this.Add(option);
         }
 
-        public void Add(string v1, Action<string, string> p)
+        public void Add(string switchDefinition, string description, Action<string, string> action)
         {
-            var option = new Option(v1, string.Empty, 2, p);
+            var option = new Option(switchDefinition, description, 2, action);
             this.Add(option);
         }
-        public void Add(string v1, Action<string> p)
+
+        public void Add(string switchDefinition, Action<string, string> action)
         {
-            var option = new Option(v1, string.Empty, 1, p);
+            var option = new Option(switchDefinition, string.Empty, 2, action);
             this.Add(option);
         }
-        public void Add(string v1, Action p)
+        public void Add(string switchDefinition, Action<string> action)
         {
-            var option = new Option(v1, string.Empty, 0, p);
+            var option = new Option(switchDefinition, string.Empty, 1, action);
+            this.Add(option);
+        }
+        public void Add(string switchDefinition, Action action)
+        {
+            var option = new Option(switchDefinition, string.Empty, 0, action);
             this.Add(option);
         }
 
@@ -123,18 +123,18 @@ namespace Options
         /// Registers the option under each of its names; a name already in use throws, and names
         /// added before the clash stay registered.
         /// </summary>
-        public void Add(Option p)
+        public void Add(Option option)
         {
-            foreach (var switchName in p.Switches)
+            foreach (var switchName in option.Switches)
             {
                 if (!this.ContainsKey(switchName))
                 {
-                    this.Add(switchName, p);
+                    this.Add(switchName, option);
                 }
                 else
                 {
                     throw new Exception(String.Format("Same Definition name conflict, switch definition :{0} , conflict switch:  ",
-                        p.SwitchDefinition,switchName));
+                        option.SwitchDefinition,switchName));
                 }
 
             }
