@@ -74,9 +74,8 @@ namespace Options
 
         public void Add(string switchDefinition, string description, Action<string, string[]> action)
         {
-            // Count -1 matches Option.VariableParameterCount; it only yields list mode when the
-            // definition contains '='.
-            var option = new Option(switchDefinition, description, -1, action);
+            // It only yields list mode when the definition contains '='.
+            var option = new Option(switchDefinition, description, Option.VariableParameterCount, action);
             this.Add(option);
         }
         public void Add(string switchDefinition, string description, Action action)
