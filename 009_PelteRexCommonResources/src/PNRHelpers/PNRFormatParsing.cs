@@ -132,7 +132,7 @@ namespace PelteRex.CommonResources.PNRHelpers
                     // frame is shorter than 17 bytes.
                     if (9 < singleRecord.Length)
                     {
-                        luidBytes = singleRecord.SubArray(1, 8);
+                        luidBytes = singleRecord.SubArray(PNRMessage.LUID_POSITION, LUID.LuidLenght);
                     }
                     else
                     {
@@ -156,7 +156,7 @@ namespace PelteRex.CommonResources.PNRHelpers
                     var sensorRecord = new SensorRecord
                     {
                         Sensor = new GeneralSensor(sensorType, luid, uint.MaxValue),
-                        MilliSeconds = GetMilliseconds(singleRecord.SubArray(9, 8))
+                        MilliSeconds = GetMilliseconds(singleRecord.SubArray(PNRMessage.TIME_STAMP_POSITION, PNRMessage.TIME_STAMP_LENGHT))
                     };
 
                     // Updates sensor record csvSensorName
@@ -370,7 +370,7 @@ namespace PelteRex.CommonResources.PNRHelpers
                 byte[] luidBytes;
                 if (9 < data.Length)
                 {
-                    luidBytes = data.SubArray(1, 8);
+                    luidBytes = data.SubArray(PNRMessage.LUID_POSITION, LUID.LuidLenght);
                 }
                 else
                 {
@@ -399,7 +399,7 @@ namespace PelteRex.CommonResources.PNRHelpers
                 var sensorRecord = new SensorRecord
                 {
                     Sensor = new GeneralSensor(sensorInfo.Type, luid, uint.MaxValue),
-                    MilliSeconds = GetMilliseconds(data.SubArray(9, 8))
+                    MilliSeconds = GetMilliseconds(data.SubArray(PNRMessage.TIME_STAMP_POSITION, PNRMessage.TIME_STAMP_LENGHT))
                 };
 
                 // The payload is AxisCount consecutive 4-byte values. The length byte minus the 17
@@ -710,7 +710,7 @@ namespace PelteRex.CommonResources.PNRHelpers
         /// </summary>
         public static ulong GetTimeForSingleRecord(byte[] data)
         {
-            return (ulong)GetMilliseconds(data.SubArray(9, 8));
+            return (ulong)GetMilliseconds(data.SubArray(PNRMessage.TIME_STAMP_POSITION, PNRMessage.TIME_STAMP_LENGHT));
         }
     }
 }
