@@ -14,8 +14,8 @@ namespace Brirelin.Core
     {
         public const double GRAVITY = 9.80665d;
         public const double GRAVITY_MILLI_G = 1000d;
-        public const double MILLI_G_TO_M_SEC2 = 9.80665 / 1000.0;
-        public const double M_SEC2_TO_MILLI_G = 1000.0 / 9.80665;
+        public const double MILLI_G_TO_M_SEC2 = GRAVITY / GRAVITY_MILLI_G;
+        public const double M_SEC2_TO_MILLI_G = GRAVITY_MILLI_G / GRAVITY;
         public const double RADIAM_TO_DEGREE = 57.29577951308232;
         /// <summary>
         /// A centi-millidegree is a hundred-thousandth of a degree, so 12345 centi-millidegrees are
