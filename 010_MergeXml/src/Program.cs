@@ -50,8 +50,8 @@ namespace MergeXml
         foreach (var dirFw in dirPlat.GetDirectories())
         {
           // merge sensor definitions
-          MergeSensorDefinitionsXml(outputPath + "\\ISS_Sensor_Definitions.xml",
-            dirFw.FullName + "\\ISS_Sensor_Definitions.xml", outputPath + "\\ISS_Sensor_Definitions.xml");
+          MergeSensorDefinitionsXml(outputPath + "\\" + SensorDefinitionsXml,
+            dirFw.FullName + "\\" + SensorDefinitionsXml, outputPath + "\\" + SensorDefinitionsXml);
 
           var firmware = dirFw.Name;
 
@@ -121,15 +121,14 @@ namespace MergeXml
 
       // merge the files
       var platform = sourceDoc.Element("Platform");
-      var platformName = plat;
       foreach (var node in platform.Descendants("Sensor"))
       {
         // Each sensor is tagged with the platform directory name so it stays traceable once all
         // platforms share one Sensors root.
-        node.SetAttributeValue("ISSVersion", platformName);
+        node.SetAttributeValue("ISSVersion", plat);
       }
 
-      platform.Add(new XAttribute("ISSVersion", platformName));
+      platform.Add(new XAttribute("ISSVersion", plat));
       platform.Add(new XAttribute("Firmware", firmware));
       result.Root.Add(platform);
       
@@ -139,7 +138,7 @@ namespace MergeXml
     private static void CreateKnownSensorsBaseFile(string outputPath)
     {
       var doc = new XDocument(new XElement("Sensors"));
-      doc.Save(outputPath + "\\" + "KnownIntelSensors.xml");
+      doc.Save(outputPath + "\\" + KnownSensorsXml);
     }
 
     /*
