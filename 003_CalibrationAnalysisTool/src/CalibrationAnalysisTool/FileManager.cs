@@ -311,7 +311,7 @@ namespace CalibrationAnalysisTool
                 var logperSheetPart = XLHelper.GetWorksheetPartByName(spreadSheet, "Logs");
 
                 // The log sheet must already hold a SheetData element taken from the template.
-                SheetData logSheetData = (SheetData)logperSheetPart.Worksheet.GetFirstChild<SheetData>();
+                SheetData logSheetData = logperSheetPart.Worksheet.GetFirstChild<SheetData>();
 
                 // The new styles are added at the end of the style list, and addLogs picks them by
                 // offset from this count.

@@ -1031,7 +1031,7 @@ namespace Brirelin.MathUtils
             // The transposed matrix is discarded, so r below reads the input matrix in its given
             // orientation.
             rotationMatrix.transpose();
-             double[,] r = (double[,])rotationMatrix.values;
+             double[,] r = rotationMatrix.values;
             double thetaZ;
             double thetaY;
             double thetaX = 0.0;
