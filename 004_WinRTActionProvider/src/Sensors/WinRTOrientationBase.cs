@@ -108,8 +108,7 @@ namespace WinRTActionProvider.Sensors
                 reading.RotationMatrix.M21, reading.RotationMatrix.M22, reading.RotationMatrix.M23,
                 reading.RotationMatrix.M31, reading.RotationMatrix.M32, reading.RotationMatrix.M33
             };
-            var sensorData = new DeviceOrientationSensorRecord(sr, quaternion, rotationMatrix);
-            return sensorData;
+            return new DeviceOrientationSensorRecord(sr, quaternion, rotationMatrix);
         }
     }
 }

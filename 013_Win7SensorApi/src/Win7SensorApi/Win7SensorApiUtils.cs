@@ -36,8 +36,7 @@ namespace Win7SensorApi
         {
             // Both the guid and the property id must match. With no match, this yields the default
             // value, so callers need to check it.
-            SensorPropertyKey propertyKey = SensorValuesStorage.SensorKeys.FirstOrDefault(spk => spk.PropertyKey.m_guid == guid && spk.PropertyKey.m_pid == id);
-            return propertyKey;
+            return SensorValuesStorage.SensorKeys.FirstOrDefault(spk => spk.PropertyKey.m_guid == guid && spk.PropertyKey.m_pid == id);
         }
 
         internal static bool TryGetGuidFromString(this string guidLikeString, out Guid guid)
@@ -49,9 +48,7 @@ namespace Win7SensorApi
                 return false;
             }
 
-            bool isGuid = Guid.TryParse(guidLikeString, out guid);
-
-            return isGuid;
+            return Guid.TryParse(guidLikeString, out guid);
         }
     }
 }
