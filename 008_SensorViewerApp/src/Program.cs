@@ -17,7 +17,7 @@ namespace SensorViewer.App
         public static int Main(string[] args)
         {
             // SensorDataLogger formats its timestamps with this culture's full pattern, here the one
-            // 009's SensorDataFile writes by default and reads back to the millisecond.
+            // PelteRex.CommonResources' SensorDataFile writes by default and reads back to the millisecond.
             var culture = (CultureInfo)CultureInfo.CurrentCulture.Clone();
             culture.DateTimeFormat.FullDateTimePattern = "dd-MMM-yy HH:mm:ss.fff";
             CultureInfo.DefaultThreadCurrentCulture = culture;
