@@ -256,15 +256,23 @@ namespace SensorViewer.Mediator
             _api.SpecialEvents -= ApiOnSpecialEvents;
         }
 
+        /// <summary>
+        /// The first view model of an equal GeneralSensor, or null. Looked up under the lock because
+        /// API events arrive on other threads while the collection changes.
+        /// </summary>
+        private ISensorViewModel FindSensorViewModel(GeneralSensor generalSensor)
+        {
+            lock (_sensorsLock)
+            {
+                return Sensors.FirstOrDefault(f => f.GeneralSensor.Equals(generalSensor));
+            }
+        }
+
         private void SensorDataUpdated(object sender, SensorDataEventArgs e)
         {
             // Only the first view model whose GeneralSensor is equal is updated. Data for an
             // unknown sensor is dropped.
-            ISensorViewModel sensorViewModel;
-            lock (_sensorsLock)
-            {
-                sensorViewModel = Sensors.FirstOrDefault(f => f.GeneralSensor.Equals(e.GeneralSensor));
-            }
+            ISensorViewModel sensorViewModel = FindSensorViewModel(e.GeneralSensor);
             if(sensorViewModel != null)
             {
                 // Pushes the console-log flag on each update, so a change to the main model's
@@ -303,11 +311,7 @@ namespace SensorViewer.Mediator
 
         private void ApiOnSensorStateChanged(Object sender, SensorStateChangedEventArgs e)
         {
-            ISensorViewModel sensorViewModel;
-            lock (_sensorsLock)
-            {
-                sensorViewModel = Sensors.FirstOrDefault(f => f.GeneralSensor.Equals(e.GeneralSensor));
-            }
+            ISensorViewModel sensorViewModel = FindSensorViewModel(e.GeneralSensor);
             
             if (sensorViewModel != null)
             {
@@ -325,11 +329,7 @@ namespace SensorViewer.Mediator
 
         private void ApiOnSensorLeave(object sender, SensorLeaveEventArgs e)
         {
-            ISensorViewModel sensorViewModel;
-            lock (_sensorsLock)
-            {
-                sensorViewModel = Sensors.FirstOrDefault(f => f.GeneralSensor.Equals(e.GeneralSensor));
-            }
+            ISensorViewModel sensorViewModel = FindSensorViewModel(e.GeneralSensor);
             
             if (sensorViewModel != null)
             {
