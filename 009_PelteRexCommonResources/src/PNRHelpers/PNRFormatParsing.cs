@@ -78,6 +78,17 @@ namespace PelteRex.CommonResources.PNRHelpers
         }
 
         /// <summary>
+        /// Appends one line under a lock on the builder, which the parallel parses share.
+        /// </summary>
+        private static void AppendLine(StringBuilder message, string line)
+        {
+            lock (message)
+            {
+                message.AppendLine(line);
+            }
+        }
+
+        /// <summary>
         /// Any exception inside a frame discards the whole frame, including sub-records already
         /// decoded, and logs the frame bytes in hex.
         /// </summary>
@@ -104,10 +115,7 @@ namespace PelteRex.CommonResources.PNRHelpers
                     recordLength = (uint)data[dataIndex];
                     if (recordLength == 0)
                     {
-                        lock (message)
-                        {
-                            message.AppendLine("Last part of data from file is corrupted.");
-                        }
+                        AppendLine(message, "Last part of data from file is corrupted.");
                         if (supportBrirelinInput)
                         {
                             // With supportBrirelinInput, a zero length does not end the loop;
@@ -136,10 +144,7 @@ namespace PelteRex.CommonResources.PNRHelpers
                     }
                     else
                     {
-                        lock (message)
-                        {
-                            message.AppendLine("Last part of data from file is corrupted.");
-                        }
+                        AppendLine(message, "Last part of data from file is corrupted.");
                         continue;
                     }
 
@@ -178,10 +183,7 @@ namespace PelteRex.CommonResources.PNRHelpers
             }
             catch (Exception ex)
             {
-                lock (message)
-                {
-                    message.AppendLine(string.Format("Error when parsing record {0}. Error message {1}.", BitConverter.ToString(data), ex.Message));
-                }
+                AppendLine(message, string.Format("Error when parsing record {0}. Error message {1}.", BitConverter.ToString(data), ex.Message));
             }
         }
         #endregion 
@@ -374,10 +376,7 @@ namespace PelteRex.CommonResources.PNRHelpers
                 }
                 else
                 {
-                    lock (message)
-                    {
-                        message.AppendLine("Last part of data from file is corrupted.");
-                    }
+                    AppendLine(message, "Last part of data from file is corrupted.");
                     return;
                 }
 
@@ -412,10 +411,7 @@ namespace PelteRex.CommonResources.PNRHelpers
             }
             catch (Exception ex)
             {
-                lock (message)
-                {
-                    message.AppendLine(string.Format("Error when parsing record {0}. Error message {1}.", BitConverter.ToString(data), ex.Message));
-                }
+                AppendLine(message, string.Format("Error when parsing record {0}. Error message {1}.", BitConverter.ToString(data), ex.Message));
             }
         }
 
@@ -589,10 +585,7 @@ namespace PelteRex.CommonResources.PNRHelpers
                 {
                     // The message text is collected but not returned, so failed frames are dropped
                     // silently for the caller.
-                    lock (message)
-                    {
-                        message.AppendLine(string.Format("Failed to parse. Error:{0} Invalid PNR data:{1}", ex.Message, BitConverter.ToString(data)));
-                    }
+                    AppendLine(message, string.Format("Failed to parse. Error:{0} Invalid PNR data:{1}", ex.Message, BitConverter.ToString(data)));
                     return;
                 }
                 lock (_lock)
