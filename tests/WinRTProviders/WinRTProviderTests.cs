@@ -179,6 +179,24 @@ namespace SensorSuite.Tests.WinRTProviders
         }
 
         [Theory]
+        [InlineData(SensorType.DeviceOrientation)]
+        [InlineData(SensorType.Inclinometer)]
+        public void ReadingTypeWithNoSensorInstanceKeepsTheStreamFlowing(SensorType type)
+        {
+            using (var api = new Win10())
+            {
+                var sensor = Load(api, api.Results).Single(s => s.Key.SensorType == type).Key;
+                var received = new BlockingCollection<SensorDataEventArgs>();
+                api.SensorDataUpdated += (sender, e) => received.Add(e);
+                api.StartSensorStreaming(sensor);
+                var error = Assert.Throws<WinRTApiException>(() => api.SetProperty(sensor, ReadWriteSensorProperty.ReadingType, "2"));
+                Assert.Equal(WinRTFailureReason.SENSOR_INIT_FAILED, error.FailureReason);
+                while (received.TryTake(out _)) { }
+                Assert.True(received.TryTake(out _, 5000));
+            }
+        }
+
+        [Theory]
         [InlineData(ReadWriteSensorProperty.Sensitivity, null, WinRTFailureReason.PROPERTY_NOT_SUPPORTED)]
         [InlineData(ReadWriteSensorProperty.ReportInterval, 5u, WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE)]
         [InlineData(ReadWriteSensorProperty.ReportInterval, 50, WinRTFailureReason.PROPERTY_NOT_SUPPORTED_VALUE_TYPE)]

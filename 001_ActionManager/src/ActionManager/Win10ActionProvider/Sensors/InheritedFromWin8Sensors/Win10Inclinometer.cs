@@ -165,8 +165,12 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
 							}
 							if (newSensor == null)
 							{
-								// If creation fails the old sensor is kept but its events stay
-								// stopped.
+								// If creation fails the old sensor is kept and its events are
+								// restarted.
+								if (_dataReceived != null)
+								{
+									StartEvent();
+								}
 								throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, string.Format("{0} property change failed for sensor {1}. Cannot create new sensor instance for {2}.", property, SensorType, valueAsEnum));
 							}
 							// Earlier interval, latency and transform settings are not carried

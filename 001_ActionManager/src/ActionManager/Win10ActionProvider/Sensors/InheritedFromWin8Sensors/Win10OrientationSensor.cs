@@ -154,10 +154,14 @@ namespace ActionManager.Win10ActionProvider.Sensors.InheritedFromWin8Sensors
                         {
                             newSensor = null;
                         }
-                        // The old sensor was already detached, so if this throws, events stay
-                        // stopped while _sensor still holds the old instance.
+                        // The old sensor was already detached, so its events are restarted
+                        // before the error is thrown; _sensor still holds the old instance.
                         if (newSensor == null)
+                        {
+                            if (_dataReceived != null)
+                                StartEvent();
                             throw new WinRTApiException(WinRTFailureReason.SENSOR_INIT_FAILED, string.Format("{0} property change failed for sensor {1}. Cannot create new sensor instance for {2}.", property,SensorType,sensorReadingType));
+                        }
                         _sensor = newSensor;
                         if (_dataReceived != null)
                             StartEvent();
