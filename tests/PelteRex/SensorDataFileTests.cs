@@ -129,6 +129,7 @@ namespace SensorSuite.Tests.PelteRexCommonResources
             using (var file = new SensorDataFile(_path))
             {
                 watched.SensorRecordTransmitted += (s, e) => { lock (raised) raised.Add(e.SensorRecord); };
+                watched.SensorRecordTransmitted += (s, e) => { };
                 file.AppendSensorRecords(Record(SensorType.Accelerometer, 25, Xyz, 4, 5, 6));
                 file.AppendSensorRecords(Record(SensorType.AmbientLight, 35, Level, 7));
                 file.Flush();
@@ -141,6 +142,36 @@ namespace SensorSuite.Tests.PelteRexCommonResources
             Assert.Equal(new[] { SensorType.Accelerometer, SensorType.AmbientLight }, raised.Select(r => r.Sensor.SensorType).ToArray());
             Assert.Equal(new[] { 25.0, 35.0 }, raised.Select(r => r.MilliSeconds));
             Assert.Equal(new[] { 4.0, 5, 6, 7 }, raised.SelectMany(r => r.Data));
+        }
+
+        [Fact]
+        public void WatcherReadsLinesWithFewerFieldsThanHeaders()
+        {
+            File.WriteAllText(_path, "Timestamp [ms],Accelerometer.X,Accelerometer.Y,Accelerometer.Z\n");
+            var raised = new List<SensorRecord>();
+            using (var watched = new SensorDataFile(new CsvFileWatcher(10, _path)))
+            {
+                watched.SensorRecordTransmitted += (s, e) => { lock (raised) raised.Add(e.SensorRecord); };
+                File.AppendAllText(_path, "25,4,5\n\n35,7,8,9\n");
+                for (var i = 0; i < 1000 && raised.Count < 2; i++)
+                {
+                    Thread.Sleep(10);
+                }
+            }
+
+            Assert.Equal(new[] { 4.0, 5, 7, 8, 9 }, raised.SelectMany(r => r.Data));
+        }
+
+        [Fact]
+        public void ReadingByNameGivesOnlyThatSensorAsTheRequestedType()
+        {
+            File.WriteAllText(_path, "Timestamp [ms],Accelerometer.X,Accelerometer.Y,Accelerometer.Z,MyCustom.A\n10,1,2,3,4\n");
+            using (var file = new SensorDataFile(_path))
+            {
+                var record = file.ReadSensorRecords("MyCustom").Single();
+                Assert.Equal(SensorType.Custom, record.Sensor.SensorType);
+                Assert.Equal(new[] { 4.0 }, record.Data);
+            }
         }
 
         [Fact]

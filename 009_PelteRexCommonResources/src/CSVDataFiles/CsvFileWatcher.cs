@@ -114,10 +114,10 @@ namespace PelteRex.CommonResources.CSVDataFiles
                         {
                             Data = new Dictionary<string, string>()
                         };
-                    // Each header is paired with the field at the same index, so a line with fewer
-                    // fields than headers throws here, and extra fields are ignored.
+                    // Each header is paired with the field at the same index. A line with fewer
+                    // fields than headers gets empty fields for the rest, and extra fields are ignored.
                     for (var j=0; j<_headers.Length; j++)
-                        e.Data.Add(_headers[j], records[j]);
+                        e.Data.Add(_headers[j], j < records.Length ? records[j] : string.Empty);
                     OnNewCsvFileData(e);
                 }
             }

@@ -74,20 +74,18 @@ namespace PelteRex.CommonResources.CSVDataFiles
                 _sensorRecordTransmitted += value;
                 if (_csvFile != null)
                 {
-                    // Each subscriber added also adds one more handler to the file's
-                    // NewCsvFileData event, so with two subscribers every new row is converted and
-                    // raised twice. Removing a subscriber removes one handler again, so adds and
-                    // removes stay balanced.
+                    // The file's NewCsvFileData event gets one handler whatever the number of
+                    // subscribers, so every new row is converted and raised once to each of them.
+                    _csvFile.NewCsvFileData -= CsvFileOnNewCsvFileData;
                     _csvFile.NewCsvFileData += CsvFileOnNewCsvFileData;
                 }
             }
             remove
             {
                 _sensorRecordTransmitted -= value;
-                if (_csvFile != null)
+                if (_csvFile != null && _sensorRecordTransmitted == null)
                 {
-                    // This removes one handler, matching the one added for this subscriber. The
-                    // other subscribers keep their handlers on the file.
+                    // The handler is removed from the file when the last subscriber leaves.
                     _csvFile.NewCsvFileData -= CsvFileOnNewCsvFileData;
                 }
             }
@@ -432,11 +430,10 @@ namespace PelteRex.CommonResources.CSVDataFiles
                                                 || header.TypeOfSensor.Equals(sensorTypeName, StringComparison.OrdinalIgnoreCase);
             }
 
-            // Unknown headers are always kept. For the Custom type every SensorAxis header passes,
-            // whatever its sensor name, so a Custom read returns records for every sensor in the
-            // file.
+            // Unknown headers are always kept. A SensorAxis header passes only when its sensor
+            // name matches, for the Custom type too.
             var headers = _headers.Where(h => h.TypeOfHeader == SensorFileHeader.HeaderType.Unknown
-                                              || (h.TypeOfHeader == SensorFileHeader.HeaderType.SensorAxis && (nameVerficationFunc(h) || sensorType == SensorType.Custom))
+                                              || (h.TypeOfHeader == SensorFileHeader.HeaderType.SensorAxis && nameVerficationFunc(h))
                                               ).ToList();
 
             var data = csvData.ToList();
@@ -457,7 +454,7 @@ namespace PelteRex.CommonResources.CSVDataFiles
 
             foreach (var item in headerGroups)
             {
-                CreateListFromRecords(numberOfLines, item, data, logBulider, relativeColumn, relativeUnit, systemColumn, receivedColumn, result);
+                CreateListFromRecords(numberOfLines, item, data, logBulider, relativeColumn, relativeUnit, systemColumn, receivedColumn, result, sensorType);
             }
 
             log = logBulider.ToString();
