@@ -56,6 +56,36 @@ namespace SensorSuite.Tests.PelteRexCommonResources
         }
 
         [Fact]
+        public void OneByteIshFieldsAreReadByTheirSignedness()
+        {
+            var definitions = PNRSensorFormatXMLParser.PNRSensorDefinitions;
+            var sensors = definitions.Sensors;
+            definitions.Sensors = sensors.Concat(new[]
+            {
+                new SensorItem
+                {
+                    IdSTr = "0x7E", SensorName = "Bytes", DataFields = new[]
+                    {
+                        new DataField { Name = "S", Length = 1, Signedness = DataFieldSignedness.Signed },
+                        new DataField { Name = "U", Length = 1, Signedness = DataFieldSignedness.Unsigned }
+                    }
+                }
+            }).ToArray();
+            try
+            {
+                string error;
+                var record = PNRFormatParsing.ParsePNRDataForISHSensor(Frame(0x7E, 1000, new byte[] { 0xFF }, new byte[] { 0xFF }), out error, false)
+                    .Cast<CombinedSensorRecord>().SelectMany(r => r.Records).Single();
+
+                Assert.Equal(new[] { -1.0, 255 }, record.Data);
+            }
+            finally
+            {
+                definitions.Sensors = sensors;
+            }
+        }
+
+        [Fact]
         public void TruncatedFrameIsReportedAndEarlierFramesKept()
         {
             var good = Frame(0x41, 1000, BitConverter.GetBytes(100));

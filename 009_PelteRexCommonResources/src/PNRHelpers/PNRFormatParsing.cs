@@ -258,10 +258,16 @@ namespace PelteRex.CommonResources.PNRHelpers
                 {
                     switch (sensorField.Length)
                     {
-                        // The Signed branch reads one byte as 0..255, while the Unsigned branch
-                        // below sign-extends it. The two branches are kept as they stand.
+                        // One signed byte above 0x7F is negative: 0xFF reads as -1.
                         case 1:
-                            result = rawSensorDataAxis[0];
+                            if (rawSensorDataAxis[0] > 0x7F)
+                            {
+                                result = rawSensorDataAxis[0] - 256;
+                            }
+                            else
+                            {
+                                result = rawSensorDataAxis[0];
+                            }
                             break;
                         case 2:
                             result = BitConverter.ToInt16(rawSensorDataAxis, 0);
@@ -281,14 +287,7 @@ namespace PelteRex.CommonResources.PNRHelpers
                     switch (sensorField.Length)
                     {
                         case 1:
-                            if (rawSensorDataAxis[0] > 0x7F)
-                            {
-                                result = rawSensorDataAxis[0] - 256;
-                            }
-                            else
-                            {
-                                result = rawSensorDataAxis[0];
-                            }
+                            result = rawSensorDataAxis[0];
                             break;
                         case 2:
                             result = BitConverter.ToUInt16(rawSensorDataAxis, 0);
