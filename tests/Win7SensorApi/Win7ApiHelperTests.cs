@@ -114,6 +114,7 @@ namespace SensorSuite.Tests.Win7SensorApi
             {
                 adapter.SetProperty(light, ReadWriteSensorProperty.ReportInterval, 20);
                 Assert.Equal(20u, adapter.GetProperty(light, ReadWriteSensorProperty.ReportInterval));
+                Assert.Throws<FormatException>(() => adapter.SetProperty(light, ReadWriteSensorProperty.ReportInterval, "fast"));
                 adapter.StartSensorStreaming(light);
                 Assert.True(SpinWait.SpinUntil(() => updates >= 2, 5000));
                 adapter.StopSensorStreaming(light);

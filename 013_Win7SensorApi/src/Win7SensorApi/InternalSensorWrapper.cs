@@ -607,9 +607,9 @@ namespace Win7SensorApi
 
                     try
                     {
-                        // The variant and buffer from the previous entry are released only when
-                        // the next entry starts. The error path below releases them too when an
-                        // entry throws.
+                        // The variant and buffer from the previous entry are released when the
+                        // next entry starts, and the last entry's in the finally block. The error
+                        // path below releases them too when an entry throws.
                         if (currentValue > 0)
                         {
                             prop.Clear();
@@ -779,6 +779,12 @@ namespace Win7SensorApi
             }
             finally
             {
+                // The last entry's variant and buffer are released here.
+                if (propVariantPtrInner != IntPtr.Zero)
+                {
+                    prop.Clear();
+                    Marshal.FreeHGlobal(propVariantPtrInner);
+                }
                 if (portableDeviceValue != null && Marshal.IsComObject(portableDeviceValue))
                 {
                     Marshal.ReleaseComObject(portableDeviceValue);

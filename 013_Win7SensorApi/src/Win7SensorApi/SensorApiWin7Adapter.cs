@@ -195,15 +195,14 @@ namespace Win7SensorApi
             }
             catch (ArgumentOutOfRangeException ex)
             {
-                // The exception is rethrown only when a SpecialEvents subscriber exists; without
-                // one it is swallowed and the call appears to succeed.
+                // A SpecialEvents subscriber is warned first; the exception is rethrown either way.
                 if (SpecialEvents != null)
                 {
                     SpecialEvents(this,
                         new SensorLoggingEventArgs(MessageType.Warning,
                             "Setting " + propertyType + " Warning for: " + generalSensor.FriendlyName + ex.ParamName));
-                    throw;
                 }
+                throw;
             }
             catch (Exception ex)
             {
@@ -211,9 +210,9 @@ namespace Win7SensorApi
                 {
                     SpecialEvents(this,
                         new ExceptionEventArgs(ex, generalSensor, "Property setting"));
-                    // throw ex resets the stack trace to this line.
-                    throw ex;
                 }
+                // throw ex resets the stack trace to this line.
+                throw ex;
             }
         }
 
