@@ -160,6 +160,25 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
             }
         }
 
+        [Fact]
+        public void GyroFusion_ComparesRowsWithinEachLog_EvenWhenAFullRotationLogIsReadLast()
+        {
+            double[] x = { 9.8, 0, 0 }, y = { 0, 9.8, 0 };
+            for (int k = 0; k < 3; k++)
+            {
+                double[] accelRows = (k == 0 ? new[] { x, y, x, y } : new[] { y, x, y, x }).SelectMany(r => r).ToArray();
+                string accel = MotionSensor("Accelerometer", AccelLuid, "meter__sec2", AccelOffset(k), Noise(k), accelRows, k);
+                string gyro = MotionSensor("Gyroscope", "0076045E00010100", "deg__sec", new double[3], Noise(k), new double[9], k);
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "dev" + k)).FullName, "motion_logfile.xml"),
+                    $"<Log Date=\"2020-01-01\" Type=\"MotionFull\">{accel}{gyro}</Log>");
+            }
+            // A deeper folder is enumerated after the others.
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "full", "run")).FullName, "rotation_logfile.xml"),
+                "<Log Date=\"2020-01-01\" Type=\"FullRotation\" />");
+
+            Assert.Equal(90, FileManager.readTable(dir, Global.LogfilePattern).GyroAccel.mean, 9);
+        }
+
         [Theory]
         [InlineData(2, false, "Not enough input calibration log xml files")]
         [InlineData(2, true, "Not enough valid input calibration log files")]

@@ -341,7 +341,7 @@ namespace CalibrationAnalysisTool
             double[] diff = new double[sensors[gyro].raw_Cal_data.data[0].Rows];
             int length = sensors[gyro].raw_data.data.Count - 1;
 
-            Vector v = new Vector(sensors[accel].raw_Cal_data.data[0].getRow(0));
+            Vector v = new Vector(sensors[accel].raw_Cal_data.data[length].getRow(0));
             for (int i = 0; i < diff.Length; i++)
             {
                 var w = new Vector(sensors[gyro].raw_Cal_data.data[length].getRowValues(i));

@@ -102,7 +102,7 @@ namespace CalibrationAnalysisTool
             }
 
             // Calculate stat for all sensors param.
-            if (numMotionFiles > 0 && logFile.type != "FullRotation")
+            if (numMotionFiles > 0)
             {
                 calTable.GyroAccel.calcStat();
                 calTable.GyroMag.calcStat();
