@@ -71,6 +71,11 @@ namespace CalibrationToolGUI
 
         private static readonly string androidFolder = "/data";
 
+        /// <summary>
+        /// How long each shell command may take to bring back the "#" prompt before start fails.
+        /// </summary>
+        private const int shellPromptTimeoutMs = 30000;
+
         private CLIParam uiParams;
 
         private CLIParam androidParams;
@@ -183,7 +188,8 @@ namespace CalibrationToolGUI
 
         /// <summary>
         /// Opens an adb shell and types commands one at a time, each waiting for the shell prompt.
-        /// The tool is made executable and run from /data.
+        /// The tool is made executable and run from /data. A prompt that does not come back in
+        /// time, as when the shell fails or exits, throws.
         /// </summary>
         private void startAndroidCalibration(string arguments)
         {
@@ -208,7 +214,8 @@ namespace CalibrationToolGUI
                 currentCommand = "cd " + androidFolder;
                 calibrationProcess.StandardInput.WriteLine(currentCommand);
 
-                Monitor.Wait(executed);
+                if (!Monitor.Wait(executed, shellPromptTimeoutMs))
+                    throw new Exception("No shell prompt came back from adb after \"" + currentCommand + "\".");
             }
             currentCommand = null;
             lock (executed)
@@ -216,7 +223,8 @@ namespace CalibrationToolGUI
                 currentCommand = "chmod 777 AndroidCalibrationTool";
                 calibrationProcess.StandardInput.WriteLine(currentCommand);
 
-                Monitor.Wait(executed);
+                if (!Monitor.Wait(executed, shellPromptTimeoutMs))
+                    throw new Exception("No shell prompt came back from adb after \"" + currentCommand + "\".");
             }
             currentCommand = null;
             lock (executed)
@@ -224,7 +232,8 @@ namespace CalibrationToolGUI
                 currentCommand = "./AndroidCalibrationTool " + arguments;
                 calibrationProcess.StandardInput.WriteLine(currentCommand);
 
-                Monitor.Wait(executed);
+                if (!Monitor.Wait(executed, shellPromptTimeoutMs))
+                    throw new Exception("No shell prompt came back from adb after \"" + currentCommand + "\".");
             }
             // Output arriving before started is set is still dropped.
             currentCommand = null;
