@@ -407,7 +407,8 @@ namespace PelteRex.CommonResources
 
 			try
 			{
-				var metadataClient = new MetadataExchangeClient(new Uri(WcfLocalServicesManager.GetProtocolExtension(bindingType) + "://" + mexAddress + ":" + mexPort + "/" + TCP_MEX_EXTENSION), MetadataExchangeClientMode.MetadataExchange);
+				var metadataClient = new MetadataExchangeClient(new Uri(WcfLocalServicesManager.GetProtocolExtension(bindingType) + "://" + mexAddress + ":" + mexPort + "/" + TCP_MEX_EXTENSION),
+					bindingType == WcfLocalServicesManager.BindingType.Http ? MetadataExchangeClientMode.HttpGet : MetadataExchangeClientMode.MetadataExchange);
 				var endpoints = new WsdlImporter(metadataClient.GetMetadata()).ImportAllEndpoints();
 				return endpoints.Count == 0 ? null : endpoints[0];
 			}
