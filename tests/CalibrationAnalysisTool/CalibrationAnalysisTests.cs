@@ -212,6 +212,19 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
             Assert.Equal(new[] { 1.3, 1.1, 1.2 }, sensor.scale.data[1].Values.Select(x => Math.Round(x, 6)));
         }
 
+        [Theory]
+        [InlineData(1.0, 1.0, 2.0)]
+        [InlineData(1.0, 2.0, 0.0)]
+        public void ScalingMatrix_WithTwoEqualScalesOrAZeroScale_SplitsIntoAxisScalesAndRotationAngle(double sx, double sy, double sz)
+        {
+            var sensor = new PerModelSensorCalibration(SensorType.Accelerometer, AccelLuid, UnitsEnum.meter__sec2, true);
+
+            sensor.decomposeMatrix(Matrix.rotation_matrix_from_axis(new Vector(0.1, 0.2, 0.2)) * new Vector(sx, sy, sz).Diag());
+
+            Assert.Equal(0.3 * 180 / Math.PI, sensor.single_rotation.data[0], 6);
+            Assert.Equal(new[] { sx, sy, sz }, sensor.scale.data[0].Values.Select(x => Math.Round(x, 6)));
+        }
+
         [Fact]
         public void RemovingSeveralOutliers_DropsTheFlaggedEntries()
         {

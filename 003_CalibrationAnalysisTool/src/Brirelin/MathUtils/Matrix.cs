@@ -1261,9 +1261,9 @@ namespace Brirelin.MathUtils
             MATRIX_EIGVECTORS = MATRIX_AUX / (D_TEMPORARY);
             for (int i = 0; i < 3; i++)
             {
-                // The Acos argument is not clamped here, so a half-determinant just outside [-1,
-                // 1] gives NaN.
-                double aux = 2 * Math.Cos(1.0 / 3.0 * Math.Acos(MATRIX_EIGVECTORS.determinant3x3() / 2) + ((Math.PI * i) * 2 / 3.0f));
+                // The half-determinant is clamped into [-1, 1] as in eigen_value: two equal
+                // eigenvalues put it at +-1, where rounding can push it outside and Acos gives NaN.
+                double aux = 2 * Math.Cos(1.0 / 3.0 * Math.Acos(Math.Max(-1, Math.Min(1, MATRIX_EIGVECTORS.determinant3x3() / 2))) + ((Math.PI * i) * 2 / 3.0f));
                 ret[i] = (double)((D_TEMPORARY) * aux + D_MEANOFEIGVALUE);
             }
             ret.Sort();

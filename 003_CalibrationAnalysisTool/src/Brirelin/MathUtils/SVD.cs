@@ -10,6 +10,10 @@ namespace Brirelin.MathUtils
     /// </summary>
     public class SVD
     {
+        // Eigenvalues closer than this fraction of the largest count as equal, and smaller ones
+        // as zero; rounding in Eigen3x3 splits two equal eigenvalues by about 1e-8 of it.
+        private const double EIGEN_TOLERANCE = 1e-6;
+
         public Matrix U;
         public Matrix V;
         public Matrix Sigma;
@@ -48,16 +52,29 @@ namespace Brirelin.MathUtils
                 {
                     U.setColumn(C.eigen_vector(Eigen[i]),i);
                 }
+                // Two equal eigenvalues (sorted ascending here) leave their eigenvectors free in a
+                // plane, so the distinct eigenvector d is kept and the pair is rebuilt at right
+                // angles to it; its first component is never 0, so its cross with y is never zero.
+                int d = Eigen[1] - Eigen[0] < EIGEN_TOLERANCE * Eigen[2] ? 2 : Eigen[2] - Eigen[1] < EIGEN_TOLERANCE * Eigen[2] ? 0 : -1;
+                if (d >= 0)
+                {
+                    U.setColumn(Matrix.Normalized(U.getCol(d).Vector3CrossProduct(new Matrix(0.0, 1.0, 0.0))), (d + 1) % 3);
+                    U.setColumn(U.getCol(d).Vector3CrossProduct(U.getCol((d + 1) % 3)), (d + 2) % 3);
+                }
             }
 
             // Sigma first holds 1/sqrt(eigenvalue) so that V = input^T*U*Sigma^-1, and then it is
-            // overwritten with the singular values.
+            // overwritten with the singular values. A zero eigenvalue (rank-deficient input) is set
+            // to exactly 0 and leaves its column of V zero; that column is completed below.
             Sigma = Matrix.Identity(3);
+            int zero = -1;
             for (int i = 0; i < 3; i++)
             {
-                if (Eigen[i] <= 0)
+                if (Eigen[i] <= EIGEN_TOLERANCE * Eigen.Max())
                 {
                     Sigma[i, i] = 0;
+                    Eigen[i] = 0;
+                    zero = i;
                 }
                 else
                 {
@@ -67,6 +84,12 @@ namespace Brirelin.MathUtils
 
 
             V = input.transpose() * U * Sigma;
+            // The missing column is the cross product of the next two in cyclic order, signed by
+            // det(U) so that det(V) = det(U) and U*V^T is a proper rotation.
+            if (zero >= 0)
+            {
+                V.setColumn(V.getCol((zero + 1) % 3).Vector3CrossProduct(V.getCol((zero + 2) % 3)) * U.determinant3x3(), zero);
+            }
             for (int i = 0; i < 3; i++)
             {
                 Sigma[i, i] = Math.Sqrt(Eigen[i]);
