@@ -66,7 +66,7 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
                 Directory.CreateDirectory(device);
                 bool inG = k == g0Device;
                 string accel = MotionSensor("Accelerometer", AccelLuid, inG ? "g0" : "meter__sec2",
-                    AccelOffset(k).Select(x => inG ? x / g : x).ToArray(), Noise(k), accelRows, k);
+                    AccelOffset(k).Select(x => inG ? x / g : x).ToArray(), Noise(k).Select(x => inG ? x / g : x).ToArray(), accelRows, k);
                 string mag = MotionSensor("Magnetometer", MagLuid, "milliGauss", MagOffset(k, outlier), Noise(k), magRows, k);
                 string calibrated = $"<Sensor Type=\"Accelerometer\" LUID=\"{CalAccelLuid}\" SamplingUnit=\"meter__sec2\" Success=\"true\" IsPrimary=\"true\" />";
                 File.WriteAllText(Path.Combine(device, "motion_logfile.xml"), $"<Log Date=\"2020-01-01\" Type=\"NewMotionFull\">{accel}{mag}{calibrated}</Log>");
@@ -135,7 +135,7 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
         [Theory]
         [InlineData("en-US")]
         [InlineData("de-DE")]
-        public void OffsetsLoggedInAnotherUnit_AreConvertedIntoTheModelUnit(string culture)
+        public void OffsetsAndNoiseLoggedInAnotherUnit_AreConvertedIntoTheModelUnit(string culture)
         {
             WriteDevices(3, g0Device: 1, als: false);
             CultureInfo before = CultureInfo.CurrentCulture;
@@ -158,6 +158,7 @@ namespace SensorSuite.Tests.CalibrationAnalysisTool
                 double offset = UnitConverter.Convert(accel.Offset[i], accel.Unit, UnitsEnum.meter__sec2);
                 Assert.Equal(Enumerable.Range(0, 3).Average(k => AccelOffset(k)[i]), offset, 9);
             }
+            Assert.Equal((int)(Enumerable.Range(0, 3).Average(k => Noise(k).Average()) * 1000 / 9.80665), ReadBack(CalAccelLuid).Offset[0]);
         }
 
         [Fact]

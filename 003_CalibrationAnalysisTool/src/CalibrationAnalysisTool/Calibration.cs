@@ -201,11 +201,13 @@ namespace CalibrationAnalysisTool
                     }
 
                     Vector offset = new Vector(sensor.Offset);
+                    Vector noise = new Vector(sensor.WhiteNoise);
                     if (this.physicalSensors[current].unit != sensor.SamplingUnit)
                     {
                         for (int i = 0; i < offset.Length;i++)
                         {
                             offset[i] = UnitConverter.Convert<double>(offset[i], sensor.SamplingUnit, this.physicalSensors[current].unit);
+                            noise[i] = UnitConverter.Convert<double>(noise[i], sensor.SamplingUnit, this.physicalSensors[current].unit);
                         }
                     }
                     else
@@ -216,7 +218,7 @@ namespace CalibrationAnalysisTool
                     this.physicalSensors[current].paths.Add(fileName);
                     this.physicalSensors[current].offset.data.Add(offset);
                     this.physicalSensors[current].axis_mapping.data.Add(sensor.AxisMapping);
-                    this.physicalSensors[current].Noise.data.Add(new Vector(sensor.WhiteNoise));
+                    this.physicalSensors[current].Noise.data.Add(noise);
                     this.physicalSensors[current].raw_Cal_data.data.Add(sensor.CalibratedAverages);
                     this.physicalSensors[current].raw_data.data.Add(sensor.Averages);
                     // Every list appended here gets exactly one entry per accepted file. That
